@@ -1,0 +1,14 @@
+namespace SolviZa
+{
+    /// <summary>
+    /// Wrapper for a native world arc that only narrows the native pointer type.
+    /// </summary>
+    unsafe public class WorldArc : WorldLine
+    {
+        unsafe public NorraRia.WorldArc* getNativeObject()
+        {
+            return (NorraRia.WorldArc*)((DisplayObject)this).getNativeObject();
+        }
+    }
+
+ }

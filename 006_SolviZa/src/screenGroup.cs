@@ -1,0 +1,32 @@
+using System;
+using System.Drawing.Design;
+using System.Runtime.CompilerServices;
+using System.Security.Permissions;
+namespace SolviZa
+{
+  /// <remarks>
+  /// represents the Base.ScreenGroup object
+  /// </remarks>
+  public class ScreenGroup : SolviZa.PrimitiveGroup
+  {
+    unsafe public new NorraRia.ScreenGroup* getNativeObject()
+    {
+      return (NorraRia.ScreenGroup*)base.getNativeObject();
+    }
+    /// <summary>
+    /// Replaces the wrapped peer with the given ScreenGroup pointer.
+    /// </summary>
+    unsafe public void setNativeObject(NorraRia.ScreenGroup* screenGroup)
+    {
+      base.setNativeObject((NorraRia.Object*)screenGroup);
+    }
+
+    /// <summary>
+    /// Makes the protected base refresh callable from outside.
+    /// </summary>
+    public void refreshList()
+    {
+      base.refreshList();
+    }
+  }
+}

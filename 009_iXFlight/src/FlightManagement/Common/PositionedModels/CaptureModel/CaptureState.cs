@@ -1,0 +1,21 @@
+using ThreadingSupport;
+using P1Infrastructure.DataEvents;
+using VelvaTo;
+using MathCore;
+using iXFlight.ImageSDK.Entities;
+using iXFlight.FlightManagement.Plan;
+using P1Infrastructure.Logging;
+using P1Infrastructure.Tests;
+using iXFlight.FlightManagement.Common.PositionedModels.AircraftModel;
+using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
+using iXFlight.EventGroups;
+using iXFlight.FlightManagement.PlanManagement;
+using iXFlight.FlightManagement.PositionTracking;
+
+namespace iXFlight.FlightManagement.Common.PositionedModels.CaptureModel
+{
+    /// <summary>
+    /// Lifecycle of one planned capture, from waiting through to captured or missed.
+    /// </summary>
+    public enum CaptureState { Waiting, Partial, Captured, CapturedPreviously, ReceivedMep, Missed }
+}

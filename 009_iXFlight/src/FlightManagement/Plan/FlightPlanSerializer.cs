@@ -1,0 +1,48 @@
+#nullable enable
+using System.Text.Json;
+using VelvaTo;
+using P1Infrastructure.Projections;
+using P1Infrastructure.Logging;
+using System.Text.Json.Serialization;
+using ImageServicesCLI;
+using Logger = P1Infrastructure.Logging.Logger;
+using iXFlight.FlightManagement.ILD;
+using iXFlight.FlightManagement.Common.PositionedModels.AircraftModel;
+using iXFlight.Resources.Strings.FlightManagement.FlightPlan;
+using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
+using P1Infrastructure.DataEvents;
+using P1Infrastructure.DataEvents.Capsule;
+using System.Linq.Expressions;
+using ET = iXFlight.FlightManagement.ExternalTriggers;
+using ICameraProperty = CaptureEngine.Contract.ICameraProperty;
+using ICameraPropertyOnOff = CaptureEngine.Contract.ICameraPropertyOnOff;
+using SettingsCommitStatus = CaptureEngine.Contract.SettingsCommitStatus;
+using OmegaApproximationType = CaptureEngine.Contract.OmegaApproximationType;
+
+namespace iXFlight.FlightManagement.Plan
+{
+    public static class Constants
+    {
+        /// <summary>
+        /// Sentinel for an unknown numeric value.
+        /// </summary>
+        public const int cUnknown = -1;
+        /// <summary>
+        /// An empty string stands for an unknown camera system and must be kept apart from the
+        /// "Error" value.
+        /// </summary>
+        public const string cUnknownCameraSystem = "";
+        public const string cErrorInCameraSystem = "Error";
+    }
+
+    /// <summary>
+    /// The source format of a loaded flight plan.
+    /// </summary>
+    public enum FlightPlanType
+    {
+        EmptyFlightPlan,
+        iXPlan_Shpefile,
+        iXPlan_GeoJson,
+        IxdeVikJson,
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace iXFlight.UiPilotWindow
+{
+    public partial class PilotWindowView : Window
+    {
+        public PilotWindowView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Threading.Tasks;
+using P1Infrastructure.DataEvents;
+using P1Infrastructure.Tests;
+using P1Infrastructure.Platform;
+using P1Infrastructure.Processes;
+using VelvaTo.FileAccess.Shapefile.IxdeVik;
+using iXFlight.EventGroups;
+using GpsCommunication;
+using VelvaTo;
+using System.ComponentModel;
+
+namespace iXFlight.UiPreFlight.ChecklistItems
+{
+    /// <summary>
+    /// One pre-flight test that belongs to a parent checklist item; Result stays Unknown until the
+    /// test has run.
+    /// </summary>
+    interface IPreFlightTest : INotifyPropertyChanged
+    {
+        public enum TestResult { Pass, Fail, Unknown}
+
+        public ICheckListItem Parent { get; }
+        public String Name { get; }
+        public String Description { get; }
+       
+        public uint Severity { get; set; }
+        Task StartTest();
+        public bool IsRunning { get; set; }
+        public bool IsSelected { get; set; }
+        public string ResultText { get; set; }
+        public TestResult Result { get; set; }
+        public void ClearData();
+    }
+}

@@ -1,0 +1,11 @@
+namespace iXFlight.UiSettings.AllCamerasView.Settings
+{
+    using System.Windows.Controls;
+
+    public partial class CameraSettingAggregatorView : UserControl
+    {
+        public CameraSettingAggregatorView()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace iXFlight.UiSettings.AllCamerasView.Settings.UiFileName
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    using P1WindowsFoundation.SettingsGroupSpace;
+
+    public partial class FileNameBuildingView : UserControl
+    {
+        public FileNameBuildingView()
+        {
+            // Loads the XAML so the named elements exist before binding.
+            InitializeComponent();
+        }
+    }
+}
