@@ -1,14 +1,4 @@
 using System;
-using P1Infrastructure.Pointing;
-using P1Infrastructure.DataEvents;
-using P1Infrastructure.Logging;
-using P1Infrastructure.FileSystem;
-using EventSupportP1.ConfiguredEvents;
-using VelvaTo;
-using P1Infrastructure;
-using iXFlight.FlightManagement.Common.PositionedModels.AircraftModel;
-using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
-using iXFlight.EventHandlers;
 #region Enum Types
 namespace iXFlight.EventGroups
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using iXFlight.UiSettings;
-using LiveCharts.Wpf.Charts.Base;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataEventStorage;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using iXCapture.TerraLensUserControl;
 using iXFlight.UiSettings;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataEventStorage;

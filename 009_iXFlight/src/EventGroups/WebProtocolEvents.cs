@@ -1,4 +1,3 @@
-using iXCapture.WebProtocol.IxFlightProtocol;
 using iXFlight.UiSettings;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataEventStorage;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using P1Infrastructure.Logging;
 using iXFlight.EventGroups;
-using P1WindowsFoundation.Geometry;
 
 namespace iXFlight.Gps
 {
@@ -42,9 +41,9 @@ namespace iXFlight.Gps
 			StartDeviceThread("GpsApplanixLoggingReadThread");
 		}
 
-		public override GpsDevice GetDeviceType()
+		public override EventGroups.GpsDevice GetDeviceType()
 		{
-			return GpsDevice.ApplanixLogging;
+			return EventGroups.GpsDevice.ApplanixLogging;
 		}
 
 		/// <summary>

@@ -1,9 +1,7 @@
 using System;
 using System.Threading;
 using P1Infrastructure.Logging;
-using iXFlight.Event;
 using iXFlight.EventGroups;
-using iXFlight.Services;
 using iXFlight.Ports;
 
 namespace iXFlight.Gps
@@ -125,9 +123,9 @@ namespace iXFlight.Gps
             StartDeviceThread("GpsApplanixPosavControlReadThread", "GpsApplanixPosavControlWriteThread");
         }
 
-        public override GpsDevice GetDeviceType()
+        public override EventGroups.GpsDevice GetDeviceType()
         {
-            return GpsDevice.ApplanixPosavControl;
+            return EventGroups.GpsDevice.ApplanixPosavControl;
         }
 
         /// <summary>

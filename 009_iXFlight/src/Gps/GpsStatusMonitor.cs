@@ -85,7 +85,7 @@ namespace iXFlight.Gps
 
             GpsState state;
 
-            GpsDevice currentDevice = GpsDevice.None;
+            EventGroups.GpsDevice currentDevice = EventGroups.GpsDevice.None;
 
             GpsStatus status = new GpsStatus();
 
@@ -123,7 +123,7 @@ namespace iXFlight.Gps
                     ClearGpsData();
                 }
 
-                if (_gpsSettingsGroup.GpsDeviceType.Data != GpsDevice.None)
+                if (_gpsSettingsGroup.GpsDeviceType.Data != EventGroups.GpsDevice.None)
                 {
                     long currentTicks = DateTime.Now.Ticks;
 
@@ -233,9 +233,9 @@ namespace iXFlight.Gps
 
                     switch (_gpsSettingsGroup.GpsDeviceType.Data)
                     {
-                        case GpsDevice.GenericNmea:
-                        case GpsDevice.ApplanixNmea:
-                        case GpsDevice.VectorNavNmea:
+                        case EventGroups.GpsDevice.GenericNmea:
+                        case EventGroups.GpsDevice.ApplanixNmea:
+                        case EventGroups.GpsDevice.VectorNavNmea:
                             if (nmeaAge.TotalMilliseconds > nmeaTimeout)
                             {
                                 timedOut = false;
@@ -246,7 +246,7 @@ namespace iXFlight.Gps
                             }
                             break;
 
-                        case GpsDevice.ApplanixGsof:
+                        case EventGroups.GpsDevice.ApplanixGsof:
                             // For GSOF all three checks can fire. The last one that matches
                             // decides the description, so a GSOF timeout overrides the combined
                             // message.
@@ -278,7 +278,7 @@ namespace iXFlight.Gps
                             }
                             break;
 
-                        case GpsDevice.ApplanixPosav:
+                        case EventGroups.GpsDevice.ApplanixPosav:
                             if (posavAge.TotalMilliseconds > binaryTimeout)
                             {
                                 timedOut = false;
@@ -406,7 +406,7 @@ namespace iXFlight.Gps
 
                         // Applanix GSOF and POSAV are checked for IMU alignment, while other
                         // devices are checked for satellite count and fix type instead.
-                        if (_gpsSettingsGroup.GpsDeviceType.Data == GpsDevice.ApplanixGsof || _gpsSettingsGroup.GpsDeviceType.Data == GpsDevice.ApplanixPosav)
+                        if (_gpsSettingsGroup.GpsDeviceType.Data == EventGroups.GpsDevice.ApplanixGsof || _gpsSettingsGroup.GpsDeviceType.Data == EventGroups.GpsDevice.ApplanixPosav)
                         {
                             if (status.ImuAlignmentStatus < 3)
                             {
@@ -426,9 +426,9 @@ namespace iXFlight.Gps
                                 imuWarning = false;
                             }
 
-                            if (_gpsSettingsGroup.GpsDeviceType.Data == GpsDevice.ApplanixPosav)
+                            if (_gpsSettingsGroup.GpsDeviceType.Data == EventGroups.GpsDevice.ApplanixPosav)
                             {
-                                if (_mountSettingsGroup.MountDeviceType.Data != MountDevice.None)
+                                if (_mountSettingsGroup.MountDeviceType.Data != MountDeviceEnum.None)
                                 {
                                     // Gimbal data gets twice the normal timeout. The mount status
                                     // is updated only when it changes, so the warning is logged

@@ -1,5 +1,4 @@
 using iXFlight.EventGroups;
-using VelvaTo;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using System;
