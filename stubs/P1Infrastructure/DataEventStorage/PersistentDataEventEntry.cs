@@ -1,11 +1,17 @@
 // Replaces part of the missing P1Infrastructure.DataEventStorage library: one registered settings
-// event with its storage key and group, and a settings group with its description and defaults.
+// event with its storage key, group and flags (restore to default; export, which also rules
+// import), and a settings group with its description and defaults.
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using P1Infrastructure.DataEvents;
 
 namespace P1Infrastructure.DataEventStorage;
 
 public partial class PersistentDataEventEntry
 {
+    private readonly PropertyInfo _data;
+
     public PersistentDataEventEntry(DataEventBase dataEvent, string key, string group, bool restoreToDefault, bool export)
     {
         DataEvent = dataEvent;
@@ -13,6 +19,7 @@ public partial class PersistentDataEventEntry
         Group = group;
         RestoreToDefault = restoreToDefault;
         Export = export;
+        _data = dataEvent.GetType().GetProperty("Data");
     }
 
     public DataEventBase DataEvent { get; }
@@ -20,6 +27,16 @@ public partial class PersistentDataEventEntry
     public string Group { get; }
     public bool RestoreToDefault { get; }
     public bool Export { get; }
+
+    /// <summary>The event's value as JSON, by the type the event holds; null for a trigger event.</summary>
+    internal JsonNode GetData() =>
+        _data == null ? null : JsonSerializer.SerializeToNode(_data.GetValue(DataEvent), _data.PropertyType);
+
+    internal void SetData(JsonNode value)
+    {
+        if (_data != null)
+            _data.SetValue(DataEvent, value.Deserialize(_data.PropertyType));
+    }
 }
 
 public partial class DataEventStorageGroup
