@@ -71,10 +71,10 @@ namespace iXFlight.UiSettings.ImportExport
         }
 
         /// <summary>
-        /// Backups are written to and searched in the application's config folder, the same folder
+        /// Backups are written to and searched in the application's config backup folder, the same folder
         /// DeleteOldFiles prunes.
         /// </summary>
-        private readonly string _backupFolder = ((App)Application.Current).ConfigFolder;
+        private readonly string _backupFolder = ((App)Application.Current).ConfigBackupFolder;
 
         public ImportExportViewModel(P1Infrastructure.DataEventStorage.DataEventStorage storage, ImportExportViewModel.DialogType dialogType,
                                      CameraSystemSettingsEventGroup cameraSystemSettingsEventGroup, string cameraSettingsGroup,
@@ -268,8 +268,7 @@ namespace iXFlight.UiSettings.ImportExport
                 foreach (var file in fileList)
                 {
                     FileInfo fi = new FileInfo(file);
-                    // Every file in the backup folder older than one day by creation time is
-                    // deleted, not only backup files.
+                    // Every file in the backup folder older than one day by creation time is deleted.
                     if (fi.CreationTime < DateTime.Now.AddDays(-1))
                         fi.Delete();
                 }
