@@ -147,8 +147,8 @@ public sealed class WebClient : IDisposable
         {
             var line = JsonSerializer.Serialize(new Envelope
             {
-                Type = MessageTypes.NumberOf(typeof(T)),
-                Message = JsonSerializer.SerializeToElement(message)
+                Type = MessageTypes.NumberOf(message.GetType()),
+                Message = JsonSerializer.SerializeToElement(message, message.GetType())
             }) + "\n";
             var bytes = Encoding.UTF8.GetBytes(line);
             lock (_sendLock)
