@@ -7,7 +7,6 @@ using P1Infrastructure.Utils;
 using RestoreWindowPlace;
 using P1Infrastructure.Logging;
 using System.Globalization;
-using DebugLogLine = iXFlight.Utils.DebugLogLine.Line;
 using System.Threading;
 using IO = System.IO;
 using System.Security.AccessControl;

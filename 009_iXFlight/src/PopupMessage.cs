@@ -81,7 +81,7 @@ namespace iXFlight
             {
                 // A queued message returns None at once, so callers never see the user's answer or
                 // wait for it.
-                execution = Task.Factory.FromResult(MessageBoxResult.None);
+                execution = Task.FromResult(MessageBoxResult.None);
                 _queue.Add(action);
             }
 

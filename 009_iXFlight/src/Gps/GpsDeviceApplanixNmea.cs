@@ -3,7 +3,6 @@ using System.Linq;
 using System.Diagnostics;
 using P1Infrastructure.Logging;
 using iXFlight.EventGroups;
-using P1WindowsFoundation.Geometry;
 
 namespace iXFlight.Gps
 {
@@ -19,9 +18,9 @@ namespace iXFlight.Gps
 			StartDeviceThread("GpsApplanixNmeaThread");
 		}
 
-		public override GpsDevice GetDeviceType()
+		public override EventGroups.GpsDevice GetDeviceType()
 		{
-			return GpsDevice.ApplanixNmea;
+			return EventGroups.GpsDevice.ApplanixNmea;
 		}
 
 		protected override void ProcessMessage(string msgStr)

@@ -2,10 +2,7 @@ using System;
 using System.Globalization;
 using System.Text;
 using System.Threading;
-using APos;
-using iXFlight.ApplicationSettings;
 using iXFlight.EventGroups;
-using VelvaTo.Utils;
 using P1Infrastructure.Logging;
 
 namespace iXFlight.Gps

@@ -91,7 +91,7 @@ namespace iXFlight.UiMessageBox
         {
             // don't display any msg until all modules initialized
             if (!IMessageBoxService.AppIsReady)
-                return Task.Factory.FromResult(MessageBoxResult.None);
+                return Task.FromResult(MessageBoxResult.None);
 
             // Key for duplicate suppression; "A"+"BC" and "AB"+"C" produce the same key and count
             // as one message.
@@ -108,7 +108,7 @@ namespace iXFlight.UiMessageBox
                         // rather than the UI thread, and reports Cancel rather than OK.
                         Task.Factory.StartNew(() => okAction?.Invoke());
                         Logger.LogDebug($"MessageBoxService: message been compressed (not shown). {title}: {message}");
-                        return Task.Factory.FromResult(MessageBoxResult.Cancel);
+                        return Task.FromResult(MessageBoxResult.Cancel);
                     }
                 }
             }

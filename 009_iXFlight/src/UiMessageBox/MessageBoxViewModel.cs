@@ -91,7 +91,7 @@ namespace iXFlight.UiMessageBox
             {
                 Logger.LogDebug("MessageBoxViewModel: Attempted to close dialog without pressing a button");
 
-                return Task.Factory.FromResult(false);
+                return Task.FromResult(false);
             }
 
             return base.CanCloseAsync(cancellationToken);
@@ -165,7 +165,7 @@ namespace iXFlight.UiMessageBox
                     MessageBoxResult = MessageBoxResult.OK;
                     _okAction?.Invoke();
                     // Not awaited; the dialog closes asynchronously after the action returns.
-                    this.TryDeactivateAsync(close: true);
+                    ScreenExtensions.TryDeactivateAsync(this, true);
                 }));
             }
         }
@@ -178,7 +178,7 @@ namespace iXFlight.UiMessageBox
                 {
                     MessageBoxResult = MessageBoxResult.Cancel;
                     _cancelAction?.Invoke();
-                    this.TryDeactivateAsync(close: true);
+                    ScreenExtensions.TryDeactivateAsync(this, true);
                 }));
             }
         }
@@ -191,7 +191,7 @@ namespace iXFlight.UiMessageBox
                 {
                     MessageBoxResult = MessageBoxResult.Yes;
                     _yesAction?.Invoke();
-                    this.TryDeactivateAsync(close: true);
+                    ScreenExtensions.TryDeactivateAsync(this, true);
                 }));
             }
         }
@@ -203,7 +203,7 @@ namespace iXFlight.UiMessageBox
                 {
                     MessageBoxResult = MessageBoxResult.No;
                     _noAction?.Invoke();
-                    this.TryDeactivateAsync(close: true);
+                    ScreenExtensions.TryDeactivateAsync(this, true);
                 }));
             }
         }
