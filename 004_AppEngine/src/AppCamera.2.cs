@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using P1.CameraSdk;
+using GARTARO.CameraSdk;
 using C = AppEngine.AppCamera;
 namespace AppEngine
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using LogInterface;
-using P1.CameraSdk;
+using GARTARO.CameraSdk;
 using EngineUtils;
 using AppEngine.Contract;
 using VoidFunc = System.Action;
-using AppEngine.Rpc;
 
 namespace AppEngine
 {

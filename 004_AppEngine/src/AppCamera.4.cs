@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CaptureEngine;
 using CaptureEngine.Contract;
-using CaptureEngine.Contract.Data;
 using EngineUtils;
 using GARTARO.CameraSdk;
 using ValueColorFloat = GARTARO.CameraSdk.ValueColorFloat;
@@ -14,19 +13,7 @@ using ValueRange = GARTARO.CameraSdk.ValueRange;
 using ValueRangeFloat = GARTARO.CameraSdk.ValueRangeFloat;
 using ValuePoint = GARTARO.CameraSdk.ValuePoint;
 using ValueRect = GARTARO.CameraSdk.ValueRect;
-using CaptureEngine.Contract.Data.LensSettings;
-using CaptureEngine.Contract.Data.Lookup;
-using CaptureEngine.Modules.Ixu;
-using CommandType = GARTARO.CameraSdk.CommandType;
-using ICameraAccess = CaptureEngine.Contract.ICameraAccess;
-using FileExtension = CaptureEngine.Contract.Data.Lookup.FileExtension;
-using CameraAccess = CaptureEngine.CameraAccess;
 using AppEngine.Contract;
-using AppEngine.Notify;
-using EngineUtils.Sense;
-using EngineUtils.Notify;
-using EngineUtils.Extensions;
-using LogLevel = EngineUtils.LogLevel;
 
 namespace AppEngine
 {

@@ -5,15 +5,8 @@ using System.Linq;
 using AppEngine.Contract;
 using CaptureEngine.Contract;
 using EngineUtils;
-using P1.CameraSdk;
-using P1.CameraSdk.CameraResult;
-using P1.CameraSdk.Properties;
-using Ixu = P1.CameraSdk.Properties.IxuProperties;
-using Canon = P1.CameraSdk.Properties.CanonProperties;
+using GARTARO.CameraSdk;
 using ImageEngine.Contract;
-using ImageEngine.Canon;
-using ImageEngine.Ixu;
-using Ixx = P1.CameraSdk.Properties.IxxProperties;
 
 namespace AppEngine
 {
@@ -134,6 +127,8 @@ namespace AppEngine
                     /// comparison rule with it.
                     /// </summary>
                     public static implicit operator PropertyId(IxuPropertyId @this) => @this._propertyId;
+
+                    public PropertyId FullPropertyId => _propertyId;
 
                     /// <summary>
                     /// A bare enum converts to a key with an empty name. Under the rule in IsSame,

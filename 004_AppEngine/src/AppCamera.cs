@@ -1,17 +1,9 @@
 using System;
 using System.Globalization;
-using CaptureEngine.Utility;
 using GARTARO.CameraSdk;
 using System.Collections.Concurrent;
 using CaptureEngine.Contract;
-using GARTARO.CameraConstants;
 using AppEngine.Contract;
-using AppEngine.Utility;
-using CaptureEngine.UserExperienceList;
-using static GARTARO.CameraSdk.CameraFile.CameraFileSystem;
-using GARTARO.CameraSdk.CameraProperties;
-using CaptureEngine.Contract.Communication;
-using CaptureEngine.Logging;
 
 namespace AppEngine
 {

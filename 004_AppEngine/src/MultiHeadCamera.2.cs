@@ -5,7 +5,6 @@ using CaptureEngine;
 using CaptureEngine.Contract;
 using EngineUtils;
 using AppEngine.Contract;
-using AppEngine.Contract.Result;
 
 namespace AppEngine
 {

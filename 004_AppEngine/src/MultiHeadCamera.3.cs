@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using AppEngine.Contract;
 using CaptureEngine;
-using CaptureEngine.CameraManagement.Properties;
 using CaptureEngine.Contract;
 using EngineUtils;
 

@@ -1,17 +1,8 @@
-using CameraSDKCs;
 using CaptureEngine;
-using CaptureEngine.CameraManagement;
-using CaptureEngine.CameraManagement.Properties;
-using CaptureEngine.CameraModel;
-using CaptureEngine.Configs;
 using CaptureEngine.Contract;
 using AppEngine.Contract;
 using ImageEngine;
-using ImageEngine.Collections;
 using ImageEngine.Contract;
-using ImageEngine.GPU;
-using ImageEngine.ImageProcessing;
-using ImageEngine.ImageProcessing.Interface;
 using EngineUtils;
 using System;
 using System.Collections.Generic;
@@ -27,6 +18,10 @@ namespace AppEngine
 {
     internal sealed partial class MultiHeadCamera : IMultiHeadCamera
     {
+        // Second version of AggregatedSelectableCameraProperty<T> (this block and the one further down):
+        // left out of the build. MultiHeadCamera.MakeAggregator calls Factory(id, aggregator[, selector]),
+        // which only the version in MultiHeadCamera.3.cs has, so that one is built.
+#if AGGREGATED_SELECTABLE_VERSION_B
         private sealed partial class AggregatedSelectableCameraProperty<T> : AggregatedProperty<ISelectableCameraProperty<T>>
         {
             /// <summary>
@@ -46,7 +41,8 @@ namespace AppEngine
                 return to;
             }
         }
-        private sealed class AggregatedCameraProperty<T> : AggregatedProperty<ICameraProperty<T>>
+#endif
+        private sealed class AggregatedCameraProperty<T> : AggregatedProperty<ICameraProperty<T>>, ICameraProperty<T>, ICanBeVisited<ICameraPropertyFactoryDelegate<T>>
         {
             private readonly Func<NamedValue<T>, NamedValue<T>, NamedValue<T>> _aggregator;
 
@@ -115,7 +111,7 @@ namespace AppEngine
                 visitor.Perform(this);
             }
         }
-        private sealed class MasterProxyCameraProperty<T> : CompoundCameraProperty<ICameraProperty<T>>
+        private sealed class MasterProxyCameraProperty<T> : CompoundCameraProperty<ICameraProperty<T>>, ICameraProperty<T>, ICanBeVisited<ICameraPropertyFactoryDelegate<T>>
         {
             public static MasterProxyCameraProperty<T> Factory(int propertyId)
             {
@@ -194,7 +190,7 @@ namespace AppEngine
                 visitor.Perform(this);
             }
         }
-        private sealed class MasterProxySelectableCameraProperty<T> : CompoundCameraProperty<ISelectableCameraProperty<T>>
+        private sealed class MasterProxySelectableCameraProperty<T> : CompoundCameraProperty<ISelectableCameraProperty<T>>, ISelectableCameraProperty<T>, ICanBeVisited<ICameraPropertyFactoryDelegate<T>>
         {
             public static MasterProxySelectableCameraProperty<T> Factory(int propertyId)
             {
@@ -271,7 +267,7 @@ namespace AppEngine
             }
         }
 
-        private sealed class DisabledCompoundCameraProperty<T> : ICameraProperty<T>, ICompoundCameraProperty<ICameraProperty<T>>
+        private sealed class DisabledCompoundCameraProperty<T> : ICameraProperty<T>, ICompoundCameraProperty<ICameraProperty<T>>, ICanBeVisited<ICameraPropertyFactoryDelegate<T>>
         {
             public static DisabledCompoundCameraProperty<T> Factory(int propertyId)
             {
@@ -326,7 +322,7 @@ namespace AppEngine
 #pragma warning restore 0067
         }
 
-        private sealed class DisabledCompoundSelectableProperty<T> : ISelectableCameraProperty<T>, ICompoundCameraProperty<ISelectableCameraProperty<T>>
+        private sealed class DisabledCompoundSelectableProperty<T> : ISelectableCameraProperty<T>, ICompoundCameraProperty<ISelectableCameraProperty<T>>, ICanBeVisited<ICameraPropertyFactoryDelegate<T>>
         {
             public static DisabledCompoundSelectableProperty<T> Factory(int propertyId)
             {
@@ -386,6 +382,8 @@ namespace AppEngine
 #pragma warning restore 0067
         }
 
+        // Second version of AggregatedSelectableCameraProperty<T>: left out of the build (see above).
+#if AGGREGATED_SELECTABLE_VERSION_B
         private sealed partial class AggregatedSelectableCameraProperty<T> : AggregatedProperty<ISelectableCameraProperty<T>>, ISelectableCameraProperty<T>
         {
             public void Accept(ICameraPropertyFactoryDelegate<T> visitor)
@@ -523,6 +521,7 @@ namespace AppEngine
                 master.Select(masterIndex);
             }
         }
+#endif
 
         private class CameraPropertyFactory 
             : ICameraPropertyFactory
@@ -610,21 +609,21 @@ namespace AppEngine
                 _pipelineRunningToken = pipelineRunningToken;
 
                 MasterPipelineDelegate = new RelayCameraPipelineDelegate(
-                    get: async (c, i) => await GetFileName(c, i) + 'L',
-                    push: ProcessMasterImageAsync,
+                    getImageFilename: async (c, i) => await GetFileName(c, i) + 'L',
+                    processImageAsync: ProcessMasterImageAsync,
                     getDiskFreeSpace: getDiskFreeSpace,
                     notifyImageSaved: NotifyMasterImageSaved,
-                    closing: NotifyMasterClosingPipeline,
+                    notifyPipelineClosing: NotifyMasterClosingPipeline,
                     iterationStarted: MasterIterationStarted,
                     iterationFailed: MasterIterationFailed,
                     iterationDone: MasterIterationDone
                 );
                 SlavePipelineDelegate = new RelayCameraPipelineDelegate(
-                    get: async (c, i) => await GetFileName(c, i) + 'R',
-                    push: ProcessSlaveImageAsync,
+                    getImageFilename: async (c, i) => await GetFileName(c, i) + 'R',
+                    processImageAsync: ProcessSlaveImageAsync,
                     getDiskFreeSpace: getDiskFreeSpace,
                     notifyImageSaved: NotifySlaveImageSaved,
-                    closing: NotifySlaveClosingPipeline,
+                    notifyPipelineClosing: NotifySlaveClosingPipeline,
                     iterationStarted: SlaveIterationStarted,
                     iterationFailed: SlaveIterationFailed,
                     iterationDone: SlaveIterationDone

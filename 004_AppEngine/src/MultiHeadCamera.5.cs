@@ -5,8 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using AppEngine.Contract;
 using CaptureEngine.Contract;
-using CameraSdkCs;
-using CameraSdkCs.Contract;
 using EngineUtils;
 using ImageEngine.Contract;
 
@@ -184,7 +182,7 @@ namespace AppEngine
                             {
                                 // The name waits for the compound, so it can be based on the
                                 // combined image rather than a single head.
-                                if (!imageTask.IsCompletedSuccessfully())
+                                if (!imageTask.IsCompletedSuccessfully)
                                 {
                                     Logger.LogDebug("MHI: in GetFileName() compound not ready.");
                                     return imageTask;
@@ -217,8 +215,8 @@ namespace AppEngine
                         return null;
                     }
 
-                    Logger.LogDebug("MHI: in GetFileName() head images cache task is done. compoundImageTask " + (compoundImageTask.IsCompletedSuccessfully() ? "Completed" : "NOT completed"));
-                    if (compoundImageTask.IsCompletedSuccessfully())
+                    Logger.LogDebug("MHI: in GetFileName() head images cache task is done. compoundImageTask " + (compoundImageTask.IsCompletedSuccessfully ? "Completed" : "NOT completed"));
+                    if (compoundImageTask.IsCompletedSuccessfully)
                     {
                         Logger.LogDebug("MHI: in GetFileName() final filename => " + filename);
                         return filename;
@@ -298,7 +296,7 @@ namespace AppEngine
                                 Logger.LogDebug("MHI: Notifying NotifyImageSaved()");
                                 // This is reached only when both head paths are known. The
                                 // combined path is built from both of them.
-                                CapturePipelineDelegate.NotifyImageSaved(pair.Counter, compoundImage, EntryPoint.CreateCompoundImagePath(masterPath, slavePath), data.Master.IsSaved && data.Slave.IsSaved);
+                                CapturePipelineDelegate.NotifyImageSaved(pair.Counter, compoundImage, ImageEngine.Contract.EntryPoint.CreateCompoundImagePath(masterPath, slavePath), data.Master.IsSaved && data.Slave.IsSaved);
                             }
                             return;
                         }
@@ -372,7 +370,7 @@ namespace AppEngine
                 /// </summary>
                 public bool TryGetCompoundImageReady(out IRawImage compoundImage)
                 {
-                    if (CompoundImageSource.Task.IsCompletedSuccessfully())
+                    if (CompoundImageSource.Task.IsCompletedSuccessfully)
                     {
                         compoundImage = CompoundImageSource.Task.Result;
                         return true;
@@ -389,7 +387,7 @@ namespace AppEngine
                     Logger.LogDebug($"MHI: Creating compound image from {masterNativeImage.Metadata.CaptureNumber} + {slaveNativeImage.Metadata.CaptureNumber}...");
                     try
                     {
-                        IRawImage image = EntryPoint.CreateCompoundImage(masterNativeImage, slaveNativeImage);
+                        IRawImage image = ImageEngine.Contract.EntryPoint.CreateCompoundImage(masterNativeImage, slaveNativeImage);
                         // SetResult runs at most once here, because the early return above covers
                         // a task that has already completed successfully.
                         CompoundImageSource.SetResult(image);
@@ -411,7 +409,7 @@ namespace AppEngine
                 /// </summary>
                 public void MasterWillNeverArrive()
                 {
-                    if (Master?.Image != null || CompoundImageSource.Task.IsCompletedSuccessfully())
+                    if (Master?.Image != null || CompoundImageSource.Task.IsCompletedSuccessfully)
                     {
                         return;
                     }
@@ -420,7 +418,7 @@ namespace AppEngine
 
                 public void SlaveWillNeverArrive()
                 {
-                    if (Slave?.Image != null || CompoundImageSource.Task.IsCompletedSuccessfully())
+                    if (Slave?.Image != null || CompoundImageSource.Task.IsCompletedSuccessfully)
                     {
                         return;
                     }

@@ -7,10 +7,8 @@ using System.Linq;
 using AppEngine.Contract;
 
 using CaptureEngine.Contract;
-using CaptureEngine.Contract.Events;
 
 using EngineUtils;
-using EngineUtils.Extensions;
 
 namespace AppEngine
 {

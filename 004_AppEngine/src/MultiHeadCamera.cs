@@ -1,7 +1,6 @@
 using AppEngine.Contract;
 using CaptureEngine.Contract;
 using EngineUtils;
-using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading;
