@@ -4,7 +4,7 @@ namespace System.Threading.Tasks.Schedulers;
 
 public sealed class OrderedTaskScheduler : TaskScheduler
 {
-    [ThreadStatic] private static bool _processing;
+    [ThreadStatic] private static OrderedTaskScheduler _processing;
     private readonly LinkedList<Task> _tasks = new LinkedList<Task>();
     private bool _running;
 
@@ -24,7 +24,7 @@ public sealed class OrderedTaskScheduler : TaskScheduler
 
     private void Drain()
     {
-        _processing = true;
+        _processing = this;
         try
         {
             while (true)
@@ -45,14 +45,14 @@ public sealed class OrderedTaskScheduler : TaskScheduler
         }
         finally
         {
-            _processing = false;
+            _processing = null;
         }
     }
 
     /// <summary>Inline only on the thread already running this scheduler's tasks, so order holds.</summary>
     protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
     {
-        if (!_processing)
+        if (_processing != this)
             return false;
         if (taskWasPreviouslyQueued && !TryDequeue(task))
             return false;

@@ -28,6 +28,7 @@ public sealed class SimulatedCamera : ICamera
     private readonly SimulatedSelectableProperty<bool> _readyForCapture;
     private readonly SimulatedProperty<uint> _captureCount;
     private readonly SimulatedProperty<double> _focalLength;
+    private readonly SimulatedProperty<double> _sensorTemperature;
     private readonly SimulatedProperty<string> _lensModel;
     private readonly SimulatedProperty<string> _firmware;
     private readonly object _sync = new object();
@@ -52,6 +53,7 @@ public sealed class SimulatedCamera : ICamera
             new[] { new NamedValue<bool>(false, "Not ready"), new NamedValue<bool>(true, "Ready") }, false, isReadOnly: true);
         _captureCount = new SimulatedProperty<uint>(200, "CaptureCount", 0, true);
         _focalLength = new SimulatedProperty<double>(1160, "FocalLength", 50, true);
+        _sensorTemperature = new SimulatedProperty<double>(203, "SensorTemperature", 30, true);
         _lensModel = new SimulatedProperty<string>(1151, "LensModel", "SIM 50mm", true);
         _firmware = new SimulatedProperty<string>(4, "Firmware", "1.0.0", true);
         var properties = new ICanBeVisited<ICameraPropertyAllTypesDelegate>[]
@@ -65,7 +67,7 @@ public sealed class SimulatedCamera : ICamera
             new SimulatedProperty<uint>(13, "UnitNumber", spec.UnitNumber, true),
             new SimulatedProperty<string>(18, "Profile", spec.Profile, true),
             _iso, _captureCount,
-            new SimulatedProperty<double>(203, "SensorTemperature", 30, true),
+            _sensorTemperature,
             new SimulatedSelectableProperty<long>(1000, "ExposureProgram",
                 new[] { new NamedValue<long>(0, "Manual"), new NamedValue<long>(4, "Auto") }, 0),
             _shutterSpeed, _aperture, _exposureComp, _lensModel, _focalLength,
@@ -207,8 +209,9 @@ public sealed class SimulatedCamera : ICamera
 
     /// <summary>
     /// The raw file of a capture: EXIF exposure tags in APEX units (aperture 2·log2 N, shutter
-    /// −log2 t), the unique id (24 characters of serial, then the capture number in hex) and the
-    /// GPS event id of the trigger. No GPS receiver is simulated, so there is no GPS block.
+    /// −log2 t), the unique id (24 characters of serial, then the capture number in hex), the
+    /// capture time stamps (milliseconds of the day), the sensor temperature and the GPS event id
+    /// of the trigger. No GPS receiver is simulated, so there is no GPS block.
     /// </summary>
     private RawImage RawOfCurrentSettings(int gpsEventId, DateTime time, uint count)
     {
@@ -225,6 +228,12 @@ public sealed class SimulatedCamera : ICamera
         raw.SetTag(TagId.LensName, _lensModel.Value.Raw);
         raw.SetTag(new TagId(TagType.Exif, 36867, default), time.ToLocalTime().ToString("yyyy:MM:dd HH:mm:ss", C));
         raw.SetTag(new TagId(TagType.RawCapture, 559, default), BitConverter.GetBytes(PixelSizeUm));
+        var stamp = ((uint)time.TimeOfDay.TotalMilliseconds).ToString(C);
+        raw.SetTag(new TagId(TagType.RawCapture, 274, default), stamp);
+        raw.SetTag(new TagId(TagType.RawCapture, 530, default), stamp);
+        var temperature = _sensorTemperature.Value.Raw.ToString("R", C);
+        foreach (var id in new[] { 0x210, 0x211, 0x257 })
+            raw.SetTag(new TagId(TagType.RawCapture, id, default), temperature);
         raw.SetTag(new TagId(TagType.RawCapture, 769, default), _firmware.Value.Raw);
         return raw;
     }

@@ -9,16 +9,17 @@ namespace iXFlight.Tests.Cameras;
 
 /// <summary>
 /// Starts the program's camera manager once over the simulated cameras (one found at start,
-/// SIM00001) and records every camera it reports opened.
+/// SIM00001) and records every camera it reports opened and every message it presents.
 /// </summary>
 public sealed class CameraFixture : IOpenCameraObserver
 {
     private readonly ConcurrentQueue<IAppCamera> _opened = new();
+    private readonly ConcurrentQueue<string> _messages = new();
 
     public CameraFixture()
     {
         Environment.SetEnvironmentVariable(SimulatedCameraManager.CameraCountVariable, "1");
-        AppCameraManager.Instance.Initialize((_, _) => { }, null);
+        AppCameraManager.Instance.Initialize((_, message) => _messages.Enqueue(message), null);
         AppCameraManager.Instance.SubscribeForCameraOpened(this);
         Simulator = (SimulatedCameraManager)CaptureEngine.Contract.EntryPoint.GetCameraManager();
     }
@@ -31,17 +32,21 @@ public sealed class CameraFixture : IOpenCameraObserver
 
     public Action<IAppCamera, bool> OnCameraClosed => (_, _) => { };
 
-    public IAppCamera WaitForOpened(Func<IAppCamera, bool> match)
+    public IAppCamera WaitForOpened(Func<IAppCamera, bool> match) => WaitFor(_opened, match);
+
+    public string WaitForMessage(Func<string, bool> match) => WaitFor(_messages, match);
+
+    private static T WaitFor<T>(IEnumerable<T> items, Func<T, bool> match)
     {
         var until = DateTime.UtcNow.AddSeconds(10);
         while (DateTime.UtcNow < until)
         {
-            var camera = _opened.FirstOrDefault(match);
-            if (camera != null)
-                return camera;
+            var item = items.FirstOrDefault(match);
+            if (item != null)
+                return item;
             Thread.Sleep(20);
         }
-        throw new TimeoutException("No such camera was opened.");
+        throw new TimeoutException("Nothing matching arrived.");
     }
 }
 

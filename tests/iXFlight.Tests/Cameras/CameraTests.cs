@@ -88,6 +88,16 @@ public class CameraTests : IClassFixture<CameraFixture>
     }
 
     [Fact]
+    public void HeadWithoutItsPartnerIsNotListedAndIsReportedAfterTheTimeout()
+    {
+        var head = _cameras.Simulator.Connect(new SimulatedCameraSpec("HEAD0009", "MH000009", 1));
+
+        var message = _cameras.WaitForMessage(m => m.Contains("MH000009"));
+        Assert.Equal("Multi-head camera S/N MH000009 failed to connect. Check left unit.", message);
+        Assert.DoesNotContain(_cameras.Opened, c => c.Camera == head);
+    }
+
+    [Fact]
     public void CameraWhoseProfileTheFilterRejectsIsNotOpened()
     {
         var camera = _cameras.Simulator.Connect(new SimulatedCameraSpec("STU00001", Profile: "Studio"));
