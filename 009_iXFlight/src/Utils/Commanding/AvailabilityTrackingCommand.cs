@@ -6,7 +6,6 @@ namespace iXFlight.Utils.Commanding
     using System.Linq;
     using EngineUtils;
     using P1WindowsFoundation.Utils;
-    using P1WindowsFoundation.Utils.Contract;
 
     /// <summary>
     /// Relay command that raises a CanExecute re-query when named properties of a source change.

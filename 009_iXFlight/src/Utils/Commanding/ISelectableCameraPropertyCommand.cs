@@ -1,5 +1,4 @@
 using CaptureEngine.Contract;
-using CaptureEngine.CoreModule.Messages.Commands;
 using System.Windows.Input;
 
 namespace iXFlight.Utils.Commanding
