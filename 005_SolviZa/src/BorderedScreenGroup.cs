@@ -7,7 +7,7 @@ namespace SolviZa
     /// A screen group that wraps its content in a border that is 0, 1 or 2 pixels thick. It stacks
     /// frame, body and content, and the body is offset by the border thickness.
     /// </summary>
-    class BorderedScreenGroup : ScreenGroup
+    partial class BorderedScreenGroup : ScreenGroup
     {
         public enum BorderStyle
         {

@@ -7,7 +7,7 @@ namespace SolviZa
     /// <summary>
     /// Presentation that holds clones of compass-ring prototypes at given radii.
     /// </summary>
-    public class CompassRosePresentation : ScreenPresentation
+    public partial class CompassRosePresentation : ScreenPresentation
     {
         public CompassRosePresentation()
             : base()

@@ -8,7 +8,7 @@ namespace SolviZa
     /// A geographic grid line with optional DMS labels placed at fractional positions along it. The
     /// line is always the first child, and the labels follow it.
     /// </summary>
-    public class GridLinePresentation : BasicPresentation
+    public partial class GridLinePresentation : BasicPresentation
     {
         private List<double>? labelLocationArray;
         private GeoPolyline? line;

@@ -1,4 +1,5 @@
 using System;
+using static NorraRia.NativeMethods;
 using System.Runtime.InteropServices;
 using System.IO;
 

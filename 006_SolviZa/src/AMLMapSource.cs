@@ -9,7 +9,9 @@ namespace SolviZa
     public enum ColorMode
     {
         Greyscale = 0,
-        HEAT = 1
+        HEAT = 1,
+        Monochrome = 2,
+        Color = 3
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ using System.Security.Permissions;
 
 namespace SolviZa
 {
-  public class Camera2D : Camera 
+  public partial class Camera2D : Camera 
   {
     private Projection currentProjection;
 

@@ -13,7 +13,7 @@ namespace SolviZa
 	/// You should construct a camera and assign it to the Viewport's Camera (e.g
 	/// <code>myViewport3D.Camera = myCamera3D;</code>)
 	/// </summary>
-	public class Camera3D : Camera
+	public partial class Camera3D : Camera
 	{
 	  private Angle m_fov;
 	  private Angle m_fovX;

@@ -7,7 +7,7 @@ namespace SolviZa {
     /// A map data field is an object uses to store one data point about a feature contained within a MapDataRecord object.  
     /// </para>
     /// </summary>
-    public class Field : BaseObject {
+    public partial class Field : BaseObject {
         public enum DataType {
             Empty = 0,
             Numeric = 1,

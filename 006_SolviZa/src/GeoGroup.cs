@@ -3,7 +3,7 @@ using NorraRia;
 
 namespace SolviZa
 {
-    public class GeoGroup : PrimitiveGroup
+    public partial class GeoGroup : PrimitiveGroup
     {
         /// <summary>
         /// Each add registers the child with the managed container first and then with the native

@@ -4,7 +4,7 @@ using NorraRia;
 
 namespace SolviZa
 {
-    public class GeoGroup3D : PrimitiveGroup3D
+    public partial class GeoGroup3D : PrimitiveGroup3D
     {
         /// <summary>
         /// The bool is marshalled as a single byte (U1) to match the native one-byte bool. Both the

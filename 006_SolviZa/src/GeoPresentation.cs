@@ -3,7 +3,7 @@ using NorraRia;
 
 namespace SolviZa
 {
-    public class GeoPresentation : Presentation2D
+    public partial class GeoPresentation : Presentation2D
     {
         /// <summary>
         /// A 2D presentation for world children only. Each add registers with the managed tree

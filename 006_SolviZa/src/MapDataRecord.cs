@@ -12,7 +12,7 @@ namespace SolviZa {
     /// </para>
     /// </summary>
     [SuppressMessage("Microsoft.Performance", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable")]
-    public class MapDataRecord : BaseObject {
+    public partial class MapDataRecord : BaseObject {
         /// <summary>
         /// If attaching the native object throws, the record is disposed so a half-built wrapper is
         /// not left behind.

@@ -8,7 +8,7 @@ namespace SolviZa
 	/// <summary>
 	/// This structure is used to hold section information.
 	/// </summary>
-	public struct MapSection
+	public struct MapSetSection
 	{
 		/// <summary>
 		/// Gets and sets the tile intensity.
@@ -534,7 +534,7 @@ namespace SolviZa
         /// CopyDirective notes mark as unsupported.
         /// </summary>
         public virtual bool copyConfirmCallback(TiledMapSource srcMap,
-            MapSection srcMapSection, TiledMapSource destMap, List<MapSection> overlappingSections)
+            MapSetSection srcMapSection, TiledMapSource destMap, List<MapSetSection> overlappingSections)
         {
             return true;
         }

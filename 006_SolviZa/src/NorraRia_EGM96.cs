@@ -14,7 +14,7 @@ namespace SolviZa
   /// SolviZa.GeoidModel commonly refers to a gravimetric model of an ideal geoid representing global mean sea level.
   /// </summary>
 
-  public class GeoidModel : BaseObject
+  public partial class GeoidModel : BaseObject
   {
 	#region Types
 	/// <summary>

@@ -53,6 +53,11 @@ namespace SolviZa
                 GC.KeepAlive(this);
                 return result;
             }
+            set
+            {
+                setPickability((NorraRia.Presentation*)getNativeObject(), value);
+                GC.KeepAlive(this);
+            }
         }
         #endregion
 

@@ -29,6 +29,11 @@ namespace SolviZa
              }
          }
 
+         /// <summary>A CGM picture has no extent until its graphic extent is set.</summary>
+         public override ScreenExtent Extent
+         {
+             get { return new ScreenExtent(); }
+         }
          unsafe public NorraRia.ScreenCGM* getNativeObject()
          {
              return (NorraRia.ScreenCGM*)((DisplayObject)this).getNativeObject();

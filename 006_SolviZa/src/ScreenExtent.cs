@@ -11,6 +11,9 @@ namespace SolviZa
         readonly ScreenPoint lowerLeft = new SolviZa.ScreenPoint();
         readonly ScreenPoint upperRight = new SolviZa.ScreenPoint();
 
+        public ScreenExtent() { }
+        public ScreenExtent(ScreenPoint firstCorner, ScreenPoint secondCorner) { setCorners(firstCorner, secondCorner); }
+
         /// <summary>
         /// Sorts the two corners into that layout whatever order they come in; if either is null,
         /// nothing changes.

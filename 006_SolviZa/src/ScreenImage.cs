@@ -8,7 +8,7 @@ namespace SolviZa
      /// <summary>
      /// Managed wrapper for a screen image whose pixels come from a file or from memory.
      /// </summary>
-     unsafe public class ScreenImage: ScreenPrimitive
+     unsafe public partial class ScreenImage: ScreenPrimitive
     {
          unsafe public string FileName
          {
@@ -204,6 +204,11 @@ namespace SolviZa
             GC.KeepAlive(this);
         }
 
+        /// <summary>The rectangle of the loaded image, from its origin; empty when none is loaded.</summary>
+        public override unsafe ScreenExtent Extent
+        {
+            get { return new ScreenExtent(new ScreenPoint(0, 0), new ScreenPoint(NorraRia.Native.Get<int>(getNativeObject(), "ScreenImage.Width"), NorraRia.Native.Get<int>(getNativeObject(), "ScreenImage.Height"))); }
+        }
         unsafe public NorraRia.ScreenImage* getNativeObject()
          {
              return (NorraRia.ScreenImage*)((DisplayObject)this).getNativeObject();

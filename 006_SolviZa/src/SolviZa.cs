@@ -1018,7 +1018,7 @@ namespace SolviZa
     // GeoPolygon
     //-------------------------------------------------------------------------
 
-    public class GeoPolygon : GeoArea
+    public partial class GeoPolygon : GeoArea
     {
         public new unsafe NorraRia.GeoPolygon* getNativeObject()
         {

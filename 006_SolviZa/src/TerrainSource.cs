@@ -50,10 +50,10 @@ namespace SolviZa
 		}
 
 		/// <summary>
-		/// Each conversion builds a new TerrainSource from the path alone; other state on the given
+		/// Each call builds a new TerrainSource from the path alone; other state on the given
 		/// MapSource is not carried across.
 		/// </summary>
-		public static implicit operator TerrainSource(MapSource mapSource) 
+		public static TerrainSource FromMapSource(MapSource mapSource) 
         { 
             return new TerrainSource(mapSource.Path); 
         }

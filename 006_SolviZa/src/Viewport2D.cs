@@ -11,7 +11,7 @@ namespace SolviZa
 /// Managed 2D viewport. It keeps managed references to what it passes to the native viewport, so
 /// those wrappers stay alive as long as this viewport does.
 /// </summary>
-public class Viewport2D : Viewport
+public partial class Viewport2D : Viewport
 {
 	internal Camera2D currentCamera;
 	protected Renderer renderer;

@@ -12,7 +12,7 @@ namespace SolviZa
   /// Managed 3D viewport. It can hold either a 3D or a 2D camera, and its terrain wrapper is tied
   /// to its native lifetime.
   /// </summary>
-  public class Viewport3D : Viewport
+  public partial class Viewport3D : Viewport
   {
 
  	#region Types

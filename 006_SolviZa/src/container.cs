@@ -257,6 +257,22 @@ namespace SolviZa
       AutoControl_None = 0x0,
       CleanAllChildren = 0x1
     }
+    /// <summary>
+    /// Rebuilds the managed list in native order from the peers of the native children; a child
+    /// without a peer is skipped.
+    /// </summary>
+    unsafe protected void refreshList()
+    {
+      references.Clear();
+      foreach (nint child in NorraRia.Native.List(getNativeObject()))
+      {
+        DisplayObject peer = IVCCLIFactory.GetCLIDisplayObject((NorraRia.DisplayObject*)child);
+        if (peer != null)
+          references.Add(peer);
+      }
+      m_bIsDirty = false;
+      GC.KeepAlive(this);
+    }
     virtual internal bool isPresentation()
     {
       return false;
@@ -265,7 +281,7 @@ namespace SolviZa
     /// A managed mirror of the native children. It keeps the child wrappers alive and maps native
     /// pointers back to them.
     /// </summary>
-    private protected List<DisplayObject> references;
+    private protected List<DisplayObject> references = new List<DisplayObject>();
 
     private protected bool m_bIsDirty;
 

@@ -24,6 +24,13 @@ namespace SolviZa
     /// <summary>
     /// Makes the protected base refresh callable from outside.
     /// </summary>
+    /// <summary>The group's anchor on the screen.</summary>
+    unsafe public virtual ScreenPoint Position
+    {
+      get { return NorraRia.Native.Get(getNativeObject(), "ScreenGroup.Position", new ScreenPoint()); }
+      set { NorraRia.Native.Set(getNativeObject(), "ScreenGroup.Position", value); }
+    }
+
     public void refreshList()
     {
       base.refreshList();

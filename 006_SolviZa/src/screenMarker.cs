@@ -68,6 +68,11 @@ namespace SolviZa
         GC.KeepAlive(this);
       }
     }
+    /// <summary>The square the symbol covers around the marker's anchor.</summary>
+    public override ScreenExtent Extent
+    {
+      get { int half = (int)SymbolSize / 2; return new ScreenExtent(new ScreenPoint(-half, -half), new ScreenPoint(half, half)); }
+    }
     unsafe public new NorraRia.ScreenMarker* getNativeObject()
     {
       return (NorraRia.ScreenMarker*)base.getNativeObject();
