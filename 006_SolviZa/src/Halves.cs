@@ -38,7 +38,7 @@ namespace SolviZa
         /// The great-circle range and initial bearing to a destination on the sphere that move
         /// uses (radius 6378145 m): the inverse of move, as a polar offset.
         /// </summary>
-        public WorldPoint getRangeAndBearing(GeoPoint destination)
+        public PolarPoint getRangeAndBearing(GeoPoint destination)
         {
             double φ1 = Latitude.Radians, φ2 = destination.Latitude.Radians, Δλ = destination.Longitude.Radians - Longitude.Radians;
             double h = Math.Pow(Math.Sin((φ2 - φ1) / 2), 2) + Math.Cos(φ1) * Math.Cos(φ2) * Math.Pow(Math.Sin(Δλ / 2), 2);
@@ -188,6 +188,83 @@ namespace SolviZa
         }
     }
 
+    public partial class ScreenImage
+    {
+        public ScreenImage()
+        {
+        }
+
+        /// <summary>An image stretched over four corners around the anchor.</summary>
+        public ScreenImage(ScreenPoint first, ScreenPoint second, ScreenPoint third, ScreenPoint fourth)
+        {
+            setCorners(first, second, third, fourth);
+        }
+
+        public unsafe void setCorners(ScreenPoint first, ScreenPoint second, ScreenPoint third, ScreenPoint fourth)
+        {
+            NorraRia.Native.Set(getNativeObject(), "ScreenImage.Corners", new[] { first, second, third, fourth });
+        }
+
+        /// <summary>The image's rotation on the screen.</summary>
+        public unsafe Angle Orientation
+        {
+            get { return NorraRia.Native.Get(getNativeObject(), "ScreenImage.Orientation", new Angle()); }
+            set { NorraRia.Native.Set(getNativeObject(), "ScreenImage.Orientation", value); }
+        }
+    }
+
+    public partial class WorldArc
+    {
+        public WorldArc()
+        {
+        }
+
+        /// <summary>An arc around a world centre from a start angle over a delta angle.</summary>
+        public WorldArc(Angle startAngle, Angle deltaAngle, WorldDistance radius, WorldPoint center)
+        {
+            StartAngle = startAngle;
+            DeltaAngle = deltaAngle;
+            Radius = radius;
+            Center = center;
+        }
+
+        public unsafe Angle StartAngle
+        {
+            get { return NorraRia.Native.Get(getNativeObject(), "Arc.StartAngle", new Angle()); }
+            set { NorraRia.Native.Set(getNativeObject(), "Arc.StartAngle", value); }
+        }
+
+        public unsafe Angle DeltaAngle
+        {
+            get { return NorraRia.Native.Get(getNativeObject(), "Arc.DeltaAngle", new Angle()); }
+            set { NorraRia.Native.Set(getNativeObject(), "Arc.DeltaAngle", value); }
+        }
+
+        public unsafe WorldDistance Radius
+        {
+            get { return NorraRia.Native.Get(getNativeObject(), "Arc.Radius", new WorldDistance()); }
+            set { NorraRia.Native.Set(getNativeObject(), "Arc.Radius", value); }
+        }
+
+        public unsafe WorldPoint Center
+        {
+            get { return NorraRia.Native.Get(getNativeObject(), "Arc.Center", new WorldPoint()); }
+            set { NorraRia.Native.Set(getNativeObject(), "Arc.Center", value); }
+        }
+
+        public unsafe LineStyle Style
+        {
+            get { return NorraRia.Native.Get<LineStyle>(getNativeObject(), "Line.Style"); }
+            set { NorraRia.Native.Set(getNativeObject(), "Line.Style", value); }
+        }
+
+        public unsafe uint LineWidth
+        {
+            get { return NorraRia.Native.Get(getNativeObject(), "Line.Width", 1u); }
+            set { NorraRia.Native.Set(getNativeObject(), "Line.Width", value); }
+        }
+    }
+
     public partial class WorldImage
     {
         public unsafe void setByteArrayFromMemory(int width, int height, byte[] imageData, Color.ColorFormat format)
@@ -230,6 +307,22 @@ namespace SolviZa
             {
                 return Module1.dho(nativeList);
             }
+        }
+    }
+}
+
+namespace SolviZa
+{
+    public partial class MapLayer
+    {
+        public MapLayer()
+        {
+        }
+
+        /// <summary>A layer that shows the data of a map source: one map over that source.</summary>
+        public MapLayer(MapSource source)
+        {
+            add(new VectorMap { Source = source });
         }
     }
 }

@@ -125,6 +125,7 @@ namespace SolviZa
         public enum AntiAliasing
         {
             NONE,
+            x4,
             SCENE_2x2_MSAA,
             SCENE_4x4_MSAA,
             SCENE_9x9_MSAA
@@ -133,6 +134,7 @@ namespace SolviZa
         public enum Filtering
         {
             FILTERING_NONE,
+            Linear,
             FILTERING_4x,
             FILTERING_8x,
             FILTERING_16x
@@ -141,7 +143,8 @@ namespace SolviZa
         public enum Origin
         {
             UPPER_LEFT,
-            LOWER_LEFT
+            LOWER_LEFT,
+            Center
         }
 
         public unsafe void setAntiAliasing(AntiAliasing value) { NorraRia.Native.Set(getNativeObject(), "Renderer.AntiAliasing", value); }
@@ -163,7 +166,7 @@ namespace SolviZa
     }
 
     /// <summary>The OpenGL renderer that draws off screen.</summary>
-    public class OpenGLOffscreenRenderer : Renderer
+    public class OpenGLOffscreenRenderer : OpenGLRenderer
     {
     }
 }

@@ -7,7 +7,7 @@ namespace SolviZa {
     /// <para>A map layer class.  This class is the main way of adding drawing objects to a map presentation object.</para>
     /// </summary>
     [SuppressMessage("Microsoft.Performance", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable")]
-    public class MapLayer : Container {
+    public partial class MapLayer : Container {
         /// <summary>
         /// The values are numbered explicitly as 0, 1 and 2.
         /// </summary>

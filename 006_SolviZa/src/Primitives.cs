@@ -257,6 +257,13 @@ namespace SolviZa
             set { NorraRia.Native.Set(getNativeObject(), "String.HAlignment", value); }
         }
 
+        /// <summary>The width in pixels of the outline drawn around the text.</summary>
+        public unsafe uint PrimitiveOutlineSize
+        {
+            get { return NorraRia.Native.Get<uint>(getNativeObject(), "String.OutlineSize"); }
+            set { NorraRia.Native.Set(getNativeObject(), "String.OutlineSize", value); }
+        }
+
         public unsafe VerticalAlignment VAlignment
         {
             get { return NorraRia.Native.Get<VerticalAlignment>(getNativeObject(), "String.VAlignment"); }
@@ -420,6 +427,44 @@ namespace SolviZa
         {
             get { return NorraRia.Native.Get(getNativeObject(), "Arc.DeltaAngle", new Angle()); }
             set { NorraRia.Native.Set(getNativeObject(), "Arc.DeltaAngle", value); }
+        }
+    }
+}
+
+namespace SolviZa
+{
+    /// <summary>A picture draped on the earth between four geographic corners.</summary>
+    public class GeoImage : GeoPrimitive
+    {
+        public unsafe GeoImage(GeoPoint upperLeft, GeoPoint upperRight, GeoPoint lowerRight, GeoPoint lowerLeft)
+        {
+            NorraRia.Native.Set(getNativeObject(), "GeoImage.Corners", new[] { upperLeft, upperRight, lowerRight, lowerLeft });
+        }
+
+        /// <summary>Takes the bitmap's pixels as 32-bit ARGB rows.</summary>
+        public unsafe System.Drawing.Bitmap BitmapFromMemory
+        {
+            set
+            {
+                var rect = new System.Drawing.Rectangle(0, 0, value.Width, value.Height);
+                var data = value.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                try
+                {
+                    var pixels = new byte[Math.Abs(data.Stride) * value.Height];
+                    System.Runtime.InteropServices.Marshal.Copy(data.Scan0, pixels, 0, pixels.Length);
+                    NorraRia.Native.Set(getNativeObject(), "GeoImage.Pixels", pixels);
+                    NorraRia.Native.Set(getNativeObject(), "GeoImage.Size", (value.Width, value.Height));
+                }
+                finally
+                {
+                    value.UnlockBits(data);
+                }
+            }
+        }
+
+        public unsafe void unloadImage()
+        {
+            NorraRia.Native.Set<byte[]>(getNativeObject(), "GeoImage.Pixels", null);
         }
     }
 }

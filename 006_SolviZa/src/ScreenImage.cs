@@ -18,6 +18,11 @@ namespace SolviZa
                 GC.KeepAlive(this);
                 return rtn;
              }
+             set
+             {
+                NorraRia.Native.Set(getNativeObject(), "ScreenImage.FileName", value);
+                GC.KeepAlive(this);
+             }
          }
 
          unsafe public System.Drawing.Bitmap BitmapFromMemory

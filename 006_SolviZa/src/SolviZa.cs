@@ -1005,6 +1005,13 @@ namespace SolviZa
                 GC.KeepAlive(this);
                 return new Color(temp);
             }
+            set
+            {
+                // A DynamicColor is linked through its native peer; any other colour is copied.
+                _dynamicFillColor = value as DynamicColor;
+                NorraRia.Native.SetPtr(getNativeObject(), "GeoArea.FillColor", _dynamicFillColor != null ? _dynamicFillColor.internalPeer.getNativeObject() : NorraRia.Color.Create(value.RGBA));
+                GC.KeepAlive(this);
+            }
 
         }
 

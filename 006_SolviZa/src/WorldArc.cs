@@ -3,7 +3,7 @@ namespace SolviZa
     /// <summary>
     /// Wrapper for a native world arc that only narrows the native pointer type.
     /// </summary>
-    unsafe public class WorldArc : WorldLine
+    unsafe public partial class WorldArc : WorldLine
     {
         unsafe public NorraRia.WorldArc* getNativeObject()
         {

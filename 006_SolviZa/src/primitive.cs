@@ -99,6 +99,13 @@ namespace SolviZa
           }
         }
       }
+      set
+      {
+        // A DynamicColor is linked through its native peer; any other colour is copied.
+        _dynamicOutlineColor = value as SolviZa.DynamicColor;
+        NorraRia.Native.SetPtr(getNativeObject(), "Primitive.PrimitiveOutlineColor", _dynamicOutlineColor != null ? _dynamicOutlineColor.internalPeer.getNativeObject() : NorraRia.Color.Create(value.RGBA));
+        GC.KeepAlive(this);
+      }
     }
     /// <summary>
     /// Returns the peer Object class

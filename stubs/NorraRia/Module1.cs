@@ -58,7 +58,7 @@ public static unsafe partial class Module1
     // PrimitiveGroup.add (primitiveGroup.cs:20 primitiveGroup.cs:27)
     public static void dvh(void* a0, void* a1) { Native.List(a0).Add((nint)a1); }
     // PrimitiveGroup.Scale.get (primitiveGroup.cs:57)
-    public static double dvi(void* a0) { return Native.Get<double>(a0, "PrimitiveGroup.Scale"); }
+    public static double dvi(void* a0) { return Native.Get(a0, "PrimitiveGroup.Scale", 1.0); }
     // PrimitiveGroup.Orientation.set (primitiveGroup.cs:71)
     public static void dvj(void* a0, float a1) { Native.Set(a0, "PrimitiveGroup.Orientation", a1); }
     // PrimitiveGroup.Orientation.get (primitiveGroup.cs:76)
@@ -91,7 +91,7 @@ public static unsafe partial class Module1
     // Viewport.isMapLoadingComplete (SolviZa.cs:1138)
     public static bool edt(void* a0) { return true; }
     // Viewport.setMapLoadingTracked (SolviZa.cs:1146)
-    public static void edu(void* a0, bool a1) { Native.Set(a0, "ViewportMapLoadingTracked", a1); }
+    public static void edu(void* a0, bool a1) { Native.Set(a0, "Viewport.setMapLoadingTracked", a1); }
     // Viewport.getMapLoadingTracked (SolviZa.cs:1153)
     public static bool edv(void* a0) { return Native.Get<bool>(a0, "Viewport.setMapLoadingTracked"); }
     // Angle.ctor (angle.cs:20)
