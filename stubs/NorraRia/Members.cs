@@ -56,7 +56,7 @@ public unsafe partial struct Map
     // Map.clear (Map.cs:47)
     public void clear() { Native.List(Native.Self(ref this)).Clear(); }
     // Map.Alpha.get (Map.cs:73)
-    public byte getAlpha() { void* a0 = Native.Self(ref this); return Native.Get<byte>(a0, "Map.Alpha"); }
+    public byte getAlpha() { return Native.Get<byte>(Native.Self(ref this), "Map.Alpha", 255); }
     // Map.Brightness.get (Map.cs:118)
     public float getBrightness() { void* a0 = Native.Self(ref this); return Native.Get<float>(a0, "Map.Brightness"); }
     // Map.RasterCompression.get (Map.cs:148)

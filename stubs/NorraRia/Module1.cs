@@ -171,7 +171,7 @@ public static unsafe partial class Module1
     // GeoString.BearingAxis.set (GeoString.cs:76 GeoString.cs:78)
     public static void fry(void* a0, NorraRia.GeoString.Axis a1) { Native.Set(a0, "GeoString.BearingAxis", a1); }
     // GeoString.BearingAxis.get (GeoString.cs:60)
-    public static int frz(void* a0) { return Native.Get<int>(a0, "GeoString.BearingAxis"); }
+    public static int frz(void* a0) { return (int)Native.Get<GeoString.Axis>(a0, "GeoString.BearingAxis"); }
     // GeoString.Font.set (GeoString.cs:92)
     public static void fsa(void* a0, void* a1) { Native.SetPtr(a0, "GeoString.Font", a1); }
     // GeoString.Font.get (GeoString.cs:100)
@@ -209,11 +209,11 @@ public static unsafe partial class Module1
     // GeoVideo.Intensity.set (GeoVideo.cs:85)
     public static void fub(void* a0, byte a1) { Native.Set(a0, "GeoVideo.Intensity", a1); }
     // GeoVideo.Intensity.get (GeoVideo.cs:79)
-    public static byte fuc(void* a0) { return Native.Get<byte>(a0, "GeoVideo.Intensity"); }
+    public static byte fuc(void* a0) { return Native.Get<byte>(a0, "GeoVideo.Intensity", 255); }
     // GeoVideo.Alpha.set (GeoVideo.cs:100)
     public static void fud(void* a0, byte a1) { Native.Set(a0, "GeoVideo.Alpha", a1); }
     // GeoVideo.Alpha.get (GeoVideo.cs:94)
-    public static byte fue(void* a0) { return Native.Get<byte>(a0, "GeoVideo.Alpha"); }
+    public static byte fue(void* a0) { return Native.Get<byte>(a0, "GeoVideo.Alpha", 255); }
     // GeoVideo.ColorKey.set (GeoVideo.cs:110)
     public static void fuf(void* a0, uint a1) { Native.SetPtr(a0, "GeoVideo.ColorKey", Color.Create(a1)); }
     // Primitive.PrimitiveColor.set (primitive.cs:25 primitive.cs:30)
@@ -244,7 +244,7 @@ public static unsafe partial class Module1
     // ScreenImage.PixelAsTransparent.set (ScreenImage.cs:144)
     public static void fwn(void* a0, uint a1) { Native.Set(a0, "ScreenImage.PixelAsTransparent", a1); }
     // ScreenImage.resetTransparency (ScreenImage.cs:151)
-    public static void fwp(void* a0) { /* ScreenImage.resetTransparency */ }
+    public static void fwp(void* a0) { Native.Set<object>(a0, "ScreenImage.TransparentColor", null); Native.Set<object>(a0, "ScreenImage.PixelAsTransparent", null); }
     // ScreenImage.PremultiplyAlpha.set (ScreenImage.cs:195)
     public static void fwq(void* a0, bool a1) { Native.Set(a0, "ScreenImage.PremultiplyAlpha", a1); }
     // ScreenImage.PremultiplyAlpha.get (ScreenImage.cs:189)
@@ -252,13 +252,13 @@ public static unsafe partial class Module1
     // ScreenImage.Intensity.set (ScreenImage.cs:165)
     public static void fws(void* a0, byte a1) { Native.Set(a0, "ScreenImage.Intensity", a1); }
     // ScreenImage.Intensity.get (ScreenImage.cs:159)
-    public static byte fwt(void* a0) { return Native.Get<byte>(a0, "ScreenImage.Intensity"); }
+    public static byte fwt(void* a0) { return Native.Get<byte>(a0, "ScreenImage.Intensity", 255); }
     // ScreenImage.Alpha.set (ScreenImage.cs:180)
     public static void fwu(void* a0, byte a1) { Native.Set(a0, "ScreenImage.Alpha", a1); }
     // ScreenImage.Alpha.get (ScreenImage.cs:174)
-    public static byte fwv(void* a0) { return Native.Get<byte>(a0, "ScreenImage.Alpha"); }
+    public static byte fwv(void* a0) { return Native.Get<byte>(a0, "ScreenImage.Alpha", 255); }
     // ScreenImage.restoreColor (ScreenImage.cs:203)
-    public static void fww(void* a0) { /* ScreenImage.restoreColor */ }
+    public static void fww(void* a0) { Native.Set<object>(a0, "ScreenImage.Alpha", null); Native.Set<object>(a0, "ScreenImage.Intensity", null); }
     // ScreenMarker.MarkerSymbol.set (screenMarker.cs:24)
     public static void fxm(void* a0, void* a1) { Native.SetPtr(a0, "ScreenMarker.MarkerSymbol", a1); }
     // ScreenMarker.MarkerSymbol.get (screenMarker.cs:33 screenMarker.cs:53)
@@ -282,7 +282,7 @@ public static unsafe partial class Module1
     // WorldMesh.Scale.set (SolviZa.cs:910)
     public static void ghg(void* a0, double a1) { Native.Set(a0, "WorldMesh.Scale", a1); }
     // WorldMesh.Scale.get (SolviZa.cs:904)
-    public static double ghh(void* a0) { return Native.Get<double>(a0, "WorldMesh.Scale"); }
+    public static double ghh(void* a0) { return Native.Get(a0, "WorldMesh.Scale", 1.0); }
     // WorldMesh.EdgeLine.set (SolviZa.cs:929)
     public static void ghi(void* a0, bool a1) { Native.Set(a0, "WorldMesh.EdgeLine", a1); }
     // WorldMesh.EdgeLine.get (SolviZa.cs:923)
