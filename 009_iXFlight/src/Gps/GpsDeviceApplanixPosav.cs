@@ -33,9 +33,9 @@ namespace iXFlight.Gps
             StartDeviceThread("GpsApplanixPosavThread");
         }
 
-        public override GpsDevice GetDeviceType()
+        public override EventGroups.GpsDevice GetDeviceType()
         {
-            return GpsDevice.ApplanixPosav;
+            return EventGroups.GpsDevice.ApplanixPosav;
         }
 
         /// <summary>

@@ -4,9 +4,6 @@ namespace iXFlight.Gps
   using System.Diagnostics;
   using System.Linq;
   using iXFlight.EventGroups;
-  using ImageEngineLib.UserFiles;
-  using P1Infrastructure.Configuration;
-  using P1Infrastructure.Extensions;
   using P1Infrastructure.Logging;
 
   /// <summary>
@@ -38,9 +35,9 @@ namespace iXFlight.Gps
     /// Get the device type.
     /// </summary>
     /// <returns>the GPS device type</returns>
-    public override GpsDevice GetDeviceType()
+    public override EventGroups.GpsDevice GetDeviceType()
     {
-      return GpsDevice.VectorNavNmea;
+      return EventGroups.GpsDevice.VectorNavNmea;
     }
 
     /// <summary>

@@ -69,7 +69,7 @@ namespace iXFlight.Gps
             // The keys are ignored when no project is loaded, and also when the simulator is
             // inactive while it is the selected device and the port is not a log file. && binds
             // tighter than ||, so the project check applies on its own.
-            if (!_gpsSimulatorEventGroup.Active.Data && _gpsSimulatorEventGroup.GpsDevice.Data == GpsDevice.Simulator && _gpsPortEventGroup.GpsPort.Data != GpsPortType.FromGpsLogFile || !_gpsSimulatorEventGroup.IsProjectLoaded.Data)
+            if (!_gpsSimulatorEventGroup.Active.Data && _gpsSimulatorEventGroup.GpsDevice.Data == EventGroups.GpsDevice.Simulator && _gpsPortEventGroup.GpsPort.Data != GpsPortType.FromGpsLogFile || !_gpsSimulatorEventGroup.IsProjectLoaded.Data)
             {
                 return;
             }
@@ -116,7 +116,7 @@ namespace iXFlight.Gps
                         _pressed = _lastChange = DateTime.Now;
                     }
 
-                    if (_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehaviors.ConstantMargin)
+                    if (_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehaviors.Constant)
                     {
                         // Heading changes are throttled to one every 50 ms while the key repeats.
                         // TurnRate is still updated on every event.
@@ -147,7 +147,7 @@ namespace iXFlight.Gps
                         _pressed = _lastChange = DateTime.Now;
                     }
 
-                    if (_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehaviors.ConstantMargin)
+                    if (_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehaviors.Constant)
                     {
                         if ((DateTime.Now - _lastChange).TotalMilliseconds > 50)
                         {
@@ -237,7 +237,7 @@ namespace iXFlight.Gps
             {
                 case Key.Left:
                 case Key.Right:
-                    if (_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehaviors.ConstantMargin)
+                    if (_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehaviors.Constant)
                     {
                         _gpsSimulatorEventGroup.TurnRate.Data = 0;
                     }
