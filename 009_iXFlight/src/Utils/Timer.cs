@@ -4,7 +4,6 @@ namespace iXFlight.Utils
     using System.Diagnostics.CodeAnalysis;
     using System.Threading;
     using EngineUtils;
-    using IEngineMonitoring.Manager;
 
     /// <summary>
     /// This is a high performance Windows multimedia timer object. It provides notifications at a prescribed time
