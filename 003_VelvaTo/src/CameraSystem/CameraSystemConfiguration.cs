@@ -14,7 +14,6 @@ public class CameraSystemConfiguration : PropertyChangedBase
 {
     private string _name;
     private HwCameraConfiguration _defaultHwCameraConfiguration;
-    private readonly Dispatcher _camerasDispatcher;
     /// <summary>
     /// Next camera number to hand out; starts at 1 and only grows until UpdateCamerasIdCount resets
     /// it from the current cameras.
@@ -25,9 +24,6 @@ public class CameraSystemConfiguration : PropertyChangedBase
     {
         Cameras = new BindableCollection<CameraConfiguration>();
         Name = "";
-        // Captures the dispatcher of the creating thread, so a system should be constructed on the
-        // UI thread.
-        _camerasDispatcher = Dispatcher.CurrentDispatcher;
     }
 
     public BindableCollection<CameraConfiguration> Cameras { get; private set; }

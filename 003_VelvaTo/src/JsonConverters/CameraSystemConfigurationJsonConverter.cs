@@ -20,6 +20,13 @@ internal class CameraSystemConfigurationJsonConverter : JsonConverter<CameraSyst
     var cameraSystemConfig = new CameraSystemConfiguration();
     while (reader.Read())
     {
+      // Stops at this object's own EndObject, so a system inside a larger document (such as the
+      // stored list of systems) does not read on into the values after it.
+      if (reader.TokenType == JsonTokenType.EndObject)
+      {
+        break;
+      }
+
       if (reader.TokenType == JsonTokenType.PropertyName)
       {
         var propertyName = reader.GetString();

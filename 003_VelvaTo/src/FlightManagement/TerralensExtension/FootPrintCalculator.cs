@@ -1,5 +1,4 @@
 using VelvaTo.CameraSystem;
-using VelvaTo.FlightManagement.Extensions;
 using VelvaTo.FlightManagement.Helpers;
 using P1Infrastructure.Logging;
 using System;

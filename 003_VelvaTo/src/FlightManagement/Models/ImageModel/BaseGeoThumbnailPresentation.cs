@@ -136,7 +136,7 @@ namespace VelvaTo.FlightManagement.Models.ImageModel
         /// </summary>
         private void RotateIfNeeded()
         {
-            if (CameraConfiguration.Orientation != CameraOrientation.NoOffset) {
+            if (CameraConfiguration.Orientation != CameraOrientation.None) {
                 switch (CameraConfiguration.Orientation) {
                     case CameraOrientation.Rotate90:
                         _bitmap.RotateFlip(RotateFlipType.Rotate90FlipNone);
