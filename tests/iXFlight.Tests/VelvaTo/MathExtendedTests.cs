@@ -1,3 +1,4 @@
+using SolviZa;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.Utils;
 using Xunit;
@@ -16,6 +17,10 @@ public class MathExtendedTests
         Assert.Equal(1000, MathExtended.FindDistanceBetweenPositions(Start, moved), 6);
         Assert.Equal(30, MathExtended.CalculateBearing(Start, moved), 6);
         Assert.Equal(500, moved.Altitude);
+        // The same move on the map engine's sphere lands on the same point.
+        var onMap = Start.PositionToGeoPoint().move(new PolarPoint(new DegreeAngle(30), new Meter(1000))).GeoPointToPosition();
+        Assert.Equal(moved.Latitude, onMap.Latitude, 9);
+        Assert.Equal(moved.Longitude, onMap.Longitude, 9);
     }
 
     // The trigger measures along the heading; the deviation display measures across the line.
