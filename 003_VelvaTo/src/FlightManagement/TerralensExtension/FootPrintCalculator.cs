@@ -37,7 +37,7 @@ namespace VelvaTo.FlightManagement.TerralensExtension
         /// Returns the four ground corners in order top-left, top-right, bottom-right, bottom-left
         /// of the sensor, or null when any corner missed the terrain; isInROI is then false.
         /// </summary>
-        public List<GeoPoint> CalcFootprintCorners(Position imagePosition, CameraConfiguration cameraConfiguration, out GeoPoint drapeCenter, out bool isInROI)
+        public List<GeoPoint> CalcFootprintCorners(Position imagePosition, CameraConfiguration cameraConfiguration, ref GeoPoint drapeCenter, out bool isInROI)
         {
             // The whole calculation shares one viewport, so camera setup, resize and terrain picks
             // must not interleave between callers.
