@@ -5,7 +5,7 @@ using System.Text.Json.Serialization;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.JsonConverters;
-using P1Infrastructure.Utils;
+using EngineUtils;
 
 namespace VelvaTo.FlightManagement.PostFlight.LogLineParsers
 {
