@@ -91,7 +91,9 @@ namespace SolviZa
             set { NorraRia.Native.Set(getNativeObject(), "Camera3D.ViewPosition", value); }
         }
 
-        /// <summary>Yaw clockwise from north, pitch up from the horizon, roll right wing down.</summary>
+        /// <summary>Yaw clockwise from north, pitch down from the horizon, roll left wing down:
+        /// FootPrintCalculator negates the aircraft pitch and roll into these, and a nadir camera
+        /// has pitch 90.</summary>
         public unsafe Orientation3D Orientation
         {
             get { return NorraRia.Native.Get(getNativeObject(), "Camera3D.Orientation", new Orientation3D()); }
@@ -126,7 +128,8 @@ namespace SolviZa
 
         /// <summary>
         /// The point where the camera ray through a screen point meets the WGS84 ellipsoid (height
-        /// 0). A ray that misses the earth gives latitude and longitude of -1 radian.
+        /// 0). Pixel 0 and the last pixel are the edges of the field of view. A ray that misses the
+        /// earth gives latitude and longitude of -1 radian.
         /// </summary>
         public GeoPoint3D getGeoPointAtTerrain(ScreenPoint point)
         {
@@ -137,14 +140,14 @@ namespace SolviZa
                 return miss;
 
             Orientation3D o = camera.Orientation;
-            double yaw = o.Yaw.Radians, pitch = o.Pitch.Radians, roll = o.Roll.Radians;
+            double yaw = o.Yaw.Radians, pitch = -o.Pitch.Radians, roll = -o.Roll.Radians;
             double cy = Math.Cos(yaw), sy = Math.Sin(yaw), cp = Math.Cos(pitch), sp = Math.Sin(pitch), cr = Math.Cos(roll), sr = Math.Sin(roll);
             // Body axes (forward, right, down) in north-east-down.
             double[] forward = { cp * cy, cp * sy, -sp };
             double[] right = { -sy * cr + cy * sp * sr, cy * cr + sy * sp * sr, cp * sr };
             double[] down = { cy * sp * cr + sy * sr, sy * sp * cr - cy * sr, cp * cr };
-            double nx = (2.0 * point.X._pixelValue / width - 1.0) * Math.Tan(camera.FieldOfViewX.Radians / 2);
-            double ny = (2.0 * point.Y._pixelValue / height - 1.0) * Math.Tan(camera.FieldOfViewY.Radians / 2);
+            double nx = (2.0 * point.X._pixelValue / (width - 1) - 1.0) * Math.Tan(camera.FieldOfViewX.Radians / 2);
+            double ny = (2.0 * point.Y._pixelValue / (height - 1) - 1.0) * Math.Tan(camera.FieldOfViewY.Radians / 2);
             double north = forward[0] + nx * right[0] + ny * down[0];
             double east = forward[1] + nx * right[1] + ny * down[1];
             double up = -(forward[2] + nx * right[2] + ny * down[2]);
