@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Windows.Threading;
 using Caliburn.Micro;
 using VelvaTo.JsonConverters;
 using System.Text.Json.Serialization;
