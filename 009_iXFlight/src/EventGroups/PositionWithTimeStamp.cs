@@ -2,7 +2,6 @@ using System.Linq; //from System.Linq
 using System; //from System
 using VelvaTo.FlightManagement.Helpers; //from VelvaTo
 using System.Collections.Generic; //from System.Collections.Generic
-using P1WindowsFoundation.Mathematics; //from P1WindowsFoundation.Mathematics
 using P1WindowsFoundation; //from P1Windowsfoundation
 using System.Security.Cryptography; //from System.Security.Cryptography
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using APos;
 using iXFlight.EventGroups;
 using VelvaTo.Utils;
 using P1Infrastructure.Logging;
