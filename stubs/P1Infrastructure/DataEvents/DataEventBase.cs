@@ -24,7 +24,7 @@ public abstract class DataEventBase
 
     public string Name { get; }
 
-    public int Subscribe(DataEventDispatcher dispatcher, int clientId = 0) =>
+    public int Subscribe(DataEventDispatcher dispatcher, int clientId = (int)DataEvents.ClientIds.eCAP_CLIENT_ID) =>
         AddLink(new Link { Dispatcher = dispatcher, ClientId = clientId });
 
     public int Subscribe(DataEventCallback callback, int clientId) =>
