@@ -16,8 +16,8 @@ public interface IAttachedObject
     void Detach();
 }
 
-/// <summary>A piece of behaviour attached to one object.</summary>
-public abstract class Behavior : DependencyObject, IAttachedObject
+/// <summary>What behaviors and triggers share: the object they are attached to.</summary>
+public abstract class AttachedObjectBase : DependencyObject, IAttachedObject
 {
     protected DependencyObject AssociatedObject { get; private set; }
 
@@ -42,6 +42,11 @@ public abstract class Behavior : DependencyObject, IAttachedObject
     protected virtual void OnDetaching()
     {
     }
+}
+
+/// <summary>A piece of behaviour attached to one object.</summary>
+public abstract class Behavior : AttachedObjectBase
+{
 }
 
 /// <summary>What a trigger runs when it fires.</summary>
@@ -52,33 +57,9 @@ public abstract class TriggerAction : DependencyObject
     protected abstract void Invoke(object parameter);
 }
 
-public abstract class TriggerBase : DependencyObject, IAttachedObject
+public abstract class TriggerBase : AttachedObjectBase
 {
     public List<TriggerAction> Actions { get; } = new();
-
-    protected DependencyObject AssociatedObject { get; private set; }
-
-    DependencyObject IAttachedObject.AssociatedObject => AssociatedObject;
-
-    public void Attach(DependencyObject dependencyObject)
-    {
-        AssociatedObject = dependencyObject;
-        OnAttached();
-    }
-
-    public void Detach()
-    {
-        OnDetaching();
-        AssociatedObject = null;
-    }
-
-    protected virtual void OnAttached()
-    {
-    }
-
-    protected virtual void OnDetaching()
-    {
-    }
 
     protected void InvokeActions(object parameter)
     {
