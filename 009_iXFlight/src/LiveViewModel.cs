@@ -1,7 +1,6 @@
 using System;
 using Caliburn.Micro;
 using P1WindowsFoundation.Window;
-using iXFlight.Windows;
 using iXFlight.ImageSDK.Viewer;
 using CaptureEngine.Contract;
 using iXFlight.EventGroups;

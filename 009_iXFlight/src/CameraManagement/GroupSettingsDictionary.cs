@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
-using EventSupportP1.ConfiguredEvents;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using PropertyList = System.Collections.Generic.List<string>;

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using AppEngine.Contract;
 using CameraId = System.String;
 using ClientId = System.Int32;
-using EventSupportP1.ConfiguredEvents;
 using iXFlight.EventGroups;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;

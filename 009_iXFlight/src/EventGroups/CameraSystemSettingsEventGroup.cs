@@ -4,7 +4,6 @@ using VelvaTo.CameraSystem;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataEventStorage;
 using iXFlight.FlightManagement.Common.PositionedModels;
-using iXFlight.Utilities;
 using iXFlight.UiSettings;
 using System.Text.Json;
 using iXFlight.CameraManagement;

@@ -3,8 +3,6 @@ using System.Text;
 using System.Threading;
 using SolviZa;
 using iXFlight.EventGroups;
-using iXFlight.Utilities;
-using P1Infrastructure.Interop;
 using P1Infrastructure.Logging;
 
 namespace iXFlight.Gps

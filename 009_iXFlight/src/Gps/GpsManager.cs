@@ -3,7 +3,6 @@ using iXFlight.Ports;
 using iXFlight.ProjectManagement;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
-using P1Infrastructure.System;
 using System;
 using System.Windows;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Exiv.Commands;
 using iXFlight.CameraManagement;
 using AppEngine.Contract;
 using Logger = P1Infrastructure.Logging.Logger;

@@ -1,12 +1,6 @@
 #region Using Directives
 using VelvaTo;
-using VelvaTo.Wgs84;
-using iXFlight.ImageSDK.Entities;
-using iXFlight.ImageSDK.DataData;
-using P1Infrastructure.FileSystem;
-using iXFlight.Settings;
 using P1Infrastructure.Logging;
-using P1Infrastructure.Tests;
 using Logger = P1Infrastructure.Logging.Logger;
 using iXFlight.FlightManagement.Common.PositionedModels.AircraftModel;
 using iXFlight.FlightManagement.Plan;

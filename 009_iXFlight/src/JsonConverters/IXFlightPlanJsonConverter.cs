@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using iXFlight.FlightManagement.Logics.Mission;
+using static iXFlight.FlightManagement.Logics.Mission;
 using iXFlight.FlightManagement.Plan;
 
 namespace iXFlight.JsonConverters;

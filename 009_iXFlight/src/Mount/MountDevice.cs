@@ -1,6 +1,5 @@
 using iXFlight.EventGroups;
 using iXFlight.Ports;
-using iXFlight.UiLogger;
 using P1Infrastructure.Logging;
 using System.IO.Ports;
 using System.Threading;

@@ -5,7 +5,6 @@ using iXFlight.FlightManagement.Plan;
 using iXFlight.FlightManagement.Viewports.Report;
 using iXFlight.ProjectManagement;
 using iXFlight.UiPostFlight;
-using iXFlight.UtilsUI;
 using iXFlight.Utils;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Models.ImageModel;

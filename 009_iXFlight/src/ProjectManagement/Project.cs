@@ -5,7 +5,6 @@ using System.Linq;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Plan;
 using iXFlight.FlightPlanManagement;
-using P1Infrastructure.Json;
 using P1Infrastructure.Logging;
 using P1Infrastructure.Utils;
 using iXFlight.Replan;

@@ -1,6 +1,4 @@
-using iXFlightPro.DataModel;
 using SolviZa;
-using iXFlight.Systems;
 using System;
 using System.Windows.Media;
 using static TerraLensUserControlLibrary.UCPointToPoint;

@@ -1,6 +1,4 @@
-using iXFlightPro.DataModel;
 using SolviZa;
-using iXFlight.Systems;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Logics;
 using iXFlight.FlightManagement.Plan.PopupROI;
-using iXFlight.ManageResources;
 using iXFlight.ProjectManagement;
 using iXFlight.UiDevice.DeviceStatusItems;
 using iXFlight.UiPreFlight.ChecklistItems;

@@ -7,7 +7,6 @@ using iXFlight.EventGroups;
 using P1Infrastructure.DataEvents;
 using iXFlight.UiDevice.Charts;
 using iXFlight.UiDevice.DeviceStatusItems;
-using iXFlight.UiUser;
 using P1Infrastructure.DataObjects;
 using P1Infrastructure.Logging;
 #nullable enable

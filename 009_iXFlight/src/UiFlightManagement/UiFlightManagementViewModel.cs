@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement;
-using iXFlight.UiFlightGuidedView;
 using iXFlight.UiFlightView;
 using P1Infrastructure.DataEvents;
 using P1WindowsFoundation.KeyboardManager;

@@ -21,14 +21,11 @@ using P1WindowsFoundation.Window;
 using RestoreWindowPlace;
 
 using System.Windows.Threading;
-using IrisStd;
-using FlightManagement;
 using System.Windows.Controls;
 using iXFlight.UiFlightView.LinesArranger;
 using Clr = System.Runtime.InteropServices;
 using System.Linq.Expressions;
 using iXFlight.UiFlightView.LineSummary;
-using TerraLens.Core.Components;
 
 namespace iXFlight.UiFlightView
 {

@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using TerraLensUserControlLibrary;
 using SolviZa;
-using iXFlight.Configuration.Generated;
 
 namespace iXFlight.UiFlightView
 {

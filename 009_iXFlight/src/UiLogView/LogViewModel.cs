@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using VelvaTo.Misc;
 using P1Infrastructure.Logging;
 using System;
 using System.Collections.ObjectModel;

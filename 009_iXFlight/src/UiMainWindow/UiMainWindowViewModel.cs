@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
-using iXCore.UiCommand;
-using iXFlight.Data.Project;
 using iXFlight.EventGroups;
 using iXFlight.Replan;
 using iXFlight.UiCommon;
@@ -17,14 +15,11 @@ using iXFlight.UiSettings;
 using iXFlight.UiTitleBar;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
-using P1Infrastructure.Misc;
-using VelvaTo.Simulator;
 using SeldeTra;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.Window;
 using Caliburn.Micro;
 using System.Windows;
-using P1Infrastructure.Events.GpsApplanix;
 
 namespace iXFlight.UiMainWindow
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using iXFlight.Services.Tests.PreFlightProcess;
 
 namespace iXFlight.UiPostFlight
 {

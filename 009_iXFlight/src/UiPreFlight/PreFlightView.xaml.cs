@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using P1Infrastructure.Logging;
 using iXFlight.FlightManagement;
-using iXFlight.FlightManagement.Viewports.Plan;
 using iXFlight.UiPreFlight.ChecklistItems;
 
 namespace iXFlight.UiPreFlight {

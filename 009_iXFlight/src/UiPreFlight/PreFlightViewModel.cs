@@ -4,14 +4,12 @@ using iXFlight.UiDevice;
 using static iXFlight.UiDevice.IDeviceStatusItem;
 using iXFlight.ProjectManagement;
 using iXFlight.UiDevice.DeviceStatusItems;
-using iXFlight.Services.Tests.PreFlightProcess;
 using System;
 using P1Infrastructure.Utils;
 using iXFlight.FlightManagement.ImageManagement;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using iXFlight.UiModals.AutoTestIssueFixer;
 using iXFlight.UiPreFlight.ChecklistItems;
 
 namespace iXFlight.UiPreFlight

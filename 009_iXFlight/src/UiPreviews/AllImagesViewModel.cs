@@ -2,8 +2,6 @@ using Caliburn.Micro;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Viewports.Common.PositionedModels.CaptureModel;
 using iXFlight.ImageSDK;
-using iXFlight.Services.PreflightChecks;
-using iXFlight.Services.UI.Cameras;
 using VelvaTo.CameraSystem;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;

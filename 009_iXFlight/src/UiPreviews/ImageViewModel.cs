@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using iXFlight.ImageSDK;
 using iXFlight.ImageSDK.Viewer;
-using iXFlight.Services.ImageFileHandling;
 using VelvaTo.CameraSystem;
 using P1Infrastructure.Logging;
 using P1Infrastructure.Utils;

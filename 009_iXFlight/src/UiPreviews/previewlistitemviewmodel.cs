@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Caliburn.Micro;
-using iXFlight.Configurations;
 using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using iXFlight.FlightManagement.Viewports.Common.PositionedModels.CaptureModel;
 using iXFlight.ImageSDK;

@@ -5,7 +5,6 @@ using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Logics;
 using iXFlight.UiReplan;
 using iXFlight.FlightManagement.Plan.PopupROI;
-using iXFlight.ProjectData;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using P1WindowsFoundation.Window;

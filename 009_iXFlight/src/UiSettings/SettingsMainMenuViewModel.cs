@@ -7,9 +7,7 @@ using System.Windows.Controls;
 using Caliburn.Micro;
 using iXFlight.UiSettings.DataObjectSettings;
 using P1Infrastructure.DataEvents;
-using iXFlight.Nbsp.Events;
 using VelvaTo.CameraSystem;
-using iXFlight.Services;
 using iXFlight.EventGroups;
 using System.Windows;
 

@@ -1,4 +1,3 @@
-using iXFlight.Events;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using System;

@@ -1,4 +1,3 @@
-using P1WindowsFoundation.Utils.ProgressWindow;
 using System.Threading;
 using System.Windows.Threading;
 

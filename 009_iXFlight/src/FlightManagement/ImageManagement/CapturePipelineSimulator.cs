@@ -9,7 +9,6 @@ using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using P1Infrastructure.Utils;
 using iXFlight.EventGroups;
-using iXFlight.ParameterManagement;
 
 namespace iXFlight.FlightManagement.ImageManagement
 {

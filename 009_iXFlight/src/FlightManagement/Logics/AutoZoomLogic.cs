@@ -6,7 +6,6 @@ using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 using iXFlight.FlightManagement.Plan;
 using VelvaTo.FlightManagement.Helpers;
-using VelvaTo.FlightManagement.Managers;
 using VelvaTo.Utils;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;

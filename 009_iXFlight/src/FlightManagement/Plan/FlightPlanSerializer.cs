@@ -1,17 +1,12 @@
 #nullable enable
 using System.Text.Json;
 using VelvaTo;
-using P1Infrastructure.Projections;
 using P1Infrastructure.Logging;
 using System.Text.Json.Serialization;
-using ImageServicesCLI;
 using Logger = P1Infrastructure.Logging.Logger;
-using iXFlight.FlightManagement.ILD;
 using iXFlight.FlightManagement.Common.PositionedModels.AircraftModel;
-using iXFlight.Resources.Strings.FlightManagement.FlightPlan;
 using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using P1Infrastructure.DataEvents;
-using P1Infrastructure.DataEvents.Capsule;
 using System.Linq.Expressions;
 using ET = iXFlight.FlightManagement.ExternalTriggers;
 using ICameraProperty = CaptureEngine.Contract.ICameraProperty;

@@ -1,4 +1,3 @@
-using iXCapture.ImageSDK;
 
 namespace iXFlight.ImageSDK.Viewer
 {

@@ -1,7 +1,6 @@
 using CaptureEngine.Contract;
 using Caliburn.Micro;
 using P1WindowsFoundation.KeyboardManager;
-using P1WindowsFoundation.Validation;
 using System;
 using System.ComponentModel;
 using System.Windows;

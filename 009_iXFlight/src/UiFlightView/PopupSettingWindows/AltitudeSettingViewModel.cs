@@ -1,4 +1,3 @@
-using P1Infrastructure.Configuration;
 using iXFlight.UiFlightView.PopupSettingWindows.PopupSettings;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;

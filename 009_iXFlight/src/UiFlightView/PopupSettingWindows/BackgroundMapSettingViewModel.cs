@@ -1,6 +1,5 @@
 using iXFlight.EventGroups;
 using iXFlight.UiFlightView.PopupSettingWindows.PopupSettings;
-using P1Infrastructure.Configuration;
 
 namespace iXFlight.UiFlightView.PopupSettingWindows
 {

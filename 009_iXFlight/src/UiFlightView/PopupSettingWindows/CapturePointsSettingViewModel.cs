@@ -1,4 +1,3 @@
-using P1Infrastructure.Configuration;
 using P1Infrastructure.DataEvents;
 using iXFlight.EventGroups;
 using iXFlight.UiFlightView.PopupSettingWindows.PopupSettings;

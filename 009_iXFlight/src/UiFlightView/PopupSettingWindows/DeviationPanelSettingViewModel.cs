@@ -1,5 +1,4 @@
 using iXFlight.UiFlightView.PopupSettingWindows.PopupSettings;
-using P1Infrastructure.Configuration;
 using P1Infrastructure.DataEvents;
 
 namespace iXFlight.UiFlightView.PopupSettingWindows

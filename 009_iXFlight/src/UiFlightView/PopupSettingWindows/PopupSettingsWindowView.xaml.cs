@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using iXFlight.UiFlightView.PopupSettingWindows;
 using iXFlight.Utils;
 using iXFlight.UiFlightView.PopupSettingWindows.PopupSettings;
-using P1Infrastructure.Common;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Utils;
 using P1WindowsFoundation.KeyboardManager;

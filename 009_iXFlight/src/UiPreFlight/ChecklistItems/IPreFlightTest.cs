@@ -1,12 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using P1Infrastructure.DataEvents;
-using P1Infrastructure.Tests;
-using P1Infrastructure.Platform;
-using P1Infrastructure.Processes;
-using VelvaTo.FileAccess.Shapefile.IxdeVik;
 using iXFlight.EventGroups;
-using GpsCommunication;
 using VelvaTo;
 using System.ComponentModel;
 

@@ -1,6 +1,3 @@
-using CaptureEngine.Contract.Messages.Commands;
-using iXFlight.UiSettings.CamerasView;
-using iXFlight.UiSettings.CamerasView.Settings;
 using P1Infrastructure.DataEvents;
 using System.Windows;
 

@@ -1,4 +1,4 @@
-using iXFlight.EventGroups.UiConfigurationEventGroup;
+using static iXFlight.EventGroups.UiConfigurationEventGroup;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataObjects;
 using System;

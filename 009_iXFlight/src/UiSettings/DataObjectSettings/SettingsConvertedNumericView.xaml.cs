@@ -1,4 +1,3 @@
-using iXFlight.CommonLogic;
 using P1Infrastructure.DataObjects;
 using P1Infrastructure.Logging;
 using System.Windows;

@@ -2,7 +2,6 @@ using P1Infrastructure.DataEvents;
 using System;
 using System.Collections.Generic;
 using P1Infrastructure.DataObjects;
-using P1Infrastructure.General.Specialized;
 using P1Infrastructure.Logging;
 
 namespace iXFlight.UiSettings.DataObjectSettings

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using iXFlight.EventGroups;
-using iXFlight.EventGroups.UiConfigurationEventGroup;
+using static iXFlight.EventGroups.UiConfigurationEventGroup;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataObjects;
 using P1Infrastructure.Logging;

@@ -1,5 +1,5 @@
 using iXFlight.EventGroups;
-using iXFlight.EventGroups.UiConfigurationEventGroup;
+using static iXFlight.EventGroups.UiConfigurationEventGroup;
 using iXFlight.Utils;
 using VelvaTo.CameraSystem;
 using P1Infrastructure.DataEvents;

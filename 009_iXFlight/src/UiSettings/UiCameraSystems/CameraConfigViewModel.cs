@@ -1,8 +1,5 @@
 using Caliburn.Micro;
 using EngineUtils;
-using iXFlight.Cameras;
-using iXFlight.Events;
-using iXFlight.TemplateWindows;
 using iXFlight.UiSettings.UiCameraSystems;
 using VelvaTo.CameraSystem;
 using P1Infrastructure.DataEvents;

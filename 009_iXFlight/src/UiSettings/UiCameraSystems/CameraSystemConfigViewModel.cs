@@ -1,6 +1,4 @@
 using Caliburn.Micro;
-using iXFlight.Events;
-using iXFlight.TemplateWindows;
 using iXFlight.UiSettings.UiCameraSystems;
 using VelvaTo.CameraSystem;
 using P1Infrastructure.DataEvents;

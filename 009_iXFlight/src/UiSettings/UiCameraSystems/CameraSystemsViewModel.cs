@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using iXFlight.EventGroups;
-using iXFlight.Events;
 using VelvaTo.CameraSystem;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;

@@ -8,7 +8,6 @@ using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 using SolviZa;
 using VelvaTo.FlightManagement.Helpers;
-using VelvaTo.FlightManagement.Managers;
 using P1Infrastructure.Logging;
 
 namespace iXFlight.FlightManagement.Plan.Factory

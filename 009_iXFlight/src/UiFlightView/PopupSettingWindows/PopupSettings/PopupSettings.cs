@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Caliburn.Micro;
 using SolviZa;
-using iXFlight.Services.CameraSystemV1;
 using iXFlight.Utils;
 using VelvaTo.CameraSystem;
 using P1Infrastructure.DataEvents;

@@ -1,13 +1,10 @@
 using AppEngine.Contract;
 using CaptureEngine.Contract;
-using CaptureEngine.Extensions;
-using ImageEngine.Values;
 using Caliburn.Micro;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataEventStorage;
 using P1Infrastructure.Logging;
 using P1Infrastructure.Utils;
-using iXFlight.UiSettings.Utils;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

@@ -1,4 +1,3 @@
-using iXFlight.UiSettings.CamerasView;
 using System;
 
 namespace iXFlight.UiSettings.AllCamerasView.Settings

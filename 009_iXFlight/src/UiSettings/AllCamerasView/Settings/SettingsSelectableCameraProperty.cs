@@ -1,5 +1,5 @@
 using CaptureEngine.Contract;
-using iXFlight.EventGroups.UiConfigurationEventGroup;
+using static iXFlight.EventGroups.UiConfigurationEventGroup;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataEventStorage;
 using P1Infrastructure.Logging;

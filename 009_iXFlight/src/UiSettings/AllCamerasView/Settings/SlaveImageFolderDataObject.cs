@@ -1,7 +1,6 @@
 using System.Windows.Threading;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.DataObjects;
-using P1Infrastructure.Events;
 using static iXFlight.EventGroups.UiConfigurationEventGroup;
 
 namespace iXFlight.UiSettings.AllCamerasView.Settings;

@@ -3,9 +3,8 @@ using P1Infrastructure.DataObjects;
 using P1Infrastructure.Logging;
 using System;
 using System.Windows.Controls;
-using iXFlight.EventGroups.UiConfigurationEventGroup;
+using static iXFlight.EventGroups.UiConfigurationEventGroup;
 using iXFlight.UiSettings.DataObjectSettings;
-using P1Infrastructure.Threading;
 using System.Windows.Threading;
 
 namespace iXFlight.UiSettings.AllCamerasView.Settings

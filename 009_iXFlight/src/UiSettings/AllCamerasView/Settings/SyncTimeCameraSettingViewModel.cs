@@ -4,7 +4,6 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings
     using CaptureEngine.Contract;
     using P1Infrastructure.DataEventStorage;
     using P1WindowsFoundation;
-    using P1WindowsFoundation.SettingsGroupSpace;
 
     /// <summary>
     /// Camera setting with a button that writes the PC's local time into the camera's time

@@ -3,16 +3,11 @@ using System.Threading;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Plan;
 using iXFlight.FlightManagement.Viewports.Common;
-using iXFlight.FlightManagement.Viewports.Common.PositionedModels.HistoryModel;
-using iXFlight.FlightmanagementServices.Flight;
-using iXFlight.Helpers;
 using SolviZa;
 using VelvaTo.CameraSystem;
-using VelvaTo.FlightManagement.GroundSpeedEstimation;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using P1Infrastructure.Utils;
-using VelvaTo.FlightManagement.Mission;
 using Position = VelvaTo.FlightManagement.Helpers.Position;
 
 namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel

@@ -1,10 +1,7 @@
-using ThreadingSupport;
 using VelvaTo;
 using P1Infrastructure.DataEvents;
-using EventSupportP1.ConfiguredEvents;
 using iXFlight.EventGroups;
 using iXFlight.EventHandlers;
-using P1Infrastructure.Tests;
 
 namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
 {

@@ -1,4 +1,3 @@
-using iXFlight.Engines.ShootTimeEngine;
 using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using iXFlight.FlightManagement.Viewports.Common.TerralensExtended;
 

@@ -1,12 +1,10 @@
 using System.Windows.Media;
 using SolviZa;
 using iXFlight.FlightManagement.Viewports.Common.TerralensExtended;
-using iXFlight.FlightManagement.Common.Converters;
 using VelvaTo;
 using VelvaTo.FlightManagement.Helpers;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
-using iXFlight.FlightManagement.FlightControl;
 
 namespace iXFlight.FlightManagement.Common.PositionedModels.CaptureModel
 {

@@ -1,16 +1,10 @@
-using ThreadingSupport;
 using P1Infrastructure.DataEvents;
 using VelvaTo;
-using MathCore;
-using iXFlight.ImageSDK.Entities;
 using iXFlight.FlightManagement.Plan;
 using P1Infrastructure.Logging;
-using P1Infrastructure.Tests;
 using iXFlight.FlightManagement.Common.PositionedModels.AircraftModel;
 using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 using iXFlight.EventGroups;
-using iXFlight.FlightManagement.PlanManagement;
-using iXFlight.FlightManagement.PositionTracking;
 
 namespace iXFlight.FlightManagement.Common.PositionedModels.CaptureModel
 {

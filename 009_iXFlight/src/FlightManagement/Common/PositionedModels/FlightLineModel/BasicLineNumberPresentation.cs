@@ -1,11 +1,9 @@
 using SolviZa;
 using iXFlight.FlightManagement.Common.PositionedModels;
 using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
-using iXFlight.FlightManagement.Common.Utils;
 using VelvaTo;
 using VelvaTo.FlightManagement.Helpers;
 using iXFlight.EventGroups;
-using iXFlight.FlightManagement.Common.PositionedModels.PhotoModel;
 using VelvaTo.Utils;
 
 namespace iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel

@@ -1,8 +1,6 @@
 using System.Windows;
 using SolviZa;
 using P1Infrastructure.DataEvents;
-using EventSupportP1.ConfiguredEvents;
-using P1Infrastructure.Platform;
 using Logger = P1Infrastructure.Logging.Logger;
 
 namespace iXFlight.FlightManagement.Viewports.Common.TerralensExtended

@@ -5,7 +5,6 @@ using P1WindowsFoundation.FileNameBuilder.Segments;
 using iXFlight.UiSettings.AllCamerasView.FileNameBuilder.FileNameBuildingService;
 using System;
 using P1Infrastructure.Logging;
-using P1Infrastructure.DataRecording;
 
 namespace iXFlight.UiSettings.AllCamerasView.FileNameBuilder.Segments
 {

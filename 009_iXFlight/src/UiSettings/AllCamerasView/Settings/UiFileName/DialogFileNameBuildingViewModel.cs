@@ -6,7 +6,6 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings.UiFileName
     using Caliburn.Micro;
     using P1Infrastructure.DataEvents;
     using P1WindowsFoundation.FileNameBuilder.Segments;
-    using P1WindowsFoundation.SettingsGroupSpace;
 
     internal class DialogFileNameBuildingViewModel : Conductor<FileNameBuildingBlockViewModel>.Collection.AllActive
     {

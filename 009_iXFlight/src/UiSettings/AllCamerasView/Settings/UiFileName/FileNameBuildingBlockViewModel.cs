@@ -3,7 +3,6 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings.UiFileName
     using System;
     using Caliburn.Micro;
     using P1WindowsFoundation.FileNameBuilder.Segments;
-    using P1WindowsFoundation.SettingsGroupSpace;
 
     internal class FileNameBuildingBlockViewModel : Screen
     {

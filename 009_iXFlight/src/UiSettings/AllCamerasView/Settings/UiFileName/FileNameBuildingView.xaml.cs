@@ -2,7 +2,6 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings.UiFileName
 {
     using System.Windows;
     using System.Windows.Controls;
-    using P1WindowsFoundation.SettingsGroupSpace;
 
     public partial class FileNameBuildingView : UserControl
     {

@@ -3,7 +3,6 @@ using P1WindowsFoundation.FileNameBuilder.Segments;
 using System.Windows.Threading;
 using iXFlight.Resources.CustomControls;
 using iXFlight.UiSettings.AllCamerasView.FileNameBuilder.Segments;
-using P1Infrastructure.Caliburn;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using System.IO;
@@ -17,9 +16,8 @@ using System.Windows.Input;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using System;
-using iXFlight.EventGroups.UiConfigurationEventGroup;
-using P1WindowsFoundation.Dialogs;
 
+using static iXFlight.EventGroups.UiConfigurationEventGroup;
 namespace iXFlight.UiSettings.AllCamerasView.Settings.UiFileName
 {
     /// <summary>

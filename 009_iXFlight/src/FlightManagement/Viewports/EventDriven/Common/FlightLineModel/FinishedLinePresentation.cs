@@ -1,10 +1,7 @@
 using System.Windows.Threading;
 using SolviZa;
 using iXFlight.EventGroups;
-using iXFlight.FlightManagement.Common.CoordinatesMath;
 using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
-using iXFlight.Common;
-using iXFlight.MessageModels;
 using iXFlight.FlightManagement.Viewports.Common.TerralensExtended;
 using P1Infrastructure.DataEvents;
 using VelvaTo;

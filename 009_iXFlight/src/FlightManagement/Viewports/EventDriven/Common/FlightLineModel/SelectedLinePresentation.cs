@@ -1,7 +1,5 @@
 using VelvaTo.FlightManagement.Helpers;
-using VelvaTo.Marker;
 using VelvaTo.Utils;
-using VelvaTo.WayPoints;
 using System.Windows.Media;
 using Color = SolviZa.Color;
 using iXFlight.EventGroups;

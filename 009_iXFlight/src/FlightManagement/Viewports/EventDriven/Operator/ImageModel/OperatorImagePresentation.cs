@@ -16,7 +16,6 @@ using iXFlight.FlightManagement.Viewports.Common.TerralensExtended;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.TerralensExtension;
 using VelvaTo.FlightManagement.Models.ImageModel;
-using VelvaTo.FlightManagement.Models.CaptureModel;
 using iXFlight.FlightManagement.Viewports.EventDriven.Common.ImageModel;
 
 namespace iXFlight.FlightManagement.Viewports.EventDriven.Operator.ImageModel
