@@ -4,7 +4,8 @@ namespace SolviZa
 {
     /// <summary>
     /// Whether two geo polygons meet, worked out on longitude and latitude in degrees: an edge of
-    /// one crosses an edge of the other, or one holds a vertex of the other.
+    /// one crosses an edge of the other, or one holds a vertex of the other; or whether a polygon
+    /// holds a point.
     /// </summary>
     public static class PrimitiveIntersection
     {
@@ -18,6 +19,15 @@ namespace SolviZa
                     if (crosses(a[i], a[(i + 1) % a.Count], b[j], b[(j + 1) % b.Count]))
                         return true;
             return contains(a, b[0]) || contains(b, a[0]);
+        }
+
+        /// <summary>
+        /// Whether the point lies inside the polygon.
+        /// </summary>
+        public static bool isIntersecting(GeoPolygon polygon, GeoPoint point)
+        {
+            List<GeoPoint> a = polygon.getPoints();
+            return a.Count > 0 && contains(a, point);
         }
 
         private static double side(GeoPoint o, GeoPoint p, GeoPoint q)

@@ -89,7 +89,10 @@ namespace TerraLensUserControlLibrary {
 
         public enum RenderType {
             DirectX,
-            OpenGL
+            OpenGL,
+            // The names the program uses for the two modes.
+            Directx11 = DirectX,
+            Win2D = OpenGL
         }
 
         public virtual void SetRenderMode(RenderType renderMode) {

@@ -42,6 +42,7 @@ using iXFlight.UiTest;
 using iXFlight.Utils;
 using iXFlight.Utils.ExceptionExtensions;
 using iXFlight.Web;
+using iXFlight.Infrastructure.SkinManager;
 using Microsoft.Win32;
 using VelvaTo.CameraSystem;
 using P1Infrastructure;
@@ -247,8 +248,8 @@ namespace iXFlight
                 SeldeTra.Logger.SetLogger(new Infrastructure.Logging.SeldeTraLogger());
                 LicenseManager.Setup(LicenseManager.ProductId.iXFlightPro, false);
 
-                bool hasLicenseForCameraControl = LicenseManager.IsFeatureAvailable(LicenseManager.Feature.iXAcamControl);
-                bool hasLicenseForFlightManagement = LicenseManager.IsFeatureAvailable(LicenseManager.Feature.iXFmFlightManagement);
+                bool hasLicenseForCameraControl = LicenseManager.IsFeatureAvailable(LicenseManager.Feature.CameraControl);
+                bool hasLicenseForFlightManagement = LicenseManager.IsFeatureAvailable(LicenseManager.Feature.FlightManagement);
                 hasLicenseForCameraControl = hasLicenseForFlightManagement; // Future may entail, camera control but not fm
 
                 progress.IncrementProgress = increment;
@@ -1435,28 +1436,28 @@ namespace iXFlight
             switch (arg)
             {
                 case "None":
-                    gpsDeviceType.Data = GpsDevice.None;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.None;
                     break;
                 case "Simulator":
-                    gpsDeviceType.Data = GpsDevice.Simulator;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.Simulator;
                     break;
                 case "AutoPilot":
-                    gpsDeviceType.Data = GpsDevice.AutoPilot;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.AutoPilot;
                     break;
                 case "EventPlayback":
-                    gpsDeviceType.Data = GpsDevice.EventPlayback;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.EventPlayback;
                     break;
                 case "GenericNmea":
-                    gpsDeviceType.Data = GpsDevice.GenericNmea;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.GenericNmea;
                     break;
                 case "ApplanixGsof":
-                    gpsDeviceType.Data = GpsDevice.ApplanixGsof;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.ApplanixGsof;
                     break;
                 case "ApplanixPosav":
-                    gpsDeviceType.Data = GpsDevice.ApplanixPosav;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.ApplanixPosav;
                     break;
                 case "VectorNavNmea":
-                    gpsDeviceType.Data = GpsDevice.VectorNavNmea;
+                    gpsDeviceType.Data = EventGroups.GpsDevice.VectorNavNmea;
                     break;
             }
 

@@ -38,7 +38,7 @@ namespace iXFlight
             return Execute(() => _service.ShowOKCancel(title, message, okAction, cancelAction));
         }
 
-        public static Task<MessageBoxResult> ShowYesNo(string title, string message, Action yesAction, Action noAction)
+        public static Task<MessageBoxResult> ShowYesNo(string title, string message, Action yesAction = null, Action noAction = null)
         {
             return Execute(() => _service.ShowYesNo(title, message, yesAction, noAction));
         }

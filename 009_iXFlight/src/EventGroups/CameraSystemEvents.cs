@@ -26,7 +26,7 @@ namespace iXFlight.EventGroups
             EventsToPersist = new DataEventBase[] { };
 
             // The status starts as Bad until the camera system reports otherwise.
-            CameraSystemStatus = new DataEvent<CameraSystemStatus>(nameof(this.CameraSystemStatus), CameraSystemStatus.Bad);
+            CameraSystemStatus = new DataEvent<CameraSystemStatus>(nameof(this.CameraSystemStatus), iXFlight.EventGroups.CameraSystemStatus.Bad);
             CaptureEvent = new DataEvent<CaptureInfo>("Capture", CaptureInfo.Unknown);
             RequestBlackCalibrationEvent = new TriggerEvent(nameof(RequestBlackCalibrationEvent));
             MepEvent = new DataEvent<MepInfo>("MEPEvent", MepInfo.Unknown);

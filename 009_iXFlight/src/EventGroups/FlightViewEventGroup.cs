@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using iXFlight.FlightManagement.Common.PositionedModels;
+using FlightLineModel = iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 using iXFlight.UiSettings;
 using iXFlight.Utils;
 using VelvaTo.FlightManagement.Helpers;
@@ -144,7 +144,7 @@ namespace iXFlight.EventGroups
             MountOverallStatusDataEvent = new("MountOverallStatus", 0);
             MountFlashDataEvent = new("MountFlash", false);
             // For line deviation, only foot and meter can be selected.
-            LineDeviationDisplayUnitDataEvent = new("LineDeviationUnit", DistanceUnit.Meter, new() {DistanceUnit.Foot, DistanceUnit.Meter}, UiConfigurationEventGroup.SettingAccessLevels.Advanced, AccessLevelStorage);
+            LineDeviationDisplayUnitDataEvent = new("LineDeviationUnit", DistanceUnit.Meter, new List<DistanceUnit>() {DistanceUnit.Foot, DistanceUnit.Meter}, UiConfigurationEventGroup.SettingAccessLevels.Advanced, AccessLevelStorage);
             // A sun angle of -1 marks that no angle has been computed yet.
             SunAngleDataEvent = new("SunAngle", -1.0);
             UtcTimeDataEvent = new("UtcTime", default(EventHandlers.UtcTime));

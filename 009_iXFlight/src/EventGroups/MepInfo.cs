@@ -1,5 +1,5 @@
 using System;
-using iXFlight.FlightManagement.Common.PositionedModels;
+using FlightLineModel = iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 
 namespace iXFlight.EventGroups;
 

@@ -55,7 +55,7 @@ class PostFlightEventGroup
         GenerateProgramDataZip = new TriggerEvent("GenerateProgramDataZip");
         IncludeSysInfoToZip = new DataEvent<bool>("IncludeSysInfoToZip", false);
         LastZipGeneratedPath = new DataEvent<string>("LastZipGeneratedPath", "");
-        MissionReportType = new DataEvent<MissionDebriefTypes>("MissionDebriefType", MissionDebriefTypes.Simple);
+        MissionReportType = new DataEvent<MissionDebriefTypes>("MissionDebriefType", MissionDebriefTypes.Short);
         LineExecutionTimesStyle = new DataEvent<LinesTimeStyle>("LineExecutionTimesStyle", LinesTimeStyle.UTC);
         // The key has a trailing space. Renaming it changes the stored key, so values saved under
         // the old key would not be found.

@@ -1,4 +1,4 @@
-using iXFlight.FlightManagement.Common.PositionedModels;
+using FlightLineModel = iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 
 namespace iXFlight.EventGroups
 {

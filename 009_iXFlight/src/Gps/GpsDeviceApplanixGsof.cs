@@ -168,9 +168,9 @@ namespace iXFlight.Gps
             StartDeviceThread("GpsApplanixGsofReadThread", "GpsApplanixGsofWriteThread");
         }
 
-        public override GpsDevice GetDeviceType()
+        public override EventGroups.GpsDevice GetDeviceType()
         {
-            return GpsDevice.ApplanixGsof;
+            return EventGroups.GpsDevice.ApplanixGsof;
         }
 
         protected override void GetMessage(byte[] buffer, int bufferSize)
@@ -1106,12 +1106,12 @@ namespace iXFlight.Gps
         {
             // In mean-track mode, the line heading is sent with YDC before stabilisation is turned
             // on.
-            if (_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDir.Mean_track)
+            if (_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDirection.Average_Groundtrack)
             {
                 SendYdcEnable();
             }
             SendStartGimbalStabilization();
-            if (_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDir.Mean_track)
+            if (_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDirection.Average_Groundtrack)
             {
                 RequestYdcConfig();
             }
@@ -1208,7 +1208,7 @@ namespace iXFlight.Gps
             // A desired heading is sent only for mean-track mode with a usable flight plan.
             // Otherwise the heading is 0 and the mount follows the mean track.
             if (_flightViewEventGroup.FlightPlanStatusDataEvent.Data != FlightPlanState.Bad &&
-                _mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDir.Mean_track)
+                _mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDirection.Average_Groundtrack)
             {
                 SetFloat(_outBuffer, 6, (float)_flightViewEventGroup.LineHeadingDataEvent.Data, true);
                 SetUint(_outBuffer, 22, (uint)DcolCorrectionMethod.FollowDesiredHeading, true);

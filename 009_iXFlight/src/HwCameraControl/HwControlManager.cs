@@ -82,9 +82,9 @@ namespace iXFlight.HwCameraControl
 					mepEvent, DataEventSteward.HandlerType.Async,
 					_ =>
 					{
-						// A queued MEP cannot be paired with GPS time yet; only a final status is
+						// An MEP still Unknown (reset before each capture) cannot be paired with GPS time yet; only a final status is
 						// worth checking.
-						if (mepEvent.Data.Status == MepStatus.Queued)
+						if (mepEvent.Data.Status == MepStatus.Unknown)
 							return;
 						CheckAndSendTakenImageMessage(
 							gpsCaptureInfoEvent,
@@ -211,7 +211,7 @@ namespace iXFlight.HwCameraControl
 				// UI and reset it for subsequent capture
 				Task.Delay(100).ContinueWith(
 					_ => RaiseMepEvent(
-						success ? MepStatus.Succeeded : MepStatus.Failed,
+						success ? MepStatus.Succeeded : MepStatus.Timeout,
 						MepReason.BlackCalibration,
 						lineNum,
 						0
@@ -264,7 +264,7 @@ namespace iXFlight.HwCameraControl
 			/*
 			 * Have some hope it is used not from HW IO thread, but from main or trigger one.
 			 */
-			MepReason reason = captureInfo.IsManual ? MepReason.ManualCapture : MepReason.AutomaticCapture;
+			MepReason reason = captureInfo.IsManual ? MepReason.ManualCapture : MepReason.RegularCapture;
 			if (!_isEnabled)
 			{
 				bool success = TriggerSoftwareCapture(systemReadyTimeout);
@@ -272,7 +272,7 @@ namespace iXFlight.HwCameraControl
 				// UI and reset it for subsequent capture
 				Task.Delay(100).ContinueWith(
 					_ => RaiseMepEvent(
-						success ? MepStatus.Succeeded : MepStatus.Failed,
+						success ? MepStatus.Succeeded : MepStatus.Timeout,
 						reason,
 						captureInfo.LineNumber,
 						captureInfo.NumberInLine

@@ -48,7 +48,7 @@ internal static class BitmapWriter
         {
             var pData = pinned.AddrOfPinnedObject();
 
-            var bmp = new Bitmap(width, height, stride, PixelFormat.Format24bppRgb, pData);
+            var bmp = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, pData);
 
             var jpegEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
             var encoderParams = new EncoderParameters()

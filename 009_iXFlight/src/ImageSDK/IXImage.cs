@@ -62,11 +62,11 @@ internal abstract class IXImage
         if (PreviewPath != null && capture.FlightPlan != null && capture.FlightPlan.CurrentMission != null)
         {
             // get the name
-            string name = Path.GetFileName(PreviewPath);
+            string name = System.IO.Path.GetFileName(PreviewPath);
             // Only the file name is kept; the folder is replaced with the current mission's
             // previews folder.
             string dir = capture.FlightPlan.CurrentMission.PreviewsFolder;
-            PreviewPath = Path.Combine(dir, name);
+            PreviewPath = System.IO.Path.Combine(dir, name);
         }
     }
     public void PostInit()

@@ -6,10 +6,9 @@ using System.Windows;
 using ImageEngine.Contract;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Helpers;
-using PixelFormat = iXFlight.Data.Image.PixelFormat;
+using PixelFormat = iXFlight.ImageSDK.PixelFormat;
 using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using iXFlight.Utils;
-using static iXFlight.Utils.ViewModelBase;
 
 namespace iXFlight.ImageSDK
 {

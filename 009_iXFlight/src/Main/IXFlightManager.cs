@@ -29,7 +29,7 @@ using System.Diagnostics;
 using VelvaTo.FlightManagement.PostFlight;
 using System.Text.Json;
 using Krugertech.IO.Smart;
-using static TerraLensUserControlLibrary.TerraLensBlackboard;
+using TerraLensUserControlLibrary;
 using P1Infrastructure.Logging;
 using P1Infrastructure.Utils;
 using P1Infrastructure.DataEvents;

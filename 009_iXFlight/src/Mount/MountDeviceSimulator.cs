@@ -78,7 +78,7 @@ namespace iXFlight.Mount
                         // once per request.
                         _getAboutInfo = false;
 
-                        AboutMount mountInfo;
+                        AboutMount mountInfo = new();
                         mountInfo.Type = "Simulator";
                         mountInfo.SerialNumber = "000";
                         mountInfo.GeneralIdentifier = "S";
@@ -90,7 +90,7 @@ namespace iXFlight.Mount
                         _mountLog.LogInformation("Mount About: Mount Simulator");
                         _mountDataEventGroup.About.Data = mountInfo;
 
-                        MountStatusStr mountStatus;
+                        MountStatusStr mountStatus = new();
                         // Initial status matches the manual-mode code that telemetry uses outside
                         // stabilized mode.
                         mountStatus.State = "23000";
@@ -106,7 +106,7 @@ namespace iXFlight.Mount
                     // telemetry refresh
                     if (_telemetryRequested)
                     {
-                        MountAngles mountAngles;
+                        MountAngles mountAngles = new();
                         // Starts from the last published status so that fields not changed here,
                         // such as SourceOfControl, keep their values.
                         MountStatusStr mountStatus = _mountDataEventGroup.Status.Data;
@@ -391,7 +391,7 @@ namespace iXFlight.Mount
             int pOut = (int)(imuPitch * 100);
             double syn;
 
-            if (_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDirectionModeEnum.FollowLineHeading)
+            if (_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDirection.Planned_Heading)
                 syn = lineHeading - imuHeading;
             else
                 syn = groundTrack - imuHeading;

@@ -1446,7 +1446,7 @@ namespace iXFlight.Mount
                 double yaw = _mountDataEventGroup.Angles.Data.Yaw;
                 double AY;
 
-                if(_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountDirectionMode.Line)
+                if(_mountSettingsEventGroup.MountHeadingDirectionMode.Data == MountHeadingDirection.Planned_Heading)
                 {
                     AY = yaw + (lineHeading - imuHeading);
                 }

@@ -364,7 +364,7 @@ namespace iXFlight.PostFlight
                 {
                     // The step size depends on the report type; the extended report has more
                     // stages, so each one advances the bar by less.
-                    if (_postFlightEventGroup.MissionReportType.Data == MissionDebriefTypes.kExtended)
+                    if (_postFlightEventGroup.MissionReportType.Data == MissionDebriefTypes.Long)
                     {
                         _progressStep = 6;
                     }
@@ -643,7 +643,7 @@ namespace iXFlight.PostFlight
                 reportCreator.AddImage(imagePath, cameraId + " Overlap Map", imagesFootnotes);
             }
 
-            if (_postFlightEventGroup.MissionReportType.Data == MissionDebriefTypes.kExtended)
+            if (_postFlightEventGroup.MissionReportType.Data == MissionDebriefTypes.Long)
             {
                 Logger.LogDebug("Adding charts to pdf");
                 UpdateProgress("Adding charts to pdf..", _progressStep);
@@ -750,7 +750,7 @@ namespace iXFlight.PostFlight
                 // arrays line up with the line number column.
                 string[] startLineTimes;
                 string[] endLineTimes;
-                if (_postFlightEventGroup.LineExecutionTimesStyle.Data == LineExecutionTimesStyle.Utc)
+                if (_postFlightEventGroup.LineExecutionTimesStyle.Data == LinesTimeStyle.UTC)
                 {
                     startLineTimes = _mission.LoggedLines
                         .Where(l => l.Info != null).Select(item => $"{item.Info.Start.GPSHours:D2}:{item.Info.Start.GPSMinutes:D2}:{item.Info.Start.GPSSeconds:D2}")
@@ -778,7 +778,7 @@ namespace iXFlight.PostFlight
                 }
 
                 string[] columns = { "Line Number", "Start", "End", "First GPS EID", "Last GPS EID" };
-                string tableTitle = "Times " + (_postFlightEventGroup.LineExecutionTimesStyle.Data == LineExecutionTimesStyle.Utc ? "UTC" : "Weeks:Seconds");
+                string tableTitle = "Times " + (_postFlightEventGroup.LineExecutionTimesStyle.Data == LinesTimeStyle.UTC ? "UTC" : "Weeks:Seconds");
                 reportCreator.AddParagraphTitle("Lines Execution Times", false);
                 reportCreator.AddTable(tableTitle, gpsWeeksStart.ToArray(), columns, new List<string[]> { startLineTimes, endLineTimes, firstGPSEIDs.ToArray(), lastGPSEIDs.ToArray() });
                 if (_viewport.BadImages != null && _viewport.BadImages.Any())

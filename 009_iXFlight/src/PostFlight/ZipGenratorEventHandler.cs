@@ -514,7 +514,7 @@ namespace iXFlight.PostFlight
                     continue;
                 }
 
-                if (missionParser.Type == MissionExecutionLogLineParser.LineType.EndOfMission)
+                if (missionParser.Type == MissionExecutionLogLineParser.LineType.EndMission)
                 {
                     return missionParser.LogLineTime;
                 }

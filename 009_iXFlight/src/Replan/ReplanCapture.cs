@@ -1,7 +1,6 @@
 using SolviZa;
 using System;
 using System.Windows.Media;
-using static TerraLensUserControlLibrary.UCPointToPoint;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.Utils;
 using System.Windows.Input;

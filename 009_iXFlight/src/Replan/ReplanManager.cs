@@ -143,7 +143,7 @@ class ReplanManager
 
         foreach (ReplanLine line in Project.ReplanLines)
         {
-            if (line.SelectionStatus != ReplanLine.ReplanLineSelectionStatus.None)
+            if (line.SelectionStatus != SelectionStatus.kNoneSelected)
             {
                 var captures = line.Captures.Where(cap => cap.IsSelected || cap.IsAutoSelected).ToList();
                 ReplanLine newReplanLine = new ReplanLine(line.LineId, captures, _replanEventGroup.CurrentSkinName);
@@ -363,8 +363,8 @@ class ReplanManager
     }
 
     /// <summary>
-    /// Writes the refly JSON with withSkip true. With no selection, nothing is written and
-    /// SubplanFilename is cleared.
+    /// Writes the refly JSON of a replan during flight (Replan.json). With no selection, nothing
+    /// is written and SubplanFilename is cleared.
     /// </summary>
     public void GenerateJsonReplanOutput()
     {
@@ -377,7 +377,7 @@ class ReplanManager
                 return;
             }
 
-            SubplanFilename = ReplanOutputCreator.CreateReflyJson(Project.FlightPlanFolder, selectedItems, withSkip: true);
+            SubplanFilename = ReplanOutputCreator.CreateReflyJson(Project.FlightPlanFolder, selectedItems, whileFlying: true);
         }
         catch (Exception)
         {
@@ -411,7 +411,7 @@ class ReplanManager
             }
             else
             {
-                SubplanFilename = ReplanOutputCreator.CreateReflyJson(Project.FlightPlanFolder, selectedItems, withSkip: false);
+                SubplanFilename = ReplanOutputCreator.CreateReflyJson(Project.FlightPlanFolder, selectedItems, whileFlying: false);
             }
         }
         catch (Exception)
@@ -493,7 +493,7 @@ class ReplanManager
                     {
                         // An image ID of 0 or a state other than OK counts as missed even when a
                         // log entry exists.
-                        if (img.ImageID != 0 && img.State == BasicLogLineParser.LoggedImageState.OK)
+                        if (img.ImageID != 0 && img.State == BasicLogLineParser.LoggedImageState.Good)
                         {
                             //The image was captured
                             cap.SetState(ReplanCapture.ReplanCaptureState.Captured);

@@ -8,10 +8,6 @@ namespace iXFlight.UiDevice;
 /// </summary>
 public partial class DeviceStatusView : UserControl
 {
-	/// <summary>
-	/// Markup defines no content, so this control shows nothing until children or a template are
-	/// supplied.
-	/// </summary>
 	public DeviceStatusView()
 	{
 		InitializeComponent();

@@ -11,6 +11,7 @@ using iXFlight.UiPreFlight.ChecklistItems;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
 using ICheckListItem = iXFlight.UiPreFlight.ChecklistItems.ICheckListItem;
+using static iXFlight.UiPreFlight.ChecklistItems.IPreFlightTest;
 
 namespace iXFlight.UiDevice
 {
@@ -430,7 +431,7 @@ namespace iXFlight.UiDevice
                 }
             }
 
-            PopupMessage.ShowOkWithContent("Please Select Area Of Interest Shapefile", SelectROIDialogViewModel);
+            PopupMessage.ShowOkWithContent("Please Select Area Of Interest Shapefile", SelectROIDialogViewModel, null);
         }
 
 

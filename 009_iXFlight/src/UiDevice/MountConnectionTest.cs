@@ -5,6 +5,7 @@ using iXFlight.UiPreFlight.ChecklistItems;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using static iXFlight.UiPreFlight.ChecklistItems.IPreFlightTest;
 
 namespace iXFlight.UiDevice
 {
@@ -85,7 +86,7 @@ namespace iXFlight.UiDevice
                         return;
 
                     case MountDeviceEnum.Somag_GNSS_Controlled:
-                        GpsDevice gpsDevice = _gpsManager.GetBinaryDevice();
+                        Gps.GpsDevice gpsDevice = _gpsManager.GetBinaryDevice();
                         // If there is no device, or it is not a GSOF device, the method returns
                         // without setting Result, so the result stays as ClearData left it.
                         if (gpsDevice != null)

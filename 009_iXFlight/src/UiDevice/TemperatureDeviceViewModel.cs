@@ -153,23 +153,23 @@ namespace iXFlight.UiDevice
                     var cameraHeader = new DeviceStatusItemText(headerText, "", NormalColor, _skinDataEvent);
                     // Items are appended in display order: header, sensor, lens, chart, then the
                     // right-hand set if there is one.
-                    _ = StatusItems.Add(cameraHeader);
+                    StatusItems.Add(cameraHeader);
 
                     var sensorLabel = $"{(isMultihead ? "Left Sensor" : "Sensor")}";
                     // The legend brush names must match the series colours the chart uses, so that
                     // the legend squares line up with the chart lines.
                     var sensorLegendItem = new ChartLegendViewModel(sensorLabel, "MarkBrush");
                     var sensorTemp = new DeviceStatusItemWithContent($"  {sensorLabel} Temperature", sensorLegendItem, NormalColor, _skinDataEvent);
-                    _ = StatusItems.Add(sensorTemp);
+                    StatusItems.Add(sensorTemp);
 
                     var shutterLabel = $"{(isMultihead ? "Left Lens" : "Lens")}";
                     var shutterLegendItem = new ChartLegendViewModel(shutterLabel, "SelectionBrush");
                     var shutterTemp = new DeviceStatusItemWithContent($"  {shutterLabel} Temperature", shutterLegendItem, NormalColor, _skinDataEvent);
-                    _ = StatusItems.Add(shutterTemp);
+                    StatusItems.Add(shutterTemp);
 
                     var chartItem = new TemperatureChartViewModel();
                     var chartMarker = new DeviceStatusItemWithContent(string.Empty, chartItem, NormalColor, _skinDataEvent);
-                    _ = StatusItems.Add(chartMarker);
+                    StatusItems.Add(chartMarker);
 
                     // Slave items
                     DeviceStatusItemWithContent? sensorTempSlave = null;
@@ -183,16 +183,16 @@ namespace iXFlight.UiDevice
                         var sensorLabelSlave = "Right Sensor";
                         var sensorLegendItemSlave = new ChartLegendViewModel(sensorLabelSlave, "MarkBrush");
                         sensorTempSlave = new DeviceStatusItemWithContent($"  {sensorLabelSlave} Temperature", sensorLegendItemSlave, NormalColor, _skinDataEvent);
-                        _ = StatusItems.Add(sensorTempSlave);
+                        StatusItems.Add(sensorTempSlave);
 
                         var shutterLabelSlave = "Right Lens";
                         var shutterLegendItemSlave = new ChartLegendViewModel(shutterLabelSlave, "SelectionBrush");
                         shutterTempSlave = new DeviceStatusItemWithContent($"  {shutterLabelSlave} Temperature", shutterLegendItemSlave, NormalColor, _skinDataEvent);
-                        _ = StatusItems.Add(shutterTempSlave);
+                        StatusItems.Add(shutterTempSlave);
 
                         chartItemSlave = new TemperatureChartViewModel();
                         chartMarkerSlave = new DeviceStatusItemWithContent(string.Empty, chartItemSlave, NormalColor, _skinDataEvent);
-                        _ = StatusItems.Add(chartMarkerSlave);
+                        StatusItems.Add(chartMarkerSlave);
                     }
 
                     // Get our camera settings event group

@@ -194,19 +194,19 @@ namespace iXFlight.UiFlightView
 
         public double Altitude
         {
-            get { return _position.Altitude.GetDistance(_altitudeUnit); }
+            get { return StandardToUiUnitConverter.GetDistance(_position.Altitude, _altitudeUnit); }
         }
 
         public double TargetAltitude
         {
-            get { return _flightViewEventGroup.TargetAltitudeDataEvent.Data.GetDistance(_altitudeUnit); }
+            get { return StandardToUiUnitConverter.GetDistance(_flightViewEventGroup.TargetAltitudeDataEvent.Data, _altitudeUnit); }
         }
         public double VerticalSpeed
         {
             // The vertical speed is multiplied by 60 and clamped to plus or minus 60.69 before
             // unit conversion, e.g. 1.5 becomes 90, which is clamped to 60.69, and -0.5 becomes
             // -30, which is left as is.
-            get { return Math.Min(Math.Max(_flightViewEventGroup.OwnShipVerticalSpeed.Data * 60, -60.69), 60.69).GetDistance(_altitudeUnit); }
+            get { return StandardToUiUnitConverter.GetDistance(Math.Min(Math.Max(_flightViewEventGroup.OwnShipVerticalSpeed.Data * 60, -60.69), 60.69), _altitudeUnit); }
         }
         public double VerticalSpeedIndicatorWidth  
         {
@@ -224,26 +224,26 @@ namespace iXFlight.UiFlightView
         {
             get
             {
-                var altitudeUnitText = _altitudeUnit.GetDistanceUnitText();
+                var altitudeUnitText = StandardToUiUnitConverter.GetDistanceUnitText(_altitudeUnit);
                 var formatString = "F0";
                 if (_altitudeUnit == DistanceUnit.Km || _altitudeUnit == DistanceUnit.NauticalMile)
                 {
                     formatString = "F2";
                 }
-                return _flightViewEventGroup.MaxAltitudeForCaptureDataEvent.Data.GetDistance(_altitudeUnit).ToString(formatString) + altitudeUnitText;
+                return StandardToUiUnitConverter.GetDistance(_flightViewEventGroup.MaxAltitudeForCaptureDataEvent.Data, _altitudeUnit).ToString(formatString) + altitudeUnitText;
             }
         }
         public string AltitudeUnitMinText
         {
             get
             {
-                var altitudeUnitText = _altitudeUnit.GetDistanceUnitText();
+                var altitudeUnitText = StandardToUiUnitConverter.GetDistanceUnitText(_altitudeUnit);
                 var formatString = "F0";
                 if (_altitudeUnit == DistanceUnit.Km || _altitudeUnit == DistanceUnit.NauticalMile)
                 {
                     formatString = "F2";
                 }
-                return _flightViewEventGroup.MinAltitudeForCaptureDataEvent.Data.GetDistance(_altitudeUnit).ToString(formatString) + altitudeUnitText;
+                return StandardToUiUnitConverter.GetDistance(_flightViewEventGroup.MinAltitudeForCaptureDataEvent.Data, _altitudeUnit).ToString(formatString) + altitudeUnitText;
             }
         }
 

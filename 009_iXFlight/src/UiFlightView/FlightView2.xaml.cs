@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using NumColors = iXCapture.FlightArea.FlightPlan.NumColors;
 using Position = VelvaTo.FlightManagement.Helpers.Position;
 
 namespace iXFlight.UiFlightView

@@ -552,12 +552,12 @@ namespace iXFlight.UiFlightView
 		}
 
 		/// <summary>
-		/// Invalid MEP results are ignored. Any other result records success or failure for the
+		/// MEP results of unknown status are ignored. Any other result records success or failure for the
 		/// view and blinks the capture indicator once.
 		/// </summary>
 		private void OnMepEvent()
 		{
-			if (_cameraSystemEventGroup.MepEvent.Data.Status == MepStatus.Invalid)
+			if (_cameraSystemEventGroup.MepEvent.Data.Status == MepStatus.Unknown)
 				return;
 
 			IsLastCaptureSucceeded = _cameraSystemEventGroup.MepEvent.Data.Status == MepStatus.Succeeded;
@@ -706,7 +706,7 @@ namespace iXFlight.UiFlightView
 		private void CalculateStopStatus()
 		{
 			bool gpsCalculatedGoodStatus =
-				(_flightViewEventGroup.GpsDeviceStatusDataEvent.Data != GpsState.Disconnected) &&
+				(_flightViewEventGroup.GpsDeviceStatusDataEvent.Data != GpsState.NotConnected) &&
                (_flightViewEventGroup.GpsLoggingStatusDataEvent.Data != GpsLoggingState.Timeout);
 
             bool flightPlanCalculatedGoodStatus =
@@ -1322,7 +1322,7 @@ namespace iXFlight.UiFlightView
 				if (_flightControlEventGroup.EnableHwCaptureControl.Data == false)
 					return true;
 
-				return _flightViewEventGroup.IoHardwareStateEvent.Data == IoHardwareState.Good;
+				return _flightViewEventGroup.IoHardwareStateEvent.Data is IoHardwareState.Local or IoHardwareState.Remote;
 			}
 		}
 

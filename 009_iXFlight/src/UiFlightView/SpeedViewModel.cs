@@ -40,7 +40,7 @@ namespace iXFlight.UiFlightView
         /// <summary>
         /// Knots only until the constructor reads the unit from the event group.
         /// </summary>
-        private SpeedUnit _speedUnit = SpeedUnit.kUnitKnots; 
+        private SpeedUnit _speedUnit = SpeedUnit.Knots; 
         private SolidColorBrush _scaleBrush;
         private SolidColorBrush _speedTextBackgroundBrush;
         private SolidColorBrush _speedTextBrush;

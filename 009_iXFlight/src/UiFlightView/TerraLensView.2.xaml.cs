@@ -182,9 +182,9 @@ namespace iXFlight.UiFlightView
 
                     case EventID.kTurnBehavior:
                     {
-                        // Switching to NoTurn forces the rate to zero as well as clearing the
-                        // turning flag; other behaviours leave both unchanged.
-                        if((SimulatorTurnBehavior)_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehavior.NoTurn)
+                        // Switching to Constant (turning only while a key is held) forces the rate
+                        // to zero as well as clearing the turning flag; Dynamic leaves both unchanged.
+                        if((SimulatorTurnBehaviors)_gpsSimulatorEventGroup.SimulatorTurnBehavior.Data == SimulatorTurnBehaviors.Constant)
                         {
                             _gpsSimulatorEventGroup.TurnRate.Data = 0.0;
                             _flightControlEventGroup.IsOwnShipTurning.Data = false;

@@ -8,10 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using P1Infrastructure.Logging;
 using P1WindowsFoundation.Window;
-using Configuration = AppEngine.Configuration;
 using Microsoft.Win32;
 using System.Data.Common;
-using SeldeTra;
 using static SeldeTra.LicenseManager;
 using Caliburn.Micro;
 
@@ -55,14 +53,10 @@ namespace iXFlight.UiLicense
                 // Show selected iX Flight features (not all features are presented)
                 switch(aFeature)
                 {
-                    case SeldeTra.LicenseManager.Feature.kFeatureIXFlightPro:
-                    case SeldeTra.LicenseManager.Feature.kFeatureIXFlightPlus:
+                    case SeldeTra.LicenseManager.Feature.CameraControl:
+                    case SeldeTra.LicenseManager.Feature.FlightManagement:
                         // Name padded left-aligned to 32 characters so the status columns line up.
                         aText += $"  iX Flight Pro: {aFeature.ToString()+":", -32} {(isEnabled ? "Enabled" : "Disabled")}   ({featureType}) {expireDate} {hasExpired}\n";
-                        break;
-                    case SeldeTra.LicenseManager.Feature.kFeatureIXFlightProLaser:
-                        break;
-                    case SeldeTra.LicenseManager.Feature.kFeatureIXFlightPlusLaser:
                         break;
                 }
                 if (isEnabled)

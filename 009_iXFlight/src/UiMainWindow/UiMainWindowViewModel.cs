@@ -15,7 +15,6 @@ using iXFlight.UiSettings;
 using iXFlight.UiTitleBar;
 using P1Infrastructure.DataEvents;
 using P1Infrastructure.Logging;
-using SeldeTra;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.Window;
 using Caliburn.Micro;
@@ -236,7 +235,7 @@ namespace iXFlight.UiMainWindow
                     // starts the shutdown.
                     if (shouldClose)
                         OnClose(new CancelEventArgs());
-                });
+                }, null);
         }
 
         //-------------------------------------------------------------------------------------------------------------------------

@@ -475,7 +475,7 @@ namespace iXFlight.UiPilotWindow
                 // starts one blink.
                 case EventId.kMepEvent:
                     // Start the indicator timer
-                    if (_cameraSystemEventGroup.MepEvent!.Data.Status != MepStatus.StatusUndefined)
+                    if (_cameraSystemEventGroup.MepEvent!.Data.Status != MepStatus.Unknown)
                     {
                         IsLastCaptureSucceeded = _cameraSystemEventGroup.MepEvent.Data.Status == MepStatus.Succeeded;
                         StartCaptureIndicatorSequence(1);

@@ -144,6 +144,22 @@ namespace iXFlight.UiPostFlight
 
         #endregion
 
+        /// <summary>
+        /// The close button reads "Cancel" while a report or zip is being made: then it cancels
+        /// that run; otherwise it closes the screen.
+        /// </summary>
+        public void OnCloseOrCancel()
+        {
+            if (Progress == 0)
+            {
+                OnClose();
+            }
+            else
+            {
+                _postFlightEventGroup.CancelPostFlightOperation.Signal();
+            }
+        }
+
         public PostFlightViewModel(
             PostFlightEventGroup postFlightEventGroup, 
             GpsPortSettingsEventGroup gpsPortSettingsEventGroup,

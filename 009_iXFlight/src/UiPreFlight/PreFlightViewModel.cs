@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using P1WindowsFoundation.Window;
 using iXFlight.UiDevice;
-using static iXFlight.UiDevice.IDeviceStatusItem;
 using iXFlight.ProjectManagement;
 using iXFlight.UiDevice.DeviceStatusItems;
 using System;

@@ -8,7 +8,8 @@ namespace iXFlight.UiPreviews
     public partial class PreviewsView : UserControl
     {
         /// <summary>
-        /// Shows a progress bar above a count of unsaved images.
+        /// Shows the exposure controls, the selected collection's progress and info, its images and the
+        /// list of received collections.
         /// </summary>
         public PreviewsView()
         {

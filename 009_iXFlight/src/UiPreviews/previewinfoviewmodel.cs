@@ -2,6 +2,7 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Common.PositionedModels;
+using FlightLineModel = iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using iXFlight.FlightManagement.Viewports.Common.PositionedModels.CaptureModel;
 using iXFlight.ImageSDK;

@@ -179,7 +179,7 @@ namespace iXFlight.UiSettings
 
         private bool _isTestModeSetting = false;
 
-        private UiConfigurationEventGroup.SettingAccessLevels _accessLevelSetting = UiConfigurationEventGroup.SettingAccessLevels.Guest;
+        private UiConfigurationEventGroup.SettingAccessLevels _accessLevelSetting = UiConfigurationEventGroup.SettingAccessLevels.User;
 
         private bool _isFiltered = false;
 

@@ -9,8 +9,8 @@ namespace iXFlight.Utils
     internal class StandardToUiUnitConverter
     {
         /// <summary>
-        /// Converts a speed given in the display unit into metres per second. Speed has only this
-        /// direction. Metres per second passes through unchanged.
+        /// Converts a speed given in the display unit into metres per second; GetSpeed is the
+        /// inverse. Metres per second passes through unchanged.
         /// </summary>
         public static double GetSpeedInMeterPerSecond(double value, SpeedUnit unit)
         {
@@ -22,6 +22,27 @@ namespace iXFlight.Utils
                     return new KilometersPerHour { KilometersPerHourValue = value }.MetersPerSecondValue;
                 case SpeedUnit.MilesPerHour:
                     return new MilesPerHour { MilesPerHourValue = value }.MetersPerSecondValue;
+                case SpeedUnit.MeterPerSecond:
+                    return value;
+                default:
+                    throw new System.NotSupportedException();
+            }
+        }
+
+        /// <summary>
+        /// Converts metres per second into the display unit. For example, 10 m/s with KmPerHour
+        /// gives 36.
+        /// </summary>
+        public static double GetSpeed(double value, SpeedUnit unit)
+        {
+            switch (unit)
+            {
+                case SpeedUnit.Knots:
+                    return new Knots { MetersPerSecondValue = value }.KnotsValue;
+                case SpeedUnit.KmPerHour:
+                    return new KilometersPerHour { MetersPerSecondValue = value }.KilometersPerHourValue;
+                case SpeedUnit.MilesPerHour:
+                    return new MilesPerHour { MetersPerSecondValue = value }.MilesPerHourValue;
                 case SpeedUnit.MeterPerSecond:
                     return value;
                 default:

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using EngineUtils;
 using iXCapture.WebProtocol;
+using IxFlightProtocol = iXCapture.WebProtocol.IxFlightProtocol;
 using iXFlight.EventGroups;
 using iXFlight.HwCameraControl;
 using iXFlight.UiSettings;
@@ -313,6 +314,14 @@ namespace iXFlight.Web
         private bool IsLocalServer()
         {
             return ServerAddress == "127.0.0.1";
+        }
+
+        private void BindToProtocol(IWebProtocol protocol)
+        {
+            // The sends run off the calling thread; a send on a lost connection faults only its task.
+            _sendTakenImageMessage = message => Task.Run(() => protocol.Send(message));
+            _sendGpsDateTimeSetupMessage = message => Task.Run(() => protocol.Send(message));
+            Commutator.Instance.BindToProtocol(protocol, IsLocalServer());
         }
 
         private void UnbindFromProtocol(IWebProtocol protocol)

@@ -56,12 +56,12 @@ public readonly struct PropertyRange<T>
 {
     public PropertyRange(bool available, T min, T max)
     {
-        IsAvailable = available;
+        IsValid = available;
         MinValue = min;
         MaxValue = max;
     }
 
-    public bool IsAvailable { get; }
+    public bool IsValid { get; }
     public T MinValue { get; }
     public T MaxValue { get; }
 }

@@ -2,7 +2,8 @@
 // family AppEngine routes by model id 0x110 (AppCamera.6.cs, CamProps.Ixm); values change as set.
 // A trigger runs the capture pipeline: it writes the raw file (P1.ImageSdk stand-in format) with
 // the current settings into the capture folder, then calls IterationStarted, ProcessImageAsync,
-// GetImageFileName, NotifyImageSaved and IterationDone.
+// GetImageFileName, NotifyImageSaved and IterationDone. While live view is on it sends about ten
+// frames a second to the live-view pipeline: a grey ramp across the sensor, cut to the crop.
 using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
@@ -39,6 +40,7 @@ public sealed class SimulatedCamera : ICamera
     private bool _isLiveViewEnable;
     private string _captureFolder;
     private LiveViewConfiguration _liveView;
+    private CancellationTokenSource _liveViewStop;
 
     internal SimulatedCamera(SimulatedCameraManager manager, SimulatedCameraSpec spec)
     {
@@ -97,7 +99,7 @@ public sealed class SimulatedCamera : ICamera
 
     public bool IsImageTransferInProgress => _transfers > 0;
 
-    /// <summary>Live view starts and stops the live-view pipeline; no frames are simulated.</summary>
+    /// <summary>Live view starts and stops the live-view pipeline and its frames.</summary>
     public bool IsLiveViewEnable
     {
         get => _isLiveViewEnable;
@@ -105,8 +107,14 @@ public sealed class SimulatedCamera : ICamera
         {
             if (!Set(ref _isLiveViewEnable, value))
                 return;
+            _liveViewStop?.Cancel();
             if (value)
+            {
                 LiveViewPipelineDelegate?.PipelineStarted();
+                _liveViewStop = new CancellationTokenSource();
+                var stop = _liveViewStop.Token;
+                Task.Run(() => RunLiveViewAsync(stop));
+            }
             else
                 LiveViewPipelineDelegate?.PipelineStopped();
         }
@@ -238,6 +246,22 @@ public sealed class SimulatedCamera : ICamera
         return raw;
     }
 
+    private async Task RunLiveViewAsync(CancellationToken stop)
+    {
+        var config = GetLiveViewConfiguration();
+        while (!stop.IsCancellationRequested)
+        {
+            LiveViewPipelineDelegate?.ImageReady(new LiveViewImage(config.Crop, config.PreferredMaxDimension));
+            try
+            {
+                await Task.Delay(100, stop).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+    }
+
     /// <summary>While a transfer runs the camera is not ready for the next capture.</summary>
     private void Transfer(int delta)
     {
@@ -268,5 +292,38 @@ public sealed class SimulatedCamera : ICamera
         public int PreferredMaxDimension { get; set; }
         public Size FullImageSize { get; init; }
         public Rectangle Crop { get; set; }
+    }
+
+    /// <summary>
+    /// A frame of the crop, scaled so its longer side is at most the preferred dimension, packed
+    /// RGB (3 bytes a pixel); each pixel is grey, brighter towards the right edge of the sensor.
+    /// </summary>
+    private sealed class LiveViewImage : ILiveViewImage
+    {
+        private readonly byte[] _data;
+
+        public LiveViewImage(Rectangle crop, int maxDimension)
+        {
+            RequestedCrop = crop;
+            var scale = Math.Min(1.0, (double)maxDimension / Math.Max(1, Math.Max(crop.Width, crop.Height)));
+            Width = Math.Max(1, (int)Math.Round(crop.Width * scale));
+            Height = Math.Max(1, (int)Math.Round(crop.Height * scale));
+            _data = new byte[Width * Height * PixelSize];
+            for (var x = 0; x < Width; x++)
+            {
+                var grey = (byte)Math.Clamp(255.0 * (crop.X + x / scale) / SensorWidth, 0, 255);
+                for (var y = 0; y < Height; y++)
+                {
+                    var i = (y * Width + x) * (int)PixelSize;
+                    _data[i] = _data[i + 1] = _data[i + 2] = grey;
+                }
+            }
+        }
+
+        public int Width { get; }
+        public int Height { get; }
+        public uint PixelSize => 3;
+        public Rectangle RequestedCrop { get; }
+        public ReadOnlyMemory<byte> GetData() => _data;
     }
 }

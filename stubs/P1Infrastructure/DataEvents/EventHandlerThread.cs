@@ -21,6 +21,9 @@ public abstract class EventHandlerThread : IDataEventHandler
 
     protected DataEventDispatcher DataEventDispatcher { get; }
 
+    /// <summary>The dispatcher of this thread, for handlers that subscribe with their own priority.</summary>
+    protected Dispatcher Dispatcher => _dispatcher;
+
     public abstract void HandleDataEvent(int clientId, DataEventBase dataEvent);
 
     protected virtual void OnTerminate()

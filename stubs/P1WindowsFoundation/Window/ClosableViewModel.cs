@@ -1,7 +1,7 @@
 // Replaces P1WindowsFoundation.Window.ClosableViewModel and its delegates CloseDelegate and
-// OpenViewDelegate (the maker's WPF foundation, not here). A screen that conducts one active item
-// and can be closed: OnClose hands it to the close delegate its host set (with the text its close
-// button shows), GoToView asks the host to open another view.
+// OpenViewDelegate (the maker's WPF foundation, not here). A screen that holds items, one of them
+// active, and can be closed: OnClose hands it to the close delegate its host set (with the text its
+// close button shows), GoToView asks the host to open another view.
 using System.Threading;
 using Caliburn.Micro;
 
@@ -11,7 +11,7 @@ public delegate void CloseDelegate(PropertyChangedBase model);
 
 public delegate void OpenViewDelegate(object model);
 
-public class ClosableViewModel : Conductor<object>
+public class ClosableViewModel : Conductor<object>.Collection.OneActive
 {
     private string _onCloseText;
 

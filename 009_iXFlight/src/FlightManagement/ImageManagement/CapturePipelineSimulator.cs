@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using EngineUtils;
 using P1.ImageSdk;
 using VelvaTo.FlightManagement.Helpers;
 using P1Infrastructure.DataEvents;
@@ -207,7 +208,7 @@ namespace iXFlight.FlightManagement.ImageManagement
                                     metadata.Roll = pos.Roll;
                                     metadata.Pitch = pos.Pitch;
                                     metadata.Yaw = pos.Yaw;
-                                    metadata.YawRef = YawReference.kTrue;
+                                    metadata.YawRef = YawReference.True;
                                     metadata.GpsTimeStampUTC = DateTime.Now;
                                     // The date is the local date now, while the hours, minutes and
                                     // seconds come from the GPS time captured at trigger.

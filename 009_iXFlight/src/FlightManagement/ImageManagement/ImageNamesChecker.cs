@@ -317,7 +317,7 @@ namespace iXFlight.FlightManagement.ImageManagement
                     LineNum = capture.LineNumber,
                     Position = pos,
                     ImageID = (int)metadata.CaptureNumber,
-                    State = capture.MarkedBad ? LoggedImageState.Bad : LoggedImageState.Ok,
+                    State = capture.MarkedBad ? LoggedImageState.Bad : LoggedImageState.Good,
                     Time = Time.FromDateTime(isSetTime 
                         ? eventTime.AddSeconds(DateTimeExtensions.GpsLeapSeconds) 
                         : DateTime.ParseExact(metadata.DateTimeOriginal, "yyyy:MM:dd HH:mm:ss", null).ToUniversalTime()),

@@ -8,11 +8,7 @@ using iXFlight.FlightManagement.Common.PositionedModels.AircraftModel;
 using iXFlight.FlightManagement.Common.PositionedModels.CaptureModel;
 using P1Infrastructure.DataEvents;
 using System.Linq.Expressions;
-using ET = iXFlight.FlightManagement.ExternalTriggers;
 using ICameraProperty = CaptureEngine.Contract.ICameraProperty;
-using ICameraPropertyOnOff = CaptureEngine.Contract.ICameraPropertyOnOff;
-using SettingsCommitStatus = CaptureEngine.Contract.SettingsCommitStatus;
-using OmegaApproximationType = CaptureEngine.Contract.OmegaApproximationType;
 
 namespace iXFlight.FlightManagement.Plan
 {

@@ -12,6 +12,7 @@ namespace iXFlight.ImageSDK.Viewer
         /// </summary>
         public ViewerView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -190,5 +190,7 @@ namespace IxdeVik.iXControl
         private TimerSafeFileHandle() : base(true)
         {
         }
+
+        protected override bool ReleaseHandle() => Controller.iXControl_DisposeTimer(handle) == Result.Success;
     }
 }

@@ -12,6 +12,8 @@ namespace iXFlight.UiDevice.DeviceStatusItems
         private readonly DataEvent<Available<bool>> _isCheckedEvent;
         /// <summary>Flag indicating whether this checkbox requires a user response whether or not he or she is sure.</summary>
         private readonly bool _askForSureness;
+        /// <summary>Flag indicating whether this checkbox only mirrors its event and ignores user changes.</summary>
+        private readonly bool _readOnly;
         #endregion
 
         /// <summary>Initializes a new instance of the <see cref="DeviceStatusItemCheckbox"/>.</summary>
@@ -20,11 +22,13 @@ namespace iXFlight.UiDevice.DeviceStatusItems
         /// <param name="isChecked">The data event that corresponds to whether this is checked or not.</param>
         /// <param name="skinDataEvent">The skin data event.</param>
         /// <param name="askForSureness">Flag indicating whether this checkbox requires a user response on changes, whether or not he or she is sure.</param>
+        /// <param name="readOnly">Flag indicating whether this checkbox only mirrors its event.</param>
         /// <remarks>UPDATED: 07/12/2019</remarks>
-        public DeviceStatusItemCheckbox(string title, string foreground, DataEvent<Available<bool>> isChecked, DataEvent<string> skinDataEvent, bool askForSureness = false) : base(title, foreground, skinDataEvent)
+        public DeviceStatusItemCheckbox(string title, string foreground, DataEvent<Available<bool>> isChecked, DataEvent<string> skinDataEvent, bool askForSureness = false, bool readOnly = false) : base(title, foreground, skinDataEvent)
         {
             _isCheckedEvent = isChecked;
             _askForSureness = askForSureness;
+            _readOnly = readOnly;
             // The shared event drives both IsChecked and IsEnabled through the kIsChecked client
             // ID.
             _isCheckedEvent.Subscribe(_dataEventDispatcher, (int)EventId.kIsChecked);
@@ -55,7 +59,12 @@ namespace iXFlight.UiDevice.DeviceStatusItems
             get => _isCheckedEvent.Data.Data;
             set
             {
-                if (_askForSureness)
+                if (_readOnly)
+                {
+                    // A read-only row puts the view back to the event's value.
+                    NotifyOfPropertyChange(() => IsChecked);
+                }
+                else if (_askForSureness)
                 {
                     // The change is applied only if the user answers yes; a no leaves the value
                     // unchanged.

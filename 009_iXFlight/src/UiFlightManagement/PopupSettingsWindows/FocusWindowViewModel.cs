@@ -55,9 +55,9 @@ namespace iXFlight.UiFlightManagement.PopupSettingsWindows
         {
             TryCloseAsync();
         }
-        private void OnActivated(object screen, ActivationEventArgs args)
+        private Task OnActivated(object screen, ActivationEventArgs args)
         {
-
+            return Task.CompletedTask;
         }
         /// <summary>
         /// Both properties must be present and enabled, otherwise the window detaches and hides the

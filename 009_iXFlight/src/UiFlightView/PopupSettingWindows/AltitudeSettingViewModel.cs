@@ -57,7 +57,7 @@ namespace iXFlight.UiFlightView.PopupSettingWindows
 
         public override void Dispose()
         {
-            _ = _unitDataEvent.Unsubscribe(_unitDataEventKey);
+            _unitDataEvent.Unsubscribe(_unitDataEventKey);
             base.Dispose();
         }
 

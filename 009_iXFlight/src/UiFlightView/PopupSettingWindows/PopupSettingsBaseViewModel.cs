@@ -13,6 +13,7 @@ namespace iXFlight.UiFlightView.PopupSettingWindows
         public string Title { get; protected set; }
         public BindableCollection<PopupSettingsItemBase> Items { get; }
         public abstract void OnExit();
+        public string m_windowId { get; }
 
         /// <summary>
         /// Items is shared with the given popup window, not copied, so both objects see the same
@@ -22,6 +23,7 @@ namespace iXFlight.UiFlightView.PopupSettingWindows
         {
             Items = popupWindowBase.Items;
             Title = popupWindowBase.Title;
+            m_windowId = windowId;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace iXFlight.UiPreFlight.ChecklistItems
     /// </summary>
     interface IPreFlightTest : INotifyPropertyChanged
     {
-        public enum TestResult { Pass, Fail, Unknown}
+        public enum TestResult { Pass, Fail, Unknown, Warning, Aborted }
 
         public ICheckListItem Parent { get; }
         public String Name { get; }

@@ -332,7 +332,7 @@ namespace iXFlight.UiSettings.AllCamerasView
     /// The id joins the sub-element ids, each with a leading dash; for sub ids "a" and "b" it is
     /// "-a-b". An empty array gives an empty id.
     /// </summary>
-    public AggregatorOfSettingElements(string settingName, SettingsElement[] subElements) : base(settingName, subElements.Aggregate(string.Empty, (id, m) => $"{id}-{m.PropertyId}"), ModelTypes.Aggregator)
+    public AggregatorOfSettingElements(string settingName, params SettingsElement[] subElements) : base(settingName, subElements.Aggregate(string.Empty, (id, m) => $"{id}-{m.PropertyId}"), ModelTypes.Aggregator)
     {
       SubElements = subElements;
     }

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using static iXFlight.EventGroups.UiConfigurationEventGroup;
-using static iXFlight.UiSettings.SettingsColourChangedEvent;
 
 namespace iXFlight.UiSettings.DataObjectSettings
 {

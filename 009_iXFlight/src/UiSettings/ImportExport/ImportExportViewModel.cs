@@ -309,16 +309,16 @@ namespace iXFlight.UiSettings.ImportExport
                         return true;
 
                     // no defined or Advanced access level can only change settings with no defined access level or Advanced access level
-                    if (currentAccessLevel == SettingAccessLevels.NotDefined ||
+                    if (currentAccessLevel == SettingAccessLevels.User ||
                         currentAccessLevel == SettingAccessLevels.Advanced)
                     {
-                        return currentSettingAccessLevel.Data == SettingAccessLevels.NotDefined ||
+                        return currentSettingAccessLevel.Data == SettingAccessLevels.User ||
                                currentSettingAccessLevel.Data == SettingAccessLevels.Advanced;
                     }
                     // Company can also change settings, that have access level Company
                     else if (currentAccessLevel == SettingAccessLevels.Company)
                     {
-                        if (currentSettingAccessLevel.Data == SettingAccessLevels.NotDefined ||
+                        if (currentSettingAccessLevel.Data == SettingAccessLevels.User ||
                             currentSettingAccessLevel.Data == SettingAccessLevels.Advanced ||
                             currentSettingAccessLevel.Data == SettingAccessLevels.Company)
                         {

@@ -26,9 +26,9 @@ namespace iXFlight.UiSettings.UiCameraSystems
         /// </summary>
         static CameraConfigViewModel()
         {
-            Positions       = new List<CameraPosition>    { CameraPosition.Forward, CameraPosition.Left, CameraPosition.Nadir, CameraPosition.Right, CameraPosition.After };
-            ColorTypes      = new List<CameraColor>       { CameraColor.BW,         CameraColor.Color };
-            Orientations    = new List<CameraOrientation> { CameraOrientation.Landscape,  CameraOrientation.Portrait, CameraOrientation.InvertedLandscape, CameraOrientation.InvertedPortrait };
+            Positions       = new List<CameraPosition>    { CameraPosition.Front, CameraPosition.Left, CameraPosition.Center, CameraPosition.Right, CameraPosition.Back };
+            ColorTypes      = new List<CameraColor>       { CameraColor.NIR,        CameraColor.RGB };
+            Orientations    = new List<CameraOrientation> { CameraOrientation.Rotate0,  CameraOrientation.Rotate90, CameraOrientation.Rotate180, CameraOrientation.Rotate270 };
             _normalBrush    = Application.Current.TryFindResource("FrameBrush")     as SolidColorBrush;
             _selectedBrush  = Application.Current.TryFindResource("SelectionBrush") as SolidColorBrush;
         }

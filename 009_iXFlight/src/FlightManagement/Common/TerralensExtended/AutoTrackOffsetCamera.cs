@@ -87,16 +87,16 @@ namespace iXFlight.FlightManagement.Common.TerralensExtended
             // set range because it can be change from other camera
             base.Range = _range;
 
-            // The map turns with the heading in PlanUp mode or when zoomed, and stays north-up
-            // otherwise.
-            if ((_viewportSpecificEventGroup.TrackingCameraOrientation.Data == TrackingCameraOrientation.PlanUp)
-                || this._zoomedViewEvent.Data == ZoomedView.ON)
+            // The map turns with the heading in TrackUp mode or when zoomed to a single line, and
+            // stays north-up otherwise.
+            if ((_viewportSpecificEventGroup.TrackingCameraOrientation.Data == TrackingCameraMode.TrackUp)
+                || this._zoomedViewEvent.Data == ZoomedView.SingleLine)
             {
-                Orientation = new HeadingAngle(heading.AngleValue);
+                Orientation = new Angle(-heading.AngleValue.Radians);
             }
             else
             {
-                Orientation = new HeadingAngle(0.0);
+                Orientation = new Angle(0.0);
             }
 
             lock (_locker)

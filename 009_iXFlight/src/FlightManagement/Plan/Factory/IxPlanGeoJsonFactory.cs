@@ -28,7 +28,7 @@ namespace iXFlight.FlightManagement.Plan.Factory
 
         public override FlightPlan CreateFlightPlan(string flightPlanFolder, FlightPlanDataEventGroup flightPlanDataEventGroup)
         {
-            FlightPlan newGeoJsonFlightPlan = new FlightPlan(flightPlanFolder, FlightPlanType.iXPlan_Shpefile, _flightControlEventGroup, _flightViewEventGroup, flightPlanDataEventGroup, _flightPlanLog);
+            FlightPlan newGeoJsonFlightPlan = new FlightPlan(flightPlanFolder, FlightPlanType.iXPlan_GeoJson, _flightControlEventGroup, _flightViewEventGroup, flightPlanDataEventGroup, _flightPlanLog);
 
             // Maps and the area of interest are loaded before the lines and captures are parsed.
             UpdateFlightPlanMaps(newGeoJsonFlightPlan);

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using VelvaTo.FlightManagement.Helpers;
 
 namespace iXFlight.FlightManagement.Plan.Factory
 {

@@ -459,7 +459,7 @@ internal abstract class BaseFlightPlanFactory
         var union = map.SourceInformation.Extents.First();
         map.SourceInformation.Extents.ForEach(ext =>
         {
-            union.getUnion(ext);
+            union = union.getUnion(ext);
         });
 
         flightPlan.PlanRange = new SolviZa.PolarPoint(

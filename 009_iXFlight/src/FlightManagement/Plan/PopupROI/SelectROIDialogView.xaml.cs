@@ -8,7 +8,8 @@ namespace iXFlight.FlightManagement.Plan.PopupROI;
 public partial class SelectROIDialogView : UserControl
 {
     /// <summary>
-    /// Markup is empty; content comes from the bound view model.
+    /// A list of the plan folder's shapefiles bound to the view model's AvailableShapeFiles and
+    /// SelectedValue.
     /// </summary>
     public SelectROIDialogView()
     {

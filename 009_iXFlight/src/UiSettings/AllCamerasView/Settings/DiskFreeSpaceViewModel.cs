@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using CaptureEngine.Contract;
+using EngineUtils;
 using P1Infrastructure.DataEvents;
 using static iXFlight.EventGroups.UiConfigurationEventGroup;
 

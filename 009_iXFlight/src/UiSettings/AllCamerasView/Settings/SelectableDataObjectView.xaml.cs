@@ -10,7 +10,7 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings
     public partial class SelectableDataObjectView : UserControl
     {
         /// <summary>
-        /// Loads the XAML with a bare combobox that has no bindings of its own.
+        /// Loads the XAML: a combobox over the setting's value list.
         /// </summary>
         public SelectableDataObjectView()
         {

@@ -10,7 +10,7 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings
         #region Constructors
 
         /// <summary>
-        /// Its XAML holds an empty Grid, so this view has no controls of its own.
+        /// Its XAML holds the sync button of the view model.
         /// </summary>
         public SyncTimeCameraSettingView()
         {

@@ -19,11 +19,11 @@ class CameraConfigLayoutViewModel : PropertyChangedBase
     {
         _positions = new List<PositionLayoutViewModel>();
 
-        ForwardCameras = new PositionLayoutViewModel(CameraPosition.Forward);
+        ForwardCameras = new PositionLayoutViewModel(CameraPosition.Front);
         LeftCameras = new PositionLayoutViewModel(CameraPosition.Left);
-        NadirCameras = new PositionLayoutViewModel(CameraPosition.Nadir);
+        NadirCameras = new PositionLayoutViewModel(CameraPosition.Center);
         RightCameras = new PositionLayoutViewModel(CameraPosition.Right);
-        AfterCameras = new PositionLayoutViewModel(CameraPosition.Aft);
+        AfterCameras = new PositionLayoutViewModel(CameraPosition.Back);
 
         _positions.Add(ForwardCameras);
         _positions.Add(LeftCameras);
@@ -67,13 +67,13 @@ class CameraConfigLayoutViewModel : PropertyChangedBase
         var rank = 0;
         switch (cameraConfig.CameraConfiguration.Position)
         {
-            case CameraPosition.Nadir:
+            case CameraPosition.Center:
             {
                 NadirCameras.AddCamera(cameraConfig);
                 rank = 5;
                 break;
             }
-            case CameraPosition.Forward:
+            case CameraPosition.Front:
             {
                 ForwardCameras.AddCamera(cameraConfig);
                 rank = 4;
@@ -91,7 +91,7 @@ class CameraConfigLayoutViewModel : PropertyChangedBase
                 rank = 1;
                 break;
             }
-            case CameraPosition.Aft:
+            case CameraPosition.Back:
             {
                 AfterCameras.AddCamera(cameraConfig);
                 rank = 3;

@@ -68,7 +68,7 @@ class PositionLayoutViewModel : PropertyChangedBase
 
         switch (cameraConfig.CameraConfiguration.ColorType)
         {
-            case CameraColor.Rgb:
+            case CameraColor.RGB:
             {
                 var l = RgbCameras.ToList();
                 l.Add(cameraConfig);
@@ -77,7 +77,7 @@ class PositionLayoutViewModel : PropertyChangedBase
                 RgbCameras = new BindableCollection<CameraConfigViewModel>(l.OrderBy(cam => cam.CameraConfiguration.Id));
                 break;
             }
-            case CameraColor.Nir:
+            case CameraColor.NIR:
             {
                 var l = NirCameras.ToList();
                 l.Add(cameraConfig);
@@ -149,11 +149,11 @@ class PositionLayoutViewModel : PropertyChangedBase
             return;
         }
         
-        if (e.PropertyName == nameof(CameraConfigViewModel.ColorType))
+        if (e.PropertyName == nameof(CameraConfiguration.ColorType))
         {
             MoveCameraToCorrectColorType(cameraConfigVm);
         }
-        else if (e.PropertyName == nameof(CameraConfigViewModel.Position) &&
+        else if (e.PropertyName == nameof(CameraConfiguration.Position) &&
                  cameraConfigVm.CameraConfiguration.Position != _position)
         {
             // Removes the camera first, then raises the event so the layout can re-add it under

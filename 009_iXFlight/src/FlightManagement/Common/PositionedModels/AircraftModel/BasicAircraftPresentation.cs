@@ -366,7 +366,7 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
         {
             // In zoom mode the symbol follows heading only for north-up multi-line views. Every
             // other zoom view draws it at a fixed zero orientation.
-            if (_viewportSpecificEventGroup.UserDisplayMode.Data == DisplayMode.Zoom)
+            if (_viewportSpecificEventGroup.UserDisplayMode.Data == DisplayMode.Pilot)
             {
                 if (_viewportSpecificEventGroup.TrackingCameraOrientation.Data == TrackingCameraMode.NorthUp &&
                     _userDisplayGroup.ZoomedViewMode.Data == ZoomedView.MultiLines)
@@ -439,7 +439,7 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
                 // enabled, or outside zoom mode. Outside zoom mode, DynamicMustacheUpdate(true)
                 // still hides the arc.
                 if (_userDisplayGroup.ZoomedViewMode.Data == ZoomedView.MultiLines || _terralensViewsGroup.SingleLineDynamicMustache.Data ||
-                    _viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Zoom)
+                    _viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Pilot)
                 {
                     // is visibilty on?
                     DynamicMustacheUpdate(true);
@@ -535,7 +535,7 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
         {
             // Zoom-mode changes are ignored outside zoom mode. ToggleByDisplayMode calls this
             // again when zoom mode is entered.
-            if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Zoom)
+            if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Pilot)
                 return;
             if (zoomMode == ZoomedView.SingleLine)
             {
@@ -554,7 +554,7 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
         /// <param name="mode">mode of the display.</param>
         private void ToggleByDisplayMode(DisplayMode mode)
         {
-            if (mode == DisplayMode.Zoom)
+            if (mode == DisplayMode.Pilot)
             {
                 ToggleByZoomMode(_terralensViewsGroup.ActiveZoomMode.Data);
             }
@@ -577,7 +577,7 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
                 return;
             }
 
-            if (_viewportSpecificEventGroup.UserDisplayMode.Data == DisplayMode.Zoom)
+            if (_viewportSpecificEventGroup.UserDisplayMode.Data == DisplayMode.Pilot)
             {
                 if (isAircraftTurning)
                 {
@@ -653,7 +653,7 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
                             _historyTrailPolyline.setPoints(_historyTrail.getPoints());
                         _historyTrailPolyline.Visibility = _terralensViewsGroup.HistoryTrailVisibility.Data;
                     }
-                    else if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Zoom)
+                    else if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Pilot)
                     {
                         if (_terralensViewsGroup.HistoryTrailVisibility.Data)
                             _historyTrailPolyline.setPoints(_historyTrail.getPoints());

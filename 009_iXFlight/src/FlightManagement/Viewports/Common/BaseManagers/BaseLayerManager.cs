@@ -106,6 +106,26 @@ internal abstract class BaseLayerManager : IDisposable
             }
         }
     }
+
+    /// <summary>
+    /// Opacity is the setting's percentage (0-100), applied as the alpha of every background map.
+    /// Requires LoadMaps to have run first.
+    /// </summary>
+    public void SetMapOpacity(uint opacity)
+    {
+        byte alpha = (byte)(opacity * 255 / 100);
+        foreach (IXMapLayer mapLayer in _mapBackgroundLayers!)
+        {
+            var children = mapLayer.enumerator();
+            while (children.MoveNext())
+            {
+                if (children.Current is Map map)
+                {
+                    map.Alpha = alpha;
+                }
+            }
+        }
+    }
     protected virtual void Dispose(bool disposing)
     {
         // Requires LoadMaps to have run first; otherwise these lists are null.

@@ -56,7 +56,7 @@ namespace iXFlight.FlightManagement.Viewports.Report.CaptureModel
                         // 96 DPI is used so that pixel size equals device-independent size.
                         var bmp = System.Windows.Media.Imaging.BitmapSource.Create(thumbnail.Width, thumbnail.Height, 96, 96,
                             System.Windows.Media.PixelFormats.Rgb24, null, newData, thumbnail.Stride);
-                        loaded = LoadGeoImage(bmp, ref geoImage);
+                        loaded = LoadGeoImage(bmp, out geoImage);
                         // Not reached if LoadGeoImage throws, so the image is not disposed in that
                         // case.
                         basicImage.Dispose();
@@ -64,7 +64,7 @@ namespace iXFlight.FlightManagement.Viewports.Report.CaptureModel
                     else if (extension == ".jpeg" || extension == ".jpg")
                     {
                         var bmp = new System.Drawing.Bitmap(_path);
-                        loaded = LoadGeoImage(bmp, ref geoImage, true);
+                        loaded = LoadGeoImage(bmp, out geoImage, true);
                     }
                     return loaded;
                 }

@@ -5,6 +5,7 @@ using iXFlight.FlightManagement.Viewports.Common.TerralensExtended;
 using iXFlight.FlightManagement.Viewports.Report.ImageModel;
 using VelvaTo.FlightManagement.Models.ImageModel;
 using P1Infrastructure.Logging;
+using SolviZa;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using iXFlight.FlightManagement.Common.PositionedModels;
+using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 using ImageEngine.Contract;
 
 namespace iXFlight.UiSettings.AllCamerasView.FileNameBuilder.FileNameBuildingService
@@ -9,7 +9,7 @@ namespace iXFlight.UiSettings.AllCamerasView.FileNameBuilder.FileNameBuildingSer
         /// Nullable, so a name can be built before image data exists.
         /// </summary>
         IHaveAuxAndMetaDataOfImage? Image { get; }
-        FlightLineModel.FlightLineId LineNum { get; }
+        FlightLineId LineNum { get; }
         /// <summary>
         /// Position of the image within its flight line.
         /// </summary>

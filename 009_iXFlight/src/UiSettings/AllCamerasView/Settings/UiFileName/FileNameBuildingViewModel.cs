@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using System;
 
+using iXFlight.EventGroups;
 using static iXFlight.EventGroups.UiConfigurationEventGroup;
 namespace iXFlight.UiSettings.AllCamerasView.Settings.UiFileName
 {

@@ -70,9 +70,9 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.CaptureModel
 
         private void OnMarkerVisibilityChange()
         {
-            // In automatic mode a marker shows only when it is enabled and on the current line;
+            // In pilot mode a marker shows only when it is enabled and on the current line;
             // otherwise the setting alone decides.
-            if (_viewportSpecificEventGroup.UserDisplayMode.Data == UserDisplayMode.Automatic)
+            if (_viewportSpecificEventGroup.UserDisplayMode.Data == DisplayMode.Pilot)
             {
                 if (_viewportSpecificEventGroup.CapturePointsVisibility.Data && _flightControlGroup.CurrentFlightLine.Data.Captures.Contains(_capture))
                 {
@@ -91,9 +91,9 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.CaptureModel
 
         private void OnActiveZoomViewChange()
         {
-            // Markers are drawn larger in manual zoom with automatic mode, at twice the point
+            // Markers are drawn larger in single-line zoom with pilot mode, at twice the point
             // size; otherwise they are 1.5 times, for example 20 gives 30.
-            if (_terralensViewsGroup.ActiveZoomMode.Data == ZoomMode.Manual && _viewportSpecificEventGroup.UserDisplayMode.Data == UserDisplayMode.Automatic)
+            if (_terralensViewsGroup.ActiveZoomMode.Data == ZoomedView.SingleLine && _viewportSpecificEventGroup.UserDisplayMode.Data == DisplayMode.Pilot)
             {
                 _marker.SymbolSize = _viewportSpecificEventGroup.CapturePointSize.Data * 2;
             }
@@ -105,7 +105,7 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.CaptureModel
 
         private void OnNumbersVisibilityChange()
         {
-            if (_viewportSpecificEventGroup.UserDisplayMode.Data == UserDisplayMode.Automatic)
+            if (_viewportSpecificEventGroup.UserDisplayMode.Data == DisplayMode.Pilot)
             {
                 if (_viewportSpecificEventGroup.CaptureNumbersVisibility.Data && _flightControlGroup.CurrentFlightLine.Data.Captures.Contains(_capture))
                 {
@@ -124,9 +124,9 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.CaptureModel
 
         private void OnFlightLineSelected()
         {
-            // This does nothing outside automatic mode, so in other modes the user's choices stay
+            // This does nothing outside pilot mode, so in other modes the user's choices stay
             // as they are.
-            if (_viewportSpecificEventGroup.UserDisplayMode.Data != UserDisplayMode.Automatic || _capNumLabel == null || _marker == null)
+            if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Pilot || _capNumLabel == null || _marker == null)
             {
                 return;
             }

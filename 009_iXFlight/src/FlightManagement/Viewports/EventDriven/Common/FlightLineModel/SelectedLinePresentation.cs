@@ -503,9 +503,9 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
 
         private void ToggleByZoomMode(ZoomedView zoomMode)
         {
-            // Zoom level controls visibility only in ToggleBetweenZoomModes. Every other display
+            // Zoom level controls visibility only in Pilot mode. Every other display
             // mode keeps the corridor hidden.
-            if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.ToggleBetweenZoomModes)
+            if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Pilot)
                 return;
 
             // The corridor is shown only in the single-line zoom view.
@@ -513,7 +513,7 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
         }
         private void ToggleDisplayMode(DisplayMode mode)
         {
-            if (mode == DisplayMode.ToggleBetweenZoomModes)
+            if (mode == DisplayMode.Pilot)
             {
                 ToggleByZoomMode(_terralensViewsGroup.ActiveZoomMode.Data);
                 return;

@@ -53,7 +53,7 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.ImageModel
                 BitmapSource frame = BitmapSource.Create(imagePreview.Size.Width, imagePreview.Size.Height,
                     96, 96, System.Windows.Media.PixelFormats.Rgb24, null, imageData, imagePreview.Stride);
 
-                return LoadGeoImage(frame, ref geoImage);
+                return LoadGeoImage(frame, out geoImage);
             }
             catch (System.Exception)
             {

@@ -133,7 +133,7 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.Managers
             _viewport.BringToFront(_aircraftPresentationLayer);
 
             // make sure the background is in back.
-            IXMapLayer backgroundLayer = _mapLayers.Find(map => map.SourceInformation.DataType == IXDataType.enIXImageData);
+            IXMapLayer backgroundLayer = _mapLayers.Find(map => map.SourceInformation.DataType == MapSourceInfo.MapDataType.Image);
             if (backgroundLayer != null)
             {
                 _viewport.SendToBack(backgroundLayer);
@@ -217,9 +217,9 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.Managers
                     break;
 
                 case EventId.kMapLayerVisibility:
-                    // Zoomed out in ORIGINAL mode keeps the maps hidden, whatever the visibility
+                    // Zoomed out in Pilot mode keeps the maps hidden, whatever the visibility
                     // setting says.
-                    if (_userDisplayGroup.ZoomedViewMode.Data == ZoomedView.Zoomed_Out && _viewSpecificGroup.UserDisplayMode.Data == DisplayView.ORIGINAL)
+                    if (_userDisplayGroup.ZoomedViewMode.Data == ZoomedView.MultiLines && _viewSpecificGroup.UserDisplayMode.Data == DisplayMode.Pilot)
                         break;
                     SetMapsVisibility(_viewSpecificGroup.MapLayerVisibility.Data);
                     break;
@@ -313,16 +313,17 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.Managers
         /// </summary>
         private void CheckLineState(FlightLine line)
         {
-            // A line counts as finished only when none of its captures is in progress or missed. A
-            // line with no captures is added as finished.
+            // A line counts as finished only when none of its captures is still to be captured
+            // (waiting, MEP received, partly received) or missed. A line with no captures is added
+            // as finished.
             foreach (Capture capture in line.Captures)
             {
                 switch (capture.State)
                 {
-                    case CaptureState.InProgress:
-                    case CaptureState.InProgressBad:
+                    case CaptureState.Waiting:
+                    case CaptureState.ReceivedMep:
+                    case CaptureState.Partial:
                     case CaptureState.Missed:
-                    case CaptureState.MissedBad:
                         _finishedLinePresentationLayer?.RemoveLineIfExist(line.ID);
                         return;
                 }
@@ -332,9 +333,9 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.Managers
 
         protected virtual void OnZoomModeChanged(ZoomedView zoomMode)
         {
-            // Zoomed out in ORIGINAL mode hides lines, numbers, finished lines, maps and the area
+            // Zoomed out in Pilot mode hides lines, numbers, finished lines, maps and the area
             // of interest. The selected line and the aircraft are left as they are.
-            if (zoomMode == ZoomedView.Zoomed_Out && _viewSpecificGroup.UserDisplayMode.Data == DisplayView.ORIGINAL)
+            if (zoomMode == ZoomedView.MultiLines && _viewSpecificGroup.UserDisplayMode.Data == DisplayMode.Pilot)
             {
                 if (_flightLinesPresentationLayer != null) _flightLinesPresentationLayer.Visibility = false;
                 if (_lineNumberPresentationLayer != null) _lineNumberPresentationLayer.Visibility = false;
@@ -352,9 +353,9 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.Managers
                 SetMapsVisibility(_viewSpecificGroup.MapLayerVisibility.Data);
                 
                 
-                // In ORIGINAL mode the area of interest stays hidden whatever the ShowROI setting
+                // In Pilot mode the area of interest stays hidden whatever the ShowROI setting
                 // says.
-                if (_viewSpecificGroup.UserDisplayMode.Data == DisplayView.ORIGINAL)
+                if (_viewSpecificGroup.UserDisplayMode.Data == DisplayMode.Pilot)
                 {
                     ROIMapVisibility(false);
                 }
