@@ -42,6 +42,52 @@ internal class CameraSystemSettingsEventGroup : ICameraSystemSettingsEventGroup
     public static DataEventStorage? AccessLevelStorage { private get; set; }
 
     /// <summary>
+    /// Reads AccessLevelStorage, so it must be set before the group is built. The lists and
+    /// dictionaries are edited in place and assigned back, so those events always signal and
+    /// keep a copy.
+    /// </summary>
+    public CameraSystemSettingsEventGroup()
+    {
+        PersistentCameras = new DataEvent<List<string>>("PersistentCameras", new List<string>(), (_, _) => false, old => new List<string>(old));
+        ActiveCamerasCount = new DataEvent<int>("ActiveCamerasCount", 0);
+        MultiHeadCameraConnected = new DataEvent<bool>("MultiHeadCameraConnected", false);
+        ConstantFileNameLength = new DataEvent<bool>("ConstantFileNameLength", false);
+        SyncedFileName = new DataEvent<string>("SyncedFileName", "");
+        SyncedCameraPropertyEvent = new SettingsDataEvent<SyncedCameraProperty>("SyncedCameraProperty",
+                                                                                new SyncedCameraProperty("", null),
+                                                                                SyncedCameraProperty.IsEqual, SyncedCameraProperty.Copy,
+                                                                                UiConfigurationEventGroup.SettingAccessLevels.User,
+                                                                                AccessLevelStorage);
+        _groupSettingsDictDataEvent = new DataEvent<Dictionary<string, List<string>>>("GroupLinkedSettings", new Dictionary<string, List<string>>(),
+                                                                                      (_, _) => false, old => new Dictionary<string, List<string>>(old));
+        GroupSettingsDictionary = new GroupSettingsDictionary(_groupSettingsDictDataEvent);
+        ShutterSpeedBiasChanged = new TriggerEvent("ShutterSpeedBiasChanged");
+
+        // Percentages, 0 to 100 as the popup sliders allow.
+        AllowedSidelapDeviation = new SettingsDataEvent<int>("AllowedSidelapDeviation",
+                                                             10,
+                                                             0, 100,
+                                                             UiConfigurationEventGroup.SettingAccessLevels.User,
+                                                             AccessLevelStorage);
+        MaxAllowedGSD = new SettingsDataEvent<int>("MaxAllowedGSD",
+                                                   10,
+                                                   0, 100,
+                                                   UiConfigurationEventGroup.SettingAccessLevels.User,
+                                                   AccessLevelStorage);
+        // Frames per second, 0.2 to 4 as the speed popup's slider allows.
+        MaxAllowedFPS = new DataEvent<double>("MaxAllowedFPS", 1.0, 0.2, 4.0);
+        // Seconds, 1 to 15 as the settings screen allows.
+        TimeTriggeringInterval = new DataEvent<double>("TimeTriggeringInterval", 2.0, 1.0, 15.0);
+        TimeTriggeringMode = new DataEvent<bool>("TimeTriggeringMode", false);
+        TimeTriggeringStartStop = new DataEvent<bool>("TimeTriggeringStartStop", false);
+        CameraSystemConfigurations = new DataEvent<List<CameraSystemConfiguration>>("CameraSystemConfigurations", new List<CameraSystemConfiguration>());
+        SelectedCameraSystemConfiguration = new DataEvent<CameraSystemConfiguration>("SelectedCameraSystemConfiguration", null);
+        SelectedCameraConfigurationId = new DataEvent<int>("SelectedCameraConfigurationId", 0);
+        CameraSerialToName = new DataEvent<Dictionary<string, string>>("CameraSerialToName", new Dictionary<string, string>(),
+                                                                       (_, _) => false, old => new Dictionary<string, string>(old));
+    }
+
+    /// <summary>
     /// The storage key "GroupLinkedSettings" must not change, or values already saved will no
     /// longer load.
     /// </summary>
