@@ -260,7 +260,7 @@ internal class LineSelectionViewModel : Screen, IDataEventHandler
 
 	private void UpdateOrderChanged()
 	{
-		if (this.GetView() is LinesArrangerView view)
+		if (this.GetView() is LineSelectionView view)
 		{
 			ItemsControl ic = view.FindName("ItemsControl") as ItemsControl;
 			int index = FindSelectedIndex();
@@ -286,7 +286,7 @@ internal class LineSelectionViewModel : Screen, IDataEventHandler
 	/// </summary>
 	private int GetNumColumns()
 	{
-		if (this.GetView() is not LinesArrangerView view)
+		if (this.GetView() is not LineSelectionView view)
 		{
 			return 1;
 		}
