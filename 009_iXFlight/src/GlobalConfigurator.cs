@@ -1175,6 +1175,7 @@ namespace iXFlight
             _storage.RegisterDataEvent(_terralensViewsEventGroup.InnerCross, "InnerCross", "System Settings", true, true);
             _storage.RegisterDataEvent(_terralensViewsEventGroup.MiddleCross, "MiddleCross", "System Settings", true, true);
             _storage.RegisterDataEvent(_terralensViewsEventGroup.OuterCross, "OuterCross", "System Settings", true, true);
+            _storage.RegisterDataEvent(_terralensViewsEventGroup.CaptureDistanceToleranceDisplayUnit, "CaptureDistanceToleranceDisplayUnit", "System Settings", true, true);
             _storage.RegisterDataEvent(_terralensViewsEventGroup.InterceptionAngleFromLine, "InterceptionAngleFromLine", "System Settings", true, true);
             _storage.RegisterDataEvent(_terralensViewsEventGroup.SecondsBeforeFirstImage, "SecondsBeforeNextImage", "System Settings", true, true);
             _storage.RegisterDataEvent(_terralensViewsEventGroup.SingleLineWidthPercent, "SingleLineWidthPercent", "System Settings", true, true);
