@@ -518,7 +518,7 @@ namespace iXFlight.FlightManagement.Logics
             // there can be a factor of 10 diference for gsd between the ui and what is actually saved
             double gsd = Math.Max(_currentCapture.GSDMin,
                 Math.Max(_currentCapture.GSD, _currentCapture.GSDMax));
-            double allowedGsdDeviation = 1 + (_cameraSystemSettingsGroup.MaxAllowedGSD.Data / 100);
+            double allowedGsdDeviation = 1 + (_cameraSystemSettingsGroup.MaxAllowedGSD.Data / 100.0);
             double maxGSD = gsd * allowedGsdDeviation * 10; // cm/px
             double focalLengthMm = _cameraConfiguration.FocalLength; // mm
             double pixelSize = _cameraConfiguration.Sensor.PixelSizeUm / 1000; // Tranformed from um to mm
@@ -529,7 +529,7 @@ namespace iXFlight.FlightManagement.Logics
 
             // min alt
             double flightLineHeight = _currentLine.Height;
-            double sidelapDeviation = _cameraSystemSettingsGroup.AllowedSidelapDeviation.Data / 100;
+            double sidelapDeviation = _cameraSystemSettingsGroup.AllowedSidelapDeviation.Data / 100.0;
             // The floor sits below the line height by the allowed sidelap deviation. Example: 1000
             // m with 10 % gives 900 m.
             double minAltitude = flightLineHeight * (1 - sidelapDeviation);
@@ -547,7 +547,7 @@ namespace iXFlight.FlightManagement.Logics
             // Calculate gsd, widthAt gives us width in cm 
             double gsd = CalculateGSD(_flightControlGroup.OwnShipPosition.Data);
             double widthAt = ((double)_cameraConfiguration.Sensor.PixelsWidth * gsd) / 100; // m
-            double allowedSideDeviation = _cameraSystemSettingsGroup.AllowedSidelapDeviation.Data / 100;
+            double allowedSideDeviation = _cameraSystemSettingsGroup.AllowedSidelapDeviation.Data / 100.0;
             // Half of the allowed fraction of the swath width is clamped to the 20..500 range.
             // Example: 20 % of a 400 m swath gives 40.
             double halfCaptureDistance = Math.Round(0.5 * allowedSideDeviation * widthAt, 1);
