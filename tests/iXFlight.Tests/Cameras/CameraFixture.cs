@@ -13,6 +13,9 @@ namespace iXFlight.Tests.Cameras;
 /// </summary>
 public sealed class CameraFixture : IOpenCameraObserver
 {
+    // One fixture for every class that opens cameras: the manager keeps the first message presenter.
+    public const string Collection = "Cameras";
+
     private readonly ConcurrentQueue<IAppCamera> _opened = new();
     private readonly ConcurrentQueue<string> _messages = new();
 
@@ -73,3 +76,6 @@ public sealed class RecordingPipeline : ICapturePipelineDelegate
     public ulong GetDiskFreeSpace(string folder) => 1UL << 30;
     public Task NotifyPipelineClosing() => Task.CompletedTask;
 }
+
+[Xunit.CollectionDefinition(CameraFixture.Collection)]
+public sealed class CameraCollection : Xunit.ICollectionFixture<CameraFixture> { }

@@ -5,7 +5,8 @@ using Xunit;
 
 namespace iXFlight.Tests.Cameras;
 
-public class CameraTests : IClassFixture<CameraFixture>
+[Collection(CameraFixture.Collection)]
+public class CameraTests
 {
     private readonly CameraFixture _cameras;
 
