@@ -2,6 +2,7 @@
 // settings widget (check box, drop-down, number, text). Name is the shown label, localised
 // through DataObjectBase.Lookup; the value is read from and written to the wrapped event.
 using System.Globalization;
+using System.Numerics;
 using P1Infrastructure.DataEvents;
 
 namespace P1Infrastructure.DataObjects;
@@ -165,21 +166,20 @@ public class EnumListDataObject<T> : DataObjectBase, IListDataObject
     public List<string> ValueAsStringList => _map.Values.ToList();
 }
 
-public class DoubleDataObject : DataObjectBase, INumericDataObject<double>
+/// <summary>A number typed in; its range is the event's min/max, or the whole range of T without one.</summary>
+public class NumericDataObject<T> : DataObjectBase, INumericDataObject<T> where T : struct, INumber<T>, IMinMaxValue<T>
 {
-    private readonly DataEvent<double> _dataEvent;
+    private readonly DataEvent<T> _dataEvent;
 
-    public DoubleDataObject(string name, DataEvent<double> dataEvent) : base(name, dataEvent)
+    public NumericDataObject(string name, DataEvent<T> dataEvent) : base(name, dataEvent)
     {
         _dataEvent = dataEvent;
-        if (dataEvent.Validator is DataEventValidatorMinMax<double> range)
-        {
-            MinValue = range.Min;
-            MaxValue = range.Max;
-        }
+        var range = dataEvent.Validator as DataEventValidatorMinMax<T>;
+        MinValue = range?.Min ?? T.MinValue;
+        MaxValue = range?.Max ?? T.MaxValue;
     }
 
-    public double Value
+    public T Value
     {
         get => _dataEvent.Data;
         set => _dataEvent.Data = value;
@@ -187,15 +187,22 @@ public class DoubleDataObject : DataObjectBase, INumericDataObject<double>
 
     public string ValueAsString
     {
-        get => Value.ToString(CultureInfo.InvariantCulture);
+        get => Value.ToString(null, CultureInfo.InvariantCulture);
         set
         {
-            if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed))
+            if (T.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed))
                 Value = parsed;
         }
     }
 
-    public double MinValue { get; init; }
-    public double MaxValue { get; init; }
-    public double StepValue { get; init; } = 1;
+    public T MinValue { get; init; }
+    public T MaxValue { get; init; }
+    public T StepValue { get; init; } = T.One;
+}
+
+public class DoubleDataObject : NumericDataObject<double>
+{
+    public DoubleDataObject(string name, DataEvent<double> dataEvent) : base(name, dataEvent)
+    {
+    }
 }
