@@ -470,8 +470,8 @@ internal class FlightPlan
             _selectedLineIndex = index;
             line = FlightLines[index];
             line.IsSelected = true;
-            _selectedCaptureIndex = line.Captures.Count == 0 ? -1 : (line.Reversed ? line.Captures.Count - 1 : 0);
-            capture = _selectedCaptureIndex >= 0 ? line.Captures[_selectedCaptureIndex] : null;
+            capture = line.Captures.Count == 0 ? null : line.GetFirstCaptureInFlightOrder();
+            _selectedCaptureIndex = capture == null ? -1 : line.Captures.IndexOf(capture);
         }
 
         Log.LogInformation("Selected flight line {0}", line.ID);
@@ -561,7 +561,7 @@ internal class FlightPlan
             if (line == null || line.Captures.Count == 0)
                 return;
             line.ReverseCaptureNumbers();
-            index = line.Reversed ? line.Captures.Count - 1 : 0;
+            index = line.Captures.IndexOf(line.GetFirstCaptureInFlightOrder());
         }
         SelectCaptureFromSelectedLineByIndex(index);
     }
