@@ -22,6 +22,7 @@ namespace iXFlight.PostFlight
         private readonly XFont _headingFont;
         private readonly XFont _textFont;
         private readonly XFont _smallFont;
+        private readonly XFont _headerCellFont;
 
         private PdfDocument _document;
         private PdfPage _page;
@@ -44,6 +45,7 @@ namespace iXFlight.PostFlight
             _headingFont = new XFont("Arial", 13, XFontStyleEx.Bold);
             _textFont = new XFont("Arial", 10, XFontStyleEx.Regular);
             _smallFont = new XFont("Arial", 8, XFontStyleEx.Regular);
+            _headerCellFont = new XFont("Arial", 8, XFontStyleEx.Bold);
         }
 
         private double ContentWidth => _page.Width.Point - 2 * kMargin;
@@ -305,7 +307,7 @@ namespace iXFlight.PostFlight
                 _gfx.DrawRectangle(XBrushes.LightGray, x, _y, width, kRowHeight);
             }
             _gfx.DrawRectangle(new XPen(XColors.Gray, 0.5), x, _y, width, kRowHeight);
-            _gfx.DrawString(text ?? "", header ? new XFont("Arial", 8, XFontStyleEx.Bold) : _smallFont, XBrushes.Black,
+            _gfx.DrawString(text ?? "", header ? _headerCellFont : _smallFont, XBrushes.Black,
                 new XRect(x + 3, _y, width - 6, kRowHeight), XStringFormats.CenterLeft);
         }
     }
