@@ -48,7 +48,7 @@ namespace iXFlight
             return Execute(() => _service.ShowYesNoCancel(title, message, yesAction, noAction, cancelAction));
         }
 
-        public static Task<MessageBoxResult> ShowOkWithContent(string title, System.ComponentModel.INotifyPropertyChanged contentView, Action okAction)
+        public static Task<MessageBoxResult> ShowOkWithContent(string title, System.ComponentModel.INotifyPropertyChanged contentView, Action okAction = null)
         {
             return Execute(() => _service.ShowOkWithContent(title, contentView, okAction));
         }

@@ -119,7 +119,7 @@ namespace iXFlight.ProjectManagement
 
                     // Cleanup is passed as the yes action, while the project is removed from the
                     // map right away whatever the answer.
-                    PopupMessage.ShowYesNo("Wait","Would you like also to remove all archived data?", proj.Cleanup, null);
+                    PopupMessage.ShowYesNo("Wait","Would you like also to remove all archived data?", proj.Cleanup);
 
                     Projects.Remove(projectName);
 

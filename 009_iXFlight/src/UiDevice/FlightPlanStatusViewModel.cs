@@ -431,7 +431,7 @@ namespace iXFlight.UiDevice
                 }
             }
 
-            PopupMessage.ShowOkWithContent("Please Select Area Of Interest Shapefile", SelectROIDialogViewModel, null);
+            PopupMessage.ShowOkWithContent("Please Select Area Of Interest Shapefile", SelectROIDialogViewModel);
         }
 
 

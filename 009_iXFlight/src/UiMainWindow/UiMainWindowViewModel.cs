@@ -235,7 +235,7 @@ namespace iXFlight.UiMainWindow
                     // starts the shutdown.
                     if (shouldClose)
                         OnClose(new CancelEventArgs());
-                }, null);
+                });
         }
 
         //-------------------------------------------------------------------------------------------------------------------------

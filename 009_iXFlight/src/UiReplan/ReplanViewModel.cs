@@ -531,7 +531,7 @@ internal class ReplanViewModel : ClosableViewModel, IDataEventHandler
                 _replanManager.DeleteSelectedMissions();
                 UpdateMissionExecution();
                 UpdateSelectionCounters();
-            }, null);
+            });
     }
 
     public void OnArchiveMissions()
@@ -543,7 +543,7 @@ internal class ReplanViewModel : ClosableViewModel, IDataEventHandler
                 _onArchiveMissions();
                 UpdateMissionExecution();
                 UpdateSelectionCounters();
-            }, null);
+            });
     }
 
     public void OnSelectAll()

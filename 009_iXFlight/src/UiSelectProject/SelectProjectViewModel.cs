@@ -323,7 +323,7 @@ namespace iXFlight.UiSelectProject
                     _projectManager.DeleteProject(currentProjectView.ProjectName);
 
                     UpdateProjectList();
-                }, null);
+                });
             }
         }
 
@@ -387,7 +387,7 @@ namespace iXFlight.UiSelectProject
             // ROI.txt was found.
             if (_flightControlEventGroup.RequireDtmAndRoi.Data)
             {
-                PopupMessage.ShowOkWithContent("Please Select Area Of Interest Shapefile", SelectROIDialogViewModel, null);
+                PopupMessage.ShowOkWithContent("Please Select Area Of Interest Shapefile", SelectROIDialogViewModel);
             }
         }
 

@@ -64,7 +64,7 @@ namespace iXFlight.UiSettings.UiCameraSystems
             if (GetSelectedSystem(out CameraSystemConfigViewModel systemToRemove))
             {
                 // Removal runs only after the user confirms.
-                PopupMessage.ShowYesNo("Wait", $"Are you sure you want to remove {systemToRemove.Name}?", () => RemoveCameraSystem(systemToRemove), null);
+                PopupMessage.ShowYesNo("Wait", $"Are you sure you want to remove {systemToRemove.Name}?", () => RemoveCameraSystem(systemToRemove));
             }
         }
 
