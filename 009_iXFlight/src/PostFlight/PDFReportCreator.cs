@@ -126,11 +126,11 @@ namespace iXFlight.PostFlight
         }
 
         /// <summary>
-        /// Starts a new page and writes the text as a section heading.
+        /// Writes the text as a section heading; the caller asks for a page break on the title
+        /// that follows it.
         /// </summary>
         public void AddParagraph(string text)
         {
-            NewPage();
             DrawText(text, _titleFont, XBrushes.Black);
             _y += 6;
         }

@@ -19,6 +19,9 @@ public class PlanImportTests
         Assert.Equal("iXM-880i", plan.ExpectedCameraSystem);
         Assert.Equal(new[] { 12, 13 }, plan.FlightLines.Select(l => l.ID.Id));
         Assert.Equal(4, group.NumberOfCapturePoints.Data);
+        Assert.Equal(6, group.ExpectedCamerasCount.Data);
+        // AltFt 3000 in the file is held in metres, as FlightPlan.json's AltitudeMeters.
+        Assert.Equal(914.4, plan.FlightLines[0].Height, 6);
         // "12-A" names line 12; easting 500000 of UTM 33N lies on its central meridian, 15 degrees east.
         var first = plan.FlightLines[0].Captures[0].PlannedPosition;
         Assert.Equal(15.0, first.Longitude, 6);

@@ -1,6 +1,8 @@
 using iXFlight.EventGroups;
 using iXFlight.PostFlight;
 using PdfSharp.Fonts;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 using PdfSharp.WPFonts;
 using Xunit;
@@ -39,6 +41,11 @@ public class MissionReportPdfTests
         Assert.Equal(Path.Combine(folder, "North_1 Long Report 2026-05-03 14-05-09.pdf"), path);
         using var pdf = PdfReader.Open(path, PdfDocumentOpenMode.Import);
         Assert.Equal("North/1 Mission Report", pdf.Info.Title);
-        Assert.Equal(5, pdf.PageCount);
+        Assert.Equal(4, pdf.PageCount);
+        // Every page holds more than its number and one heading: no page is left with "Charts" alone.
+        foreach (var page in pdf.Pages)
+        {
+            Assert.True(ContentReader.ReadContent(page).OfType<COperator>().Count(o => o.OpCode.Name is "Tj" or "TJ") > 2);
+        }
     }
 }

@@ -34,6 +34,8 @@ namespace iXFlight.FlightManagement.Plan.Factory
             UpdateFlightPlanMaps(newGeoJsonFlightPlan);
             newGeoJsonFlightPlan.ListOfReflyPlanFiles = GetReflyPlanFiles(flightPlanFolder);
             InitFlightPlan("IX-Plan GeoJson", newGeoJsonFlightPlan, flightPlanDataEventGroup);
+            UpdateCameraSystem(newGeoJsonFlightPlan, flightPlanDataEventGroup);
+            newGeoJsonFlightPlan.ResetTargetAltitude();
 
             return newGeoJsonFlightPlan;
         }
@@ -95,7 +97,7 @@ namespace iXFlight.FlightManagement.Plan.Factory
                 FlightLine flightLine = new FlightLine
                 {
                     ID = new FlightLineId(line.properties.parentGUID, 0),
-                    Height = line.properties.AltFt,
+                    Height = new Foot(line.properties.AltFt).MeterValue,
                     UniqueID = int.Parse(line.id),
                     MaxSpeed = 100
                 };
