@@ -2,6 +2,8 @@ using Caliburn.Micro;
 using SolviZa;
 using iXFlight.CameraManagement;
 using iXFlight.CamerasMessages;
+using iXFlight.Commands;
+using iXFlight.Commands.Screens;
 using iXFlight.Diagnostics;
 using iXFlight.EventGroups;
 using iXFlight.EventHandlers;
@@ -177,6 +179,8 @@ namespace iXFlight
         private RestoreWindowsPlacesEventHandler _restoreWindowsPlacesEventHandler;
 
         private TestViewModel _testViewModel;
+        private DataEventScreenViewModel _dataEventScreenViewModel;
+        private DataEventRecorderViewModel _dataEventRecorderViewModel;
         private ShowCreditsEventHandler _showCreditsEventHandler;
 
         private string _releaseType;
@@ -453,6 +457,8 @@ namespace iXFlight
 
             _testViewModel = new TestViewModel(_globalKeyboardManager, _flightViewEventGroup, _projectManager, _testEventGroup);
             _globalKeyboardManager.AddClient(_testViewModel);
+            _dataEventScreenViewModel = new DataEventScreenViewModel();
+            _dataEventRecorderViewModel = new DataEventRecorderViewModel(((App)Application.Current).DebugLogFolder);
 
             // The settings view is built before the main view models, because most of them take
             // it.
@@ -1807,6 +1813,13 @@ namespace iXFlight
                         }
                     }
                 }
+            }
+
+            // Ctrl+E opens the data-event screen and Ctrl+R the data-event recorder, also only in test mode.
+            if ((args.Key == Key.E || args.Key == Key.R) && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                && _uiConfigurationEventGroup.ShowTestModeSettings.Data)
+            {
+                OpenWindowWithModel(args.Key == Key.E ? _dataEventScreenViewModel : _dataEventRecorderViewModel);
             }
         }
 

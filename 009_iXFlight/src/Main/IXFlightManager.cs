@@ -1378,7 +1378,10 @@ namespace iXFlight.Main
 
         private void TerminateCaptureLogic()
         {
-            FlightManager.TerminateCaptureLogic();
+            if (FlightManager != null)
+            {
+                FlightManager.TerminateCaptureLogic();
+            }
         }
 
         #region Logic
@@ -1405,7 +1408,7 @@ namespace iXFlight.Main
             progress.ProgressText = "Finish mission";
             progress.IncrementProgress = 1;
 
-            if (ProjectManager.CurrentMission != null)
+            if (ProjectManager != null && ProjectManager.CurrentMission != null)
             {
                 ProjectManager.CurrentMission.Finish(progress);
                 FlightControlEventGroup.MissionIsFinished.Data = ProjectManager.CurrentMission.MissionFolder;

@@ -73,10 +73,10 @@ public static class FileUtil
         }
     }
 
-    /// <summary>Free space in megabytes of the drive the program runs from.</summary>
+    /// <summary>Free space in megabytes of the Windows drive, where ProgramData and the program's folders live.</summary>
     public static int WindowsDriveFreeSpaceMB()
     {
-        var drive = new DriveInfo(Path.GetPathRoot(AppContext.BaseDirectory)!);
+        var drive = new DriveInfo(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows))!);
         return (int)(drive.AvailableFreeSpace / (1024 * 1024));
     }
 }

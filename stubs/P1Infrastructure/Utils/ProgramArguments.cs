@@ -1,5 +1,7 @@
 // Replaces part of the missing P1Infrastructure.Utils library: the command line as named
-// parameters ("-Name" alone, or "-Name value"). Names are compared ignoring case.
+// parameters ("-Name" alone, or "-Name value", where a value may be a negative number). Names are compared
+// ignoring case.
+using System.Globalization;
 using System.Windows;
 
 namespace P1Infrastructure.Utils;
@@ -18,7 +20,7 @@ public class ProgramArguments
         {
             if (!args[i].StartsWith("-"))
                 continue;
-            var hasValue = i + 1 < args.Length && !args[i + 1].StartsWith("-");
+            var hasValue = i + 1 < args.Length && (!args[i + 1].StartsWith("-") || double.TryParse(args[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _));
             _named[args[i]] = hasValue ? args[++i] : null;
         }
     }
