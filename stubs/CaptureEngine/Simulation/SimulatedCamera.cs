@@ -219,7 +219,7 @@ public sealed class SimulatedCamera : ICamera
     /// The raw file of a capture: EXIF exposure tags in APEX units (aperture 2·log2 N, shutter
     /// −log2 t), the unique id (24 characters of serial, then the capture number in hex), the
     /// capture time stamps (milliseconds of the day), the sensor temperature and the GPS event id
-    /// of the trigger. No GPS receiver is simulated, so there is no GPS block.
+    /// of the trigger, and an empty XMP packet. No GPS receiver is simulated, so there is no GPS block.
     /// </summary>
     private RawImage RawOfCurrentSettings(int gpsEventId, DateTime time, uint count)
     {
@@ -234,6 +234,7 @@ public sealed class SimulatedCamera : ICamera
         raw.SetTag(TagId.FocalLength, _focalLength.Value.Raw.ToString("R", C));
         raw.SetTag(TagId.Orientation, "0");
         raw.SetTag(TagId.LensName, _lensModel.Value.Raw);
+        raw.SetTag(TagId.XmpPacket, "");
         raw.SetTag(new TagId(TagType.Exif, 36867, default), time.ToLocalTime().ToString("yyyy:MM:dd HH:mm:ss", C));
         raw.SetTag(new TagId(TagType.RawCapture, 559, default), BitConverter.GetBytes(PixelSizeUm));
         var stamp = ((uint)time.TimeOfDay.TotalMilliseconds).ToString(C);

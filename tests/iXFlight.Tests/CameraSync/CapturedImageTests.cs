@@ -26,6 +26,8 @@ public class CapturedImageTests
         camera.Camera.TriggerCapture();
         await pipeline.Saved.Task.WaitAsync(TimeSpan.FromSeconds(10));
         var processed = Assert.Single(pipeline.Processed);
+        // Every metadata field is read from the raw file, the (empty) XMP packet too.
+        Assert.Equal("", processed.Metadata.Xmp);
 
         var image = Factory.Create(processed.Metadata, processed.Thumbnail, null, null);
 
