@@ -5,7 +5,7 @@
  * update stay as set (both powers start on); a trigger sets the MEP flag, which CheckAndResetMepFlag
  * reports once and clears. SetLogger keeps the callback and every call is logged through it. A timer that
  * is created and run calls its callback every periodMs from its own thread, with the UTC time of the tick,
- * until it is stopped or disposed. Built on Linux only; on Windows the real library comes with the device.
+ * until it is stopped or disposed. Built off Windows only; on Windows the real library comes with the device.
  */
 #include <pthread.h>
 #include <stdarg.h>
