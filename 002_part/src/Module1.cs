@@ -1999,7 +1999,7 @@ internal unsafe partial class Module1
               {
                 pos++;
               }
-              if (!double.TryParse(text.Substring(start, pos - start), System.Globalization.NumberStyles.Any, formatProvider, out part))
+              if (!double.TryParse(text.Substring(start, pos - start).Replace(decimalSeparator, '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out part))
               {
                 result = false;
               }
