@@ -18,7 +18,7 @@ public class FieldOfView
         // tangent; doubled and converted to degrees.
         DiagonalDegree = MathExtended.ConvertToDegrees(2 *
                                                        Math.Atan(sensor.PixelsDiagonal / 2 / (1000 *
-                                                           (focalLength / sensor.PixelsSizeDiagonal))));
+                                                           (focalLength / sensor.PixelSizeUm))));
 
         // Focal length in millimetres times 1000 over pixel size in micrometres gives focal length
         // in pixels; e.g. 150.1 mm at 3.76 µm is about 39920 pixels.
