@@ -60,6 +60,7 @@ namespace VelvaTo.FlightManagement.Models.ImageModel
         {
             LoggedImage = loggedImage;
             LowResPreviewFilePath = loggedImage.LowResPreviewPath;
+            IsMissed = loggedImage.ImageID < 0 && loggedImage.ImageID != int.MinValue;
         }
 
         /// <summary>
