@@ -70,8 +70,7 @@ namespace VelvaTo.FlightManagement.PostFlight.LogLineParsers
             // Must run before ParseGPSTimes, which takes its date from LogLineTime.
             ParseTime(splitLogLine[0]);
             
-            // An event name not listed here leaves Type, the values and Capture as they were from
-            // the previous line, and still returns true.
+            // An event name not listed here sets Type to Unknown and returns false.
             switch (splitLogLine[1]) {
                 case "Start Mission":
                     Type = LineType.StartMission;
@@ -169,6 +168,10 @@ namespace VelvaTo.FlightManagement.PostFlight.LogLineParsers
                     Type = LineType.MissedImage;
                     
                     return ParseLoggedCapture(splitLogLine[2], splitLogLine[3], splitLogLine[4], splitLogLine[5], splitLogLine[6]);
+                default:
+                    Type = LineType.Unknown;
+
+                    return false;
             }
 
             #endregion
