@@ -73,6 +73,27 @@ public class PostFlightLogTests : IDisposable
     }
 
     [Fact]
+    public void ReadingsJustWestOfANorthTargetAreStoredBelowZero()
+    {
+        var system = new CameraSystemConfiguration { Name = "Rig" };
+        var camera = system.AddNewCamera();
+        File.WriteAllText(Path.Combine(_folder, "CameraSystem.json"), JsonSerializer.Serialize(system));
+        File.WriteAllLines(Path.Combine(_folder, "MissionExecutionLog.txt"), new[]
+        {
+            ExecutionLog[0], ExecutionLog[1],
+            "10:00:01.100 ;Target Heading;5",
+            "10:00:01.200 ;GroundTrack;-5",
+            "10:00:01.300 ;Yaw;355",
+            ExecutionLog[5], ExecutionLog[6],
+        });
+        File.WriteAllLines(Path.Combine(_folder, "ImageLog.txt"), new[] { ImageLine(camera, 1, 20, LoggedImageState.Good) });
+
+        var line = Assert.Single(new MissionExecution("Plan", new List<string> { _folder }).LoggedLines);
+        Assert.Equal(new[] { -5.0 }, line.Info.GroundTrack);
+        Assert.Equal(new[] { -5.0 }, line.Info.Yaw);
+    }
+
+    [Fact]
     public void ExecutionLogIsReadBackwardsFromItsEnd()
     {
         var path = Path.Combine(_folder, "MissionExecutionLog.txt");

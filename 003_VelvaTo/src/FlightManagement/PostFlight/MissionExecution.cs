@@ -108,7 +108,7 @@ namespace VelvaTo.FlightManagement.PostFlight
         /// <summary>
         /// The two log kinds are parsed in parallel and both tasks are awaited before merging.
         /// CombineLinesWithInfo needs both the image lines and _loggedLinesInfo. Both tasks write
-        /// to LoggedImages, which is a plain Dictionary, while they run.
+        /// to LoggedImages, which is a plain Dictionary, so both lock it to write.
         /// </summary>
         private void AddExecutions(List<string> logFolders)
         {
@@ -437,6 +437,7 @@ namespace VelvaTo.FlightManagement.PostFlight
                         // Images with LineNum 0 are dropped, so they never reach LoggedImages or
                         // any line.
                         if (parser.Parse(line) && parser.Image.LineNum != 0)
+                        lock (LoggedImages)
                         {
                             // A UniqueId that is already logged with a different state only
                             // updates that state and is not added again. With the same state it
@@ -684,8 +685,8 @@ namespace VelvaTo.FlightManagement.PostFlight
                                                     // Negative headings are brought into 0–360, for
                                                     // example -10 becomes 350. Near north the values are
                                                     // then unwrapped around the target. With a target
-                                                    // under 10, a reading over 100 is stored as 360
-                                                    // minus it. With a target over 349, a reading under
+                                                    // under 10, a reading over 100 is stored as it
+                                                    // minus 360. With a target over 349, a reading under
                                                     // 260 is stored as 360 plus it, so 5 becomes 365.
                                                     var normalizedTargetGroundTrack =
                                                         (parser.DoubleValue < 0
@@ -697,7 +698,7 @@ namespace VelvaTo.FlightManagement.PostFlight
                                                     // target were north.
                                                     if (loggedLineInfo.GroundTrackTarget < 10 && normalizedTargetGroundTrack > 100)
                                                     {
-                                                        loggedLineInfo.GroundTrack.Add(360 - normalizedTargetGroundTrack);
+                                                        loggedLineInfo.GroundTrack.Add(normalizedTargetGroundTrack - 360);
                                                     }
                                                     else if (loggedLineInfo.GroundTrackTarget > 349 && normalizedTargetGroundTrack < 260)
                                                     {
@@ -726,7 +727,7 @@ namespace VelvaTo.FlightManagement.PostFlight
                                                     // normalizing negative values.
                                                     if (loggedLineInfo.GroundTrackTarget < 10 && parser.DoubleValue > 100)
                                                     {
-                                                        loggedLineInfo.Yaw.Add(360 - parser.DoubleValue);
+                                                        loggedLineInfo.Yaw.Add(parser.DoubleValue - 360);
                                                     }
                                                     else if (loggedLineInfo.GroundTrackTarget > 349 && parser.DoubleValue < 260)
                                                     {
@@ -765,7 +766,10 @@ namespace VelvaTo.FlightManagement.PostFlight
                                                     // A UniqueId already present makes Add throw. That
                                                     // is caught per line and logged, so the rest of the
                                                     // file still parses.
-                                                    LoggedImages.Add(parser.Capture.UniqueId, parser.Capture);
+                                                    lock (LoggedImages)
+                                                    {
+                                                        LoggedImages.Add(parser.Capture.UniqueId, parser.Capture);
+                                                    }
                                                 }
                                                 break;
                                             }
