@@ -196,16 +196,15 @@ namespace VelvaTo.FlightManagement.TerralensExtension
                 // folded into roll.
                 if (mat.r31 == -1)
                 {
-                    // Yaw is used here in the same units as Position.Yaw, without the degree
-                    // conversion applied elsewhere.
-                    double  yaw = imagePosition.Yaw;
+                    // Yaw is converted from degrees to radians, as elsewhere.
+                    double  yaw = new DegreeAngle(imagePosition.Yaw).Radians;
                     yawAngle = new Angle(yaw);
                     pitchAngle = new Angle(Math.PI / 2);
                     rollAngle = new Angle(yaw + Math.Atan2(mat.r12, mat.r13));
                 }
                 else
                 {
-                    double  yaw = imagePosition.Yaw;
+                    double  yaw = new DegreeAngle(imagePosition.Yaw).Radians;
                     yawAngle = new Angle(yaw);
                     pitchAngle = new Angle(-Math.PI / 2);
                     rollAngle = new Angle(-yaw + Math.Atan2(-mat.r12, -mat.r13));
@@ -246,8 +245,8 @@ namespace VelvaTo.FlightManagement.TerralensExtension
         /// </summary>
         public void CheckIfIsInRoi(List<GeoPoint> points, out bool isInROI)
         {
-            // Takes _lock, not _lockRoi, so the ROI list can change while this loop runs.
-            lock(_lock)
+            // Takes _lockRoi so the ROI list cannot change while this loop runs.
+            lock(_lockRoi)
             {
                 isInROI = false;
 
