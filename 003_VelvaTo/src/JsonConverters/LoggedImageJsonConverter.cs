@@ -164,11 +164,13 @@ internal class
     string cameraModel, out CameraConfiguration cameraConfiguration)
   {
     cameraConfiguration = null;
-    // A null model gets past this test, and the Center case then calls Contains on it.
+    // A null model gets past this test, and is then read as a model that matches none of the Center cases.
     if (orientation == CameraOrientationType.Undefined || cameraModel == "")
     {
       return false;
     }
+
+    cameraModel ??= "";
 
     // The arguments are pixel size in micrometres, width and height in millimetres, and width and
     // height in pixels, in the order SensorJsonConverter writes them.
