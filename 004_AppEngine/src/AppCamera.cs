@@ -240,10 +240,9 @@ namespace AppEngine
             if (!SetTime.IsEnabled) return false;
 
             // Seconds and smaller units are dropped by the format, so 14:07:59 is sent as "14:07".
-            // The format string is formatted with the current culture, so the date separators
-            // follow the culture on this machine rather than the invariant one used when reading
-            // back.
-            SetTime.SetValue(time.ToString(CameraTimeFormat));
+            // The format string is formatted with the invariant culture, the same one used when
+            // reading back, so the separators do not depend on the culture on this machine.
+            SetTime.SetValue(time.ToString(CameraTimeFormat, CultureInfo.InvariantCulture));
             return true;
         }
 
