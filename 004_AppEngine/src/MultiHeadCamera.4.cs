@@ -422,11 +422,12 @@ namespace AppEngine
                         throw new ArgumentNullException(nameof(master.Values));
                     }
 
-                    // Picks the first master value that every slave also offers. If the master and
-                    // slaves share no value, it falls back to the first entry in Values whose raw
+                    // Picks the master's selected value if the slaves also offer it. If the master and
+                    // slaves do not share it, it falls back to the first entry in Values whose raw
                     // value equals the master's selected raw value. First() throws when neither is
                     // found, for example when there are no slaves and Values is empty.
                     return (from value in master.Values
+                            where value.Raw.Equals(master.Values[master.CurrentIndex].Raw)
                             from slave in Slaves
                             let found = !slave.TryGetTarget(out var _slave)
                                 ? throw new NullReferenceException("Slave property is null.")
