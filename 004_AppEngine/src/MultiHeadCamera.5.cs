@@ -262,7 +262,7 @@ namespace AppEngine
                         var pair = cache[i];
                         var data = pair.Data;
                         var accessor = imageDataAccessor(pair.Data);
-                        if (accessor.Image == image)
+                        if (accessor?.Image == image)
                         {
                             accessor.Path = path;
                             accessor.IsSaved = status;
