@@ -383,7 +383,7 @@ namespace AppEngine
             }
 
             // Both heads are opened in parallel. If either one faults, the errors are logged and
-            // the task still completes successfully, without property setup and without an
+            // the returned task faults, without property setup and without an
             // IsOpened change notification.
             return Task.WhenAll(master.Open(), slave.Open()).ContinueWith(t =>
             {
@@ -395,7 +395,7 @@ namespace AppEngine
                     {
                         Logger.LogError($"Exception {++exIndex}: {ex.Message}");
                     }
-                    return;
+                    throw t.Exception;
                 }
                 OnCameraOpened();
                 OnPropertyChanged(nameof(IsOpened));
