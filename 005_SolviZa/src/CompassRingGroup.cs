@@ -75,14 +75,14 @@ namespace SolviZa
 					while (E0.MoveNext());
 				}
 
-				// The angle list is shared with the source, not copied, so adding labels to either
-				// ring changes both lists.
-				labelLocationSet = rhs.getLabelLocations();
+				// The angle list is copied from the source, so each ring keeps its own list.
+				labelLocationSet = new List<Angle>(rhs.getLabelLocations());
 				LabelVisibility = rhs.LabelVisibility;
 				_minorInterval = rhs.MinorTickInterval;
 				_majorInterval = rhs.MajorTickInterval;
 				_minorTickSize = rhs.MinorTickSize;
 				_majorTickSize = rhs.MajorTickSize;
+				Radius = rhs.Radius;
 				tickLines.Visibility = true;
 				GC.KeepAlive(this);
 				flag0 = true;
