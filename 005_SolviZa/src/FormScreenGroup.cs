@@ -495,7 +495,7 @@ namespace SolviZa
                 // mark the bottom of each line.
                 _upperLeft.Y = new ScreenDistance(frontLine.Position.Y.PixelValue - frontLine.getHeight().PixelValue);
                 _lowerRight.X = new ScreenDistance(frontLine.Position.X.PixelValue + _width.PixelValue);
-                _lowerRight.Y = new ScreenDistance(frontLine.Position.Y.PixelValue + _height.PixelValue);
+                _lowerRight.Y = new ScreenDistance(_upperLeft.Y.PixelValue + _height.PixelValue);
             }
             else
             {
