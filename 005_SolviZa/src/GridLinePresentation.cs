@@ -71,6 +71,7 @@ namespace SolviZa
                 LabelVisibility = rhs.LabelVisibility;
                 Visibility = rhs.Visibility;
                 this.Pickability = rhs.Pickability;
+                m_longitudesAsSet = rhs.LongitudesAsSet;
                 
                 if (rhs.IntervalAngle != null)
                 {
@@ -273,7 +274,7 @@ namespace SolviZa
         }
         /// <summary>
         /// Returns the first stored vertex, and null when the line has fewer than two vertices.
-        /// After densifying, SecondPoint is the second vertex, not the end point.
+        /// SecondPoint is the last stored vertex, the end point even after densifying.
         /// </summary>
         public GeoPoint? FirstPoint
         {
@@ -298,7 +299,7 @@ namespace SolviZa
                 List<GeoPoint>? value = line.getPoints();
                 if (value.Count >= 2)
                 {
-                    retval = value[1];
+                    retval = value[value.Count - 1];
                 }
                 GC.KeepAlive(this);
                 return retval;
