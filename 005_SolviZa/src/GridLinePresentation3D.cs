@@ -37,6 +37,7 @@ namespace SolviZa
                     tmp_line = new GeoPolyline();
                     this._line = tmp_line;
                     this.add((GeoPolyline)tmp_line);
+                    tmp_line.setPoints(new System.Collections.Generic.List<GeoPoint>(rhs._line.getPoints()));
                 
                 rhs_gridColor = rhs.GridColor;
                 
@@ -51,6 +52,7 @@ namespace SolviZa
                     else this._line.Style = new BasicLine();
                 
                 this.LineWidth = rhs.LineWidth;
+                this.m_longitudesAsSet = rhs.LongitudesAsSet;
 
                 // Only children whose exact runtime type is GridLabelString3D are cloned.
                 // Subclasses and the polyline are skipped.
@@ -359,9 +361,8 @@ namespace SolviZa
                 GeoPoint    tmp_secondPt  = null;
                 GeoPoint    p2;
                 System.Collections.Generic.List<GeoPoint> points = this._line.getPoints();
-                // Index 1 is the second stored point. When interpolation is on, that is the first
-                // interpolated point, not the far end of the line.
-                if(points.Count >= 2) tmp_secondPt = points[1];
+                // The last stored point is the far end of the line, even when interpolation is on.
+                if(points.Count >= 2) tmp_secondPt = points[points.Count - 1];
                 p2 = tmp_secondPt;
                 System.GC.KeepAlive(this);
                 return p2;
@@ -513,11 +514,12 @@ namespace SolviZa
                 do
                 {
                     double offset = eachOffset.Current;
-                    // The enumerator advances once per location. The first step lands on the
-                    // polyline at child 0, so its type check fails and the first location gets no
-                    // label. Each later location lines up with the label before it.
-                    iter.MoveNext();
-                    if (((DisplayObject)iter.Current).GetType().Equals(System.Type.GetType("SolviZa.GridLabelString3D"))) 
+                    // The enumerator advances past any child that is not a label, so each
+                    // location lines up with its own label.
+                    bool found = false;
+                    while (!found && iter.MoveNext())
+                        found = ((DisplayObject)iter.Current).GetType().Equals(System.Type.GetType("SolviZa.GridLabelString3D"));
+                    if (found) 
                     {
                         GridLabelString3D str = (GridLabelString3D)(DisplayObject)iter.Current;
                         temp2DPoint.Latitude = new Angle((double) latStart.Radians + offset*latDif);
