@@ -365,7 +365,7 @@ namespace SolviZa
                         var newLine = new ScreenPolyline();
 
                         // apply style and color
-                        newLine.Style = new BasicLine();
+                        newLine.Style = this._leaderLineStyle;
                         newLine.PrimitiveColor = this._leaderLineColor;
 
                         // add to the original group
@@ -386,9 +386,9 @@ namespace SolviZa
                 {
                     if(this.impl2 != null)
                     {
-                        // Only the reference is dropped; the polyline stays in the group, and a
-                        // later enable adds another one.
-                        impl2 = null;
+                        // The polyline stays in the group but is hidden; a later enable shows
+                        // it again.
+                        impl2.Visibility = false;
                     }
                 }
             }
