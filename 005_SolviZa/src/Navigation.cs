@@ -95,8 +95,9 @@ namespace SolviZa
 				WorldDistance RangeTo = RangeAndBearing.Range;
 
 				// The result is whole seconds truncated toward zero. A zero horizontal speed
-				// leaves the division without a finite result.
-				getEstimatedTimeOfArrival = (int) (RangeTo.MeterValue / horizontalSpeed.MetersPerSecondValue);
+				// leaves the result at 0.
+				if (horizontalSpeed.MetersPerSecondValue != 0)
+					getEstimatedTimeOfArrival = (int) (RangeTo.MeterValue / horizontalSpeed.MetersPerSecondValue);
 			}
 
 			return getEstimatedTimeOfArrival;
@@ -295,12 +296,13 @@ namespace SolviZa
 				}
 
 				// The track great circles meet at two antipodal points. A null result means a
-				// track had coincident points, and the default result is returned.
+				// track had coincident points, and the projection is then centred on that model.
 				GeoPoint[] intersectionOfGreatCircles = getGreatCircleIntersection(firstPosition.GeoPoint2D, firstPoint.GeoPoint2D, secondPosition.GeoPoint2D, secondPoint.GeoPoint2D);
 
 				if (intersectionOfGreatCircles == null)
 				{
-					return new CPAData(minimumDistance, 0, closestPoint1, closestPoint2);
+					GeoPoint stillPosition = (firstPosition.GeoPoint2D == firstPoint.GeoPoint2D) ? firstPosition.GeoPoint2D : secondPosition.GeoPoint2D;
+					intersectionOfGreatCircles = new GeoPoint[] { stillPosition, stillPosition };
 				}
 
 				double distancetoIntersection1 = Module1.clairautDistance(firstPosition.GeoPoint2D, intersectionOfGreatCircles[0]);
