@@ -36,8 +36,8 @@ namespace SolviZa {
     // constructors
     public PlotAgePresentation(PlotAgeModel plotAgeModel, int typeID, int age, int sensorID, List<Color> ageColors) {
 		_plotAgeModel = plotAgeModel;
-		_age = typeID;
-		_typeID = age;
+		_age = age;
+		_typeID = typeID;
 		_sensorID = sensorID;
 		// The default size is set before initialize(), which applies it to the marker.
 		_symbolSize = 20;
