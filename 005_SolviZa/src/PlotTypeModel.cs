@@ -71,9 +71,9 @@ namespace SolviZa {
 
 		// data member accessor methods
 		public PlotAgeModel getPlotAge(int age) {
-			// The age is an offset from the current slot and must be 0 or more; the modulus wraps
+			// The age is an offset back from the current slot and must be 0 or more; the modulus wraps
 			// it.
-			return m_ages[(m_currentAge + age) % m_numberOfAges];
+			return m_ages[((m_currentAge - age) % m_numberOfAges + m_numberOfAges) % m_numberOfAges];
 		}
 
 		public void  addPlotAge(PlotAgeModel plotAge, int age) {
