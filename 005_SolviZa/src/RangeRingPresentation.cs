@@ -70,7 +70,10 @@ namespace SolviZa
         }
         public virtual void onDestruction(Object subject, DestroyModelEvent e)
         {
-            modelObject = null;
+            if (ReferenceEquals(subject, modelObject))
+            {
+                modelObject = null;
+            }
         }
         /// <summary>
         /// Sets each child's visibility before its own, so rings and labels are shown or hidden
