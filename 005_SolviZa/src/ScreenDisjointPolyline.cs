@@ -44,7 +44,7 @@ namespace SolviZa
             _lineWidth = 1;
         }
         /// <summary>
-        /// Resizes the group to points.Count parts, reusing existing parts, then appends both
+        /// Resizes the group to points.Count parts, reusing existing parts, then sets both
         /// endpoints of each entry. Each entry must hold at least two points, and only the first
         /// two are used.
         /// </summary>
@@ -102,8 +102,7 @@ namespace SolviZa
                 }
             }
 
-            // Existing parts are not cleared first, so reused parts receive the new endpoints
-            // appended after any points they already hold.
+            // Each part's points are replaced, so reused parts hold only the new endpoints.
             if (points.Count <= getNumberOfObjects())
             {
                 IEnumerator<DisplayObject> lines = enumerator();
@@ -112,8 +111,7 @@ namespace SolviZa
                 {
                     lines.MoveNext();
                     ScreenPolyline displayLine = (ScreenPolyline)lines.Current;
-                    displayLine.append(line[0]);
-                    displayLine.append(line[1]);
+                    displayLine.setPoints(new List<ScreenPoint> { line[0], line[1] });
                 }
             }
 
