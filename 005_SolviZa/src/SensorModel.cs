@@ -47,9 +47,9 @@ namespace SolviZa {
 		m_range = new Meter();
 
 		try {
-		    // With generateTree false, m_sectors stays null, so addPlot, addStrobe, age, getSector
-		    // and addSector all need it assigned first.
-		    if (generateTree) { buildModelTree(); }
+		    // With generateTree false, m_sectors is allocated empty and the sectors are supplied
+		    // through addSector.
+		    if (generateTree) { buildModelTree(); } else { m_sectors = new SectorModel[m_sectorsPerScan]; }
 		} catch (Exception ) {
 		    Dispose(true);
 		    throw;
