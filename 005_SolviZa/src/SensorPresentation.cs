@@ -42,6 +42,7 @@ namespace SolviZa {
 			// The radius is refreshed on every update, so changes to Range show without any sector
 			// change.
 			m_sensorCircle.Radius = m.Range;
+			Position = m.Position;
 
 			// The sweep marker moves only when the sector changes. While the sensor stays on
 			// sector 0 from the start, the marker is never positioned.
@@ -198,7 +199,7 @@ namespace SolviZa {
 
 		SensorModel sm2 = m_pSensorModel;
 		if (sm2 != null) {
-			// The position is copied once here; later sensor moves are not followed by onUpdate.
+			// The position is copied here; later sensor moves are followed by onUpdate.
 			Position = sm2.Position;
 		}
 		GC.KeepAlive(this);
