@@ -50,7 +50,7 @@ namespace SolviZa {
 		// data member accessor methods
 		public StrobeAgeModel getStrobeAge(int age) {
 			// The age is an offset from the current slot, not an array index.
-			int i = (m_currentAge + age ) % m_numberOfAges;
+			int i = (m_currentAge - age + m_numberOfAges) % m_numberOfAges;
 			return m_ages[i];
 		}
 
