@@ -55,7 +55,10 @@ namespace SolviZa
             {
                 //Call setCorners with first and only corner if other corner has been set already.
                 if (upperRightSet)
+                {
                     setCorners(value, upperRight);	//First and second corners are passed in respective order
+                    lowerLeftSet = true;
+                }
                 else
                 {
                     //Set corner
@@ -79,7 +82,10 @@ namespace SolviZa
             {
                 //Call function setCorners with first and seconds corners.
                 if (lowerLeftSet)
+                {
                     setCorners(lowerLeft, value);
+                    upperRightSet = true;
+                }
                 else
                 {
                     //Set corner
@@ -238,14 +244,14 @@ namespace SolviZa
 
         public void extentToPoints(LatLongPoint extentUpperLeft, LatLongPoint extentUpperRight, LatLongPoint extentLowerLeft, LatLongPoint extentLowerRight)
         {
-            extentUpperLeft.Latitude = this.lowerLeft.Latitude;
-            extentUpperLeft.Longitude = this.upperRight.Longitude;
+            extentUpperLeft.Latitude = this.upperRight.Latitude;
+            extentUpperLeft.Longitude = this.lowerLeft.Longitude;
             extentUpperRight.Latitude = this.upperRight.Latitude;
             extentUpperRight.Longitude = this.upperRight.Longitude;
-            extentLowerLeft.Latitude = this.upperRight.Latitude;
+            extentLowerLeft.Latitude = this.lowerLeft.Latitude;
             extentLowerLeft.Longitude = this.lowerLeft.Longitude;
             extentLowerRight.Latitude = this.lowerLeft.Latitude;
-            extentLowerRight.Longitude = this.lowerLeft.Longitude;
+            extentLowerRight.Longitude = this.upperRight.Longitude;
             GC.KeepAlive(this);
 
         }
