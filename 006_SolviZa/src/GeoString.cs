@@ -21,8 +21,9 @@ namespace SolviZa
                 {
                     // Keeps this wrapper reachable until the native buffer has been read, so it
                     // cannot be finalized mid-call.
+                    string text = new String(textBuffer);
                     GC.KeepAlive(this);
-                    return new String(textBuffer);
+                    return text;
                 }else
                 {
                     return null;
