@@ -45,14 +45,17 @@ namespace SolviZa
                 unsafe
                 {
 
-                    // The getter maps back only the triangle and quad variants. A native type of
-                    // lines, line loop, line strip or polygon falls through and reads as
-                    // Triangles, so setting one of those and reading it back does not round-trip.
+                    // The getter maps back every native type that the setter can store; any other
+                    // value reads as Triangles.
                     GeoSurfaceType managedType = GeoSurfaceType.GeoSurfaceTriangles;
 
                     NorraRia.GeoSurface.GeoSurfaceType type = GeoSurface_GetSurfaceType(getNativeObject());
                     switch (type)
                     {
+                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLines: managedType = GeoSurfaceType.GeoSurfaceLines; break;
+                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLineLoop: managedType = GeoSurfaceType.GeoSurfaceLineLoop; break;
+                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLineStrip: managedType = GeoSurfaceType.GeoSurfaceLineStrip; break;
+                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfacePolygon: managedType = GeoSurfaceType.GeoSurfacePolygon; break;
                         case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceTriangles: managedType = GeoSurfaceType.GeoSurfaceTriangles; break;
                         case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceTriangleStrip: managedType = GeoSurfaceType.GeoSurfaceTriangleStrip; break;
                         case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceTriangleFan: managedType = GeoSurfaceType.GeoSurfaceTriangleFan; break;
@@ -269,7 +272,7 @@ namespace SolviZa
         /// <returns>Managed type</returns>
         internal GeoSurfaceType getManagedType(NorraRia.GeoSurface.GeoSurfaceType nativeType)
         {
-            // Like the SurfaceType getter, only triangle and quad types are mapped; line and
+            // Unlike the SurfaceType getter, only triangle and quad types are mapped; line and
             // polygon types come back as Triangles.
             GeoSurfaceType managedType = GeoSurfaceType.GeoSurfaceTriangles;
 
