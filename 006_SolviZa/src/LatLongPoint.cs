@@ -179,7 +179,7 @@ namespace SolviZa {
                 }
 
                 // extract the longitude string
-                String lonString = value.Substring(oblique + 2);
+                String lonString = value.Substring(oblique + 1);
                 // check the E/W designator
                 bool lonIsPositive;
                 // W sets lonIsPositive, and the value is negated further down, so west longitudes
