@@ -101,7 +101,9 @@ namespace SolviZa {
             sbyte* featurePtr = ((NorraRia.MapDataRecord*)base.getNativeObject())->getFeatureName();
             GC.KeepAlive(this);
             if (featurePtr != null) {
-                return new String(featurePtr);
+                String name = new String(featurePtr);
+                GC.KeepAlive(this);
+                return name;
             } else {
                 return null;
             }
