@@ -130,6 +130,7 @@ namespace SolviZa
 			set
 			{
 				runtimeDataBufferValue = value;
+				runtimeDataSizeValue = (value == null) ? 0u : (uint)value.Length;
 			}
 			
 			get
@@ -159,8 +160,7 @@ namespace SolviZa
 		private uint siblingCountValue;
 		private byte[] runtimeDataBufferValue;
 		/// <summary>
-		/// Read-only with no setter, so it keeps its default of zero unless the struct is built
-		/// some other way; it is not derived from the buffer length.
+		/// Set from the buffer length whenever the buffer is assigned; zero while no buffer is set.
 		/// </summary>
 		private uint runtimeDataSizeValue;
 
