@@ -70,6 +70,8 @@ namespace SolviZa
 	public static unsafe bool operator == (SolviZa.GeoidModel first, SolviZa.GeoidModel second)
 	{
 	  NorraRia.GeoidModel* nativeGeoidModel;
+	  if (object.ReferenceEquals(first, null) || object.ReferenceEquals(second, null))
+		return object.ReferenceEquals(first, second);
 	  nativeGeoidModel = (NorraRia.GeoidModel*) second.getNativeObject();
 	  bool reEvaluate = NorraRiaWrapper.geoidModelEqualTo((NorraRia.GeoidModel*)first.getNativeObject(), nativeGeoidModel);
 	  return reEvaluate;
@@ -85,6 +87,8 @@ namespace SolviZa
 	public static unsafe bool operator != (SolviZa.GeoidModel first, SolviZa.GeoidModel second)
 	{
 	  NorraRia.GeoidModel* nativeGeoidModel;
+	  if (object.ReferenceEquals(first, null) || object.ReferenceEquals(second, null))
+		return !object.ReferenceEquals(first, second);
 	  nativeGeoidModel = (NorraRia.GeoidModel*) second.getNativeObject();
 	  return (!NorraRiaWrapper.geoidModelEqualTo((NorraRia.GeoidModel*)first.getNativeObject(), nativeGeoidModel));
 	}
