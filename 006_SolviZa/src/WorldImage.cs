@@ -89,6 +89,11 @@ namespace SolviZa
 
                     }
                     bitmap.UnlockBits(bitmapData);
+                    if (bmp != null)
+                    {
+                        bitmap.Dispose();
+                        bmp.Dispose();
+                    }
                 }
 
                 // Errors are thrown only after UnlockBits, so the bitmap is not left locked when
