@@ -233,6 +233,7 @@ namespace TerraLensUserControlLibrary {
                 bs.Freeze();
 
                 PlatformInvokeGDI32.DeleteObject(ip);
+                bm.Dispose();
 
                 lock(_sourceLock) {
                     _imageSource = bs;
