@@ -61,9 +61,9 @@ namespace TerraLensUserControlLibrary {
         /// Start waiting for new snapshot
         /// </summary>
         public void start() {
-            // Thread.Start throws if the thread was already started, and only an unstarted or
-            // running state is checked here.
-            if(_thread.ThreadState != System.Threading.ThreadState.Running) {
+            // Thread.Start throws if the thread was already started, so it is called only while
+            // the thread is still unstarted.
+            if((_thread.ThreadState & System.Threading.ThreadState.Unstarted) != 0) {
                 _thread.Start();
             }
         }
