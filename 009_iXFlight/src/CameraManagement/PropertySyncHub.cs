@@ -101,9 +101,9 @@ namespace iXFlight.CameraManagement
         }
 
         /// <summary>
-        /// True when the hub has wrappers.
+        /// True when the hub has no wrappers.
         /// </summary>
-        public bool IsEmpty => _wrappers.Count > 0;
+        public bool IsEmpty => _wrappers.Count == 0;
 
         //needed to add new wrappers because we dont know the camera id
         private class ObserverFactory : IObserverFactoryForAppCameraProperty
