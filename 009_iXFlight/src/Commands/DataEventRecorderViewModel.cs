@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -44,6 +45,16 @@ namespace iXFlight.Commands
         {
             _recorder.Close();
             return base.TryCloseAsync(dialogResult);
+        }
+
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
+        {
+            if (close)
+            {
+                _recorder.Close();
+                _fileOpen = false;
+            }
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
 
         private void ApplyFilter()
