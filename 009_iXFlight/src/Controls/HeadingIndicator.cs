@@ -150,7 +150,7 @@ namespace iXFlight.Controls
             {
                 var offset = -1.5;
                 var deviation = this.Deviation;
-                SolidColorBrush maxBrush = null;
+                SolidColorBrush maxBrush = IndicatorBrush;
                 SolidColorBrush currBrush = IndicatorBrush;
                 // Out-of-range values are clamped to the edge, so the indicator never leaves the
                 // gauge.
