@@ -968,9 +968,9 @@ namespace iXFlight.Controls
             // Items on the right side
 
             double x = 0;
-            double y = _midPointY - _valueTextBox.ActualHeight / 2;
-            double y2 = _midPointY - _valueArrowBox.ActualHeight / 2;
-            double y3 = _height - _lowerDeviationStackPanel.ActualHeight;
+            double y = _midPointY - _textBoxHeight / 2;
+            double y2 = _midPointY - _textBoxHeight / 2;
+            double y3 = _height - _lowerDeviationStackPanel.Height;
 
             Canvas.SetTop(_upperDeviationStackPanel, x);
             Canvas.SetTop(_valueTextBox, y);
