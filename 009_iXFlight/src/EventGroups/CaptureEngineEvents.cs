@@ -164,12 +164,12 @@ namespace iXFlight.EventGroups
             //It needs to be multicamera group so it must be created in UI thread
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var cameraSettings = new CameraSettingsEventGroup(cameraId, _flightControlEventGroup);
-                // Two callers can both miss the lookup and both get here, so a second Add for the
-                // same id would throw on the duplicate key.
+                // Two callers can both miss the lookup and both get here, so the id is checked
+                // again before a group is created and added.
                 lock (_settingsEventGroupsLock)
                 {
-                    _cameraSettingsEventGroups.Add(cameraId, cameraSettings);
+                    if (!_cameraSettingsEventGroups.ContainsKey(cameraId))
+                        _cameraSettingsEventGroups.Add(cameraId, new CameraSettingsEventGroup(cameraId, _flightControlEventGroup));
                 }
             });
             // The group is read back under the lock, since the dispatcher call returns nothing.
@@ -327,6 +327,8 @@ namespace iXFlight.EventGroups
         ~CaptureEngineEvents()
         {
             // The finalizer waits at most 3 seconds for shutdown and logs if that runs out.
+            if (_appCameraManager == null)
+                return;
             if (Terminate().Wait(3000) == false)
                 Logger.LogError($"{nameof(CaptureEngineEvents)} group: timeout during waiting for termination.");
         }
