@@ -77,8 +77,8 @@ sealed class ProjectCamera : Camera2D, IDataEventHandler, ICameraWithOffset
     #region ICameraWithOffset
     public void Pan(WorldPoint distance)
     {
-        // Replaces the offset instead of adding to it. OnUpdate applies it to _center again on
-        // every call, so the same offset keeps shifting the center each time.
+        // Replaces the offset instead of adding to it. OnUpdate applies it to _center once and
+        // then clears it.
         _panOffset = distance;
         OnUpdate();
     }
@@ -145,9 +145,9 @@ sealed class ProjectCamera : Camera2D, IDataEventHandler, ICameraWithOffset
                 this._terralensViewsGroup.ProjectCameraDefaultRange.Data = (int)_projectRange.MeterValue;
                 break;
             case ProjectCameraMode.LineUp:
-                // The ground track is negated to turn the map so the line runs up the screen. This
-                // throws if there is no current line.
-                Orientation = new SolviZa.DegreeAngle(-_currentLine.GetGroundTrack());
+                // The ground track is negated to turn the map so the line runs up the screen. With
+                // no current line the map stays north-up.
+                Orientation = new SolviZa.DegreeAngle(_currentLine != null ? -_currentLine.GetGroundTrack() : 0.0);
                 this._viewSpecificEventGroup.ProjectCameraRange.Data = (int)_singleLineRange;
                 if (_singleLineModeDefaultCenter == null)
                 {
@@ -184,6 +184,10 @@ sealed class ProjectCamera : Camera2D, IDataEventHandler, ICameraWithOffset
         else
         {
             _singleLineModeDefaultCenter = _singleLineModeCenter = _projectCenter;
+            if (_singleLineRange == 0)
+            {
+                _singleLineRange = _projectRange.MeterValue;
+            }
         }
         if (_viewSpecificEventGroup.ProjectCameraOrientation.Data == ProjectCameraMode.LineUp)
         {
@@ -198,9 +202,10 @@ sealed class ProjectCamera : Camera2D, IDataEventHandler, ICameraWithOffset
         }
         lock (_locker)
         {
-            // The offset is added to the stored center, not to a base position, so any non-zero
-            // offset moves the view again on each update.
+            // The offset is added to the stored center once and then cleared, so later updates
+            // do not move the view again.
             _center = _center.move(_panOffset);
+            _panOffset = new WorldPoint();
             Center = _center;
         }
         _flightControlGroup.RequestAircraftUpdate.Signal();
