@@ -48,6 +48,7 @@ namespace iXFlight.FlightManagement.Extrapolator
 		private GpsAttitude _gpsAttitude;
 		private GpsSpeed _gpsSpeed;
 		private long _stamp;
+		private long _positionStamp;
 
 		private long _previousTimeStamp;
 		private double _prevHeading;
@@ -196,9 +197,8 @@ namespace iXFlight.FlightManagement.Extrapolator
 			}
 
 			long timeStamp = System.DateTime.Now.Ticks;
-			// Time since the last GPS message of any kind, because each message type refreshes
-			// _stamp.
-			long elapsed = timeStamp - _stamp;
+			// Time since the last GPS position message, from which the position is extrapolated.
+			long elapsed = timeStamp - _positionStamp;
 			var timeSpan = new TimeSpan(elapsed);
 
 			MountAngles mountAngles = _mountDataEventGroup.Angles.Data;
@@ -251,8 +251,9 @@ namespace iXFlight.FlightManagement.Extrapolator
 
 		private void UpdateAircraftTurnRate(object stateInfo)
 		{
-			// The difference is not wrapped, so a track crossing 0/360 gives a delta near ±360.
+			// The difference is wrapped into [-180, 180), so a track crossing 0/360 gives a small delta.
 			var headingDelta = _gpsDataEventGroup.Speed.Data.GroundTrack - _prevHeading;
+			headingDelta = ((headingDelta % 360) + 540) % 360 - 180;
 			
 			var timespan = new TimeSpan(_gpsDataEventGroup.Position.Data.TimeStampTicks - _previousTimeStamp);
 			double deltaTime = timespan.TotalMilliseconds;
@@ -291,6 +292,7 @@ namespace iXFlight.FlightManagement.Extrapolator
 					_waitForPosition = false;
 					_gpsPosition = _gpsDataEventGroup.Position.Data;
 					_stamp = System.DateTime.Now.Ticks;
+					_positionStamp = _stamp;
 					if (_withoutExtrapolation)
 					{
 						UpdateAircraftPositionWithoutExtrapolation();
