@@ -349,9 +349,10 @@ namespace iXFlight.FlightManagement.ImageManagement
             void MoveAndWrite(string logFilename, string logFolder, string backupFolder, 
                 bool isCsv, List<string> newLogLines, Func<string, List<string>, bool, List<string>> reorder)
             {
+                string path = null;
                 try
                 {
-                    var path = Path.Combine(logFolder, logFilename);
+                    path = Path.Combine(logFolder, logFilename);
                     // The application log is paused while its file is moved to the backup and
                     // rewritten, then resumed. Reorder runs before the move because it reads the
                     // current file; if the file is missing it throws and the log stays untouched.
@@ -364,11 +365,15 @@ namespace iXFlight.FlightManagement.ImageManagement
                     File.AppendAllLines(path, reordered);
                     
                     Logger.LogDebug("ImageNamesChecker: finish MoveAndWrite " + logFolder + "\\" + logFilename);
-                    ExifApplicationLog.Continue(path);
                 }
                 catch(Exception e)
                 {
                     Logger.LogError($"ImageNamesChecker: Failed MoveAndWrite {logFolder}\\{logFilename}. {e.Message}");
+                }
+                finally
+                {
+                    if(path != null)
+                        ExifApplicationLog.Continue(path);
                 }
             }
 
