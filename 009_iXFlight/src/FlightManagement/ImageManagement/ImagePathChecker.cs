@@ -121,6 +121,7 @@ namespace iXFlight.FlightManagement.ImageManagement
 				errorMsgBuilder1.AppendLine();
 				errorMsgBuilder1.AppendLine("When the 'C'-drive is filled up,");
 				errorMsgBuilder1.AppendLine("Windows stops working and could even crash.");
+				PopupMessage.Show("Warning - Invalid Folder Name", errorMsgBuilder1.ToString());
 			}
 
 			// Test folder for invalid characters
