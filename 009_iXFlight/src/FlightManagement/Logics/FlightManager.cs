@@ -235,7 +235,10 @@ namespace iXFlight.FlightManagement.Logics
                     IsManual =true
                 };
 
-                var currentPosition = Extrapolator.GetCurrentExtrapolatedPosition(false);
+                var extrapolator = Extrapolator;
+                if (extrapolator == null)
+                    return;
+                var currentPosition = extrapolator.GetCurrentExtrapolatedPosition(false);
                 // An unplanned capture is placed at the current extrapolated position, outside any
                 // flight line, so its line number is set to 0.
                 var capture = new Capture(_flightPlan, currentPosition.Position);
