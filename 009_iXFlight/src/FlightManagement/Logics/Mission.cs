@@ -242,7 +242,12 @@ public class Mission
             // Remove old mission dir if is empty.
             if (Directory.GetFiles(oldMissionFolder).Length != 0)
             {
-                Directory.Move(oldMissionFolder, MissionFolder + ".Backup");
+                var backupFolder = MissionFolder + ".Backup";
+                if (Directory.Exists(backupFolder))
+                {
+                    backupFolder += "." + DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture);
+                }
+                Directory.Move(oldMissionFolder, backupFolder);
                 Logger.LogWarning("old mission folder is not empty. save it as backup");
             }
             else
