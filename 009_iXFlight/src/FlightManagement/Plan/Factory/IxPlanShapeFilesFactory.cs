@@ -257,14 +257,17 @@ namespace iXFlight.FlightManagement.Plan.Factory
                     capture = new Capture(flightPlan, capturePos);
                 }
 
+                // A record without a marker has no capture and is skipped.
+                if (capture == null)
+                    continue;
+
                 if (!fixUtmZoneIssue)
                     flightPlan.UtmZone = utmZone;
 
                 foreach (Field attribute in attributes)
                 {
-                    // This code assumes every record has a marker. If one has none, capture is
-                    // null and setting an attribute throws. NR is parsed with Convert, so a
-                    // non-numeric value also throws.
+                    // Records without a marker were skipped above, so capture is set here. NR is
+                    // parsed with Convert, so a non-numeric value throws.
                     if (attribute.Name == "NR")
                         capture.OriginalIndex = Convert.ToInt32(attribute.AsString(), _culture);
 
