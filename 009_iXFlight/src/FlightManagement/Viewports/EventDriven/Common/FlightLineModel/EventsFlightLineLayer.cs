@@ -47,7 +47,8 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
                 _cancelLinePresentationsCreation = null;
             }
 
-            _cancelLinePresentationsCreation = new CancellationTokenSource();
+            CancellationTokenSource creation = new CancellationTokenSource();
+            _cancelLinePresentationsCreation = creation;
 
             ParallelOptions options = new ParallelOptions
             {
@@ -58,9 +59,14 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
             Task.Run(() =>
             {
                 // Every presentation gets this dedicated dispatcher thread, so their width events
-                // are handled off the UI thread. Each draw creates a new thread and overwrites the
-                // field.
+                // are handled off the UI thread. Each draw creates a new thread and shuts down the
+                // previous one.
+                Dispatcher previousDispatcher = _dispatcher;
                 _dispatcher = ThreadFactory.CreateThread(name + "FlightLineLayer", ThreadPriority.Normal, true);
+                if (previousDispatcher != null)
+                {
+                    previousDispatcher.InvokeShutdown();
+                }
                 try
                 {
                     Parallel.ForEach(lines, options, line =>
@@ -69,6 +75,10 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
                         // gives a place to cancel. Line order in the layer is not kept.
                         lock (this)
                         {
+                            if (options.CancellationToken.IsCancellationRequested)
+                            {
+                                return;
+                            }
                             EventsFlightLinePresentation linePresentation = 
                                 new EventsFlightLinePresentation(_dispatcher, line, _viewportSpecificEventGroup);
                             _presentations.Add(linePresentation);
@@ -85,10 +95,10 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
                     Logger.LogWarning(name + "FlightLineLayer: Lines presentations creations failed");
                 }
                 
-            }, _cancelLinePresentationsCreation.Token).ContinueWith(_ =>
+            }, creation.Token).ContinueWith(_ =>
             {
-                _cancelLinePresentationsCreation.Dispose();
-                _cancelLinePresentationsCreation = null;
+                Interlocked.CompareExchange(ref _cancelLinePresentationsCreation, null, creation);
+                creation.Dispose();
             });
         }
 
