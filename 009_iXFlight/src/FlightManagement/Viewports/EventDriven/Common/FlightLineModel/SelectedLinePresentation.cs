@@ -398,8 +398,8 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
             _dataEventDispatcher = new DataEventDispatcher(this, dispatcher, DispatcherPriority.Normal); //dispatch on main thread with update after
             _flightControlGroup.CaptureDistanceTolerance.Subscribe(_dataEventDispatcher, (int)EventId.kCaptureDisTolerance);
 
-            // All four extension settings share one id. Any of them triggers the same line-only
-            // redraw.
+            // All four extension settings share one id. Any of them triggers the same redraw of
+            // the line and the corridor.
             _terralensViewsGroup.LineExtensionUnits.Subscribe(_dataEventDispatcher, (int)EventId.kLineExtension);
             _terralensViewsGroup.LineExtensionLength.Subscribe(_dataEventDispatcher, (int)EventId.kLineExtension);
             _terralensViewsGroup.LineExtensionSpeed.Subscribe(_dataEventDispatcher, (int)EventId.kLineExtension);
@@ -456,8 +456,8 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
                     DrawShapes(false, true);
                     break;
                 case (int)EventId.kLineExtension:
-                    // An extension change redraws only the line. The corridor is left as it was.
-                    DrawShapes(true, false);
+                    // An extension change redraws the line and the corridor.
+                    DrawShapes(true, true);
                     break;
                 case (int)EventId.kFlightLineSelected:
                 case (int)EventId.kFlightLineReversed:
@@ -474,10 +474,13 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
                     // Width changes are applied directly to the existing shapes, without a
                     // rebuild.
                     _flightLine.LineWidth = _viewportSpecificEventGroup.FlightLineWidth.Data;
-                    foreach (var polygon in _imageToleranceBorderPolygons)
+                    lock (_lock)
                     {
-                        // Note: 0 cannot be used in this version of norraria to draw border
-                        polygon.EdgeWidth = _viewportSpecificEventGroup.FlightLineWidth.Data;
+                        foreach (var polygon in _imageToleranceBorderPolygons)
+                        {
+                            // Note: 0 cannot be used in this version of norraria to draw border
+                            polygon.EdgeWidth = _viewportSpecificEventGroup.FlightLineWidth.Data;
+                        }
                     }
                     break;
                 case (int)EventId.kSwitchColor:
