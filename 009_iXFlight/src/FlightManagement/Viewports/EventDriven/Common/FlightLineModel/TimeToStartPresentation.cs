@@ -117,9 +117,14 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
             // Exit early if no captures
             if (_line.Captures.Count == 0)
             {
-                // With no captures, the first and last capture positions cannot be read, so an
-                // empty image and a default position are returned.
-                image = new ScreenImage();
+                // With no captures, the first and last capture positions cannot be read, so the
+                // cross image and a default position are returned.
+                var name = i % 3 == 0 ? "GreenishPlus" : i % 3 == 1 ? "OrangePlus" : "RedPlus";
+                image = new ScreenImage()
+                {
+                    FileName = $"{AppDomain.CurrentDomain.BaseDirectory ?? "."}/{name}.png",
+                    TransparentColor = new Color(255, 255, 255)
+                };
                 pos = new Position();
                 return;
             }
