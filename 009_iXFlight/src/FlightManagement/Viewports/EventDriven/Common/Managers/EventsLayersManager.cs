@@ -276,10 +276,10 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.Managers
             
             // Every layer is rebuilt from the new line list, and finished lines whose ID is gone
             // are dropped before the remaining lines are checked again.
-            _flightLinesPresentationLayer.ApplyReplan(_name, _flightPlan.FlightLines);
-            _lineNumberPresentationLayer.ApplyReplan(_flightPlan.FlightLines);
+            _flightLinesPresentationLayer?.ApplyReplan(_name, _flightPlan.FlightLines);
+            _lineNumberPresentationLayer?.ApplyReplan(_flightPlan.FlightLines);
              
-            _finishedLinePresentationLayer.RemoveIfNotInList(_flightPlan.FlightLines.Select(l => l.ID).ToList());
+            _finishedLinePresentationLayer?.RemoveIfNotInList(_flightPlan.FlightLines.Select(l => l.ID).ToList());
 
             // go over all flight lines and markes if done or not
             foreach (FlightLine line in _flightPlan.FlightLines) {
@@ -301,7 +301,7 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.Managers
             // Remove missed or marked bad lines
             if (isMarkedBad || state == CaptureState.Missed)
             {
-                _finishedLinePresentationLayer.RemoveLineIfExist(line.ID);
+                _finishedLinePresentationLayer?.RemoveLineIfExist(line.ID);
                 return;
             }
 
