@@ -315,6 +315,8 @@ internal sealed class OperatorLayersManager : EventsLayersManager
             _viewSpecificGroup.SelectedCamera.Unsubscribe(_kPolyVisibleOrientation);
             _viewSpecificGroup.ShowImageCenters.Unsubscribe(_kShowImageCenters);
 
+            _flightPlan.OnNewUnplannedCapture -= this.OnNewUnplannedCaptureReceived;
+
             foreach (var cap in _flightPlan.Captures)
             {
                 cap.OnImageReceived -= this.OnNewImageReceived;
