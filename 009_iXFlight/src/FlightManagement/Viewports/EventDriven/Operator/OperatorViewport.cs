@@ -224,6 +224,10 @@ internal sealed class OperatorViewport : IXViewport, IDataEventHandler
             case DisplayMode.Pilot:
                 // The tracking camera only follows the aircraft while it is enabled, so it is
                 // turned off while the overview camera is active.
+                if (_trackingCamera == null || _zoomManager == null)
+                {
+                    return;
+                }
                 _trackingCamera.IsEnabled = true; 
                 Camera = _trackingCamera;
                 // Each switch adds one more handler and none are removed here, so a camera can be
@@ -231,6 +235,10 @@ internal sealed class OperatorViewport : IXViewport, IDataEventHandler
                 _zoomManager.OnRangeChanged += _trackingCamera.SetRange;
                 break;
             case DisplayMode.Project:
+                if (_trackingCamera == null || _zoomManager == null)
+                {
+                    return;
+                }
                 _trackingCamera.IsEnabled = false;
                 Camera = _projectCamera;
                 _zoomManager.OnRangeChanged += SetProjectCameraRange;
@@ -322,9 +330,12 @@ internal sealed class OperatorViewport : IXViewport, IDataEventHandler
         UnsubscribeToDataEvents();
 
         // Remove listeners for mouse scroll wheel
-        _zoomManager.OnRangeChanged -= _trackingCamera.SetRange;
-        // Each -= removes one subscription only, matching a single switch into each mode.
-        _zoomManager.OnRangeChanged -= SetProjectCameraRange;
+        if (_zoomManager != null && _trackingCamera != null)
+        {
+            _zoomManager.OnRangeChanged -= _trackingCamera.SetRange;
+            // Each -= removes one subscription only, matching a single switch into each mode.
+            _zoomManager.OnRangeChanged -= SetProjectCameraRange;
+        }
 
         // Dispose IXViewPortLock to only update viewport once
         using var _ = new IXViewPortLock();
@@ -335,7 +346,7 @@ internal sealed class OperatorViewport : IXViewport, IDataEventHandler
 
         // Dispose Managers
         _zoomManager?.Dispose();
-        _presentationsManager.Dispose();
+        _presentationsManager?.Dispose();
 
         // Dereference variables and clear cache from viewport
         _flightPlan = null;
