@@ -55,12 +55,12 @@ namespace iXFlight.FlightManagement.Viewports.Replan.CaptureModel
         /// </summary>
         private void OnStateChanged(ReplanCaptureState state)
         {
-            // the marker is released on dispose
-            if (_marker == null)
-                return;
-
             lock (this)
             {
+                // the marker is released on dispose
+                if (_marker == null)
+                    return;
+
                 switch (state)
                 {
                     case ReplanCaptureState.None:
@@ -93,6 +93,8 @@ namespace iXFlight.FlightManagement.Viewports.Replan.CaptureModel
         {
             lock (this)
                 _marker = null;
+
+            base.Dispose(disposing);
         }
     }
 }
