@@ -74,12 +74,16 @@ namespace iXFlight.FlightManagement.Viewports.Report.ImageModel
         {
             if (_geoThumbnail != null)
             {
+                if (_geoImage != null)
+                {
+                    HideThumbnail();
+                }
                 // If the image cannot load, the capture polygon is drawn in its place so the
                 // footprint still appears.
                 if (_geoThumbnail.TryLoadImage(out _geoImage))
                 {
-                    // The loaded image is not removed first, so a second call without
-                    // HideThumbnail in between loses the earlier one.
+                    // Any earlier image was released above, so only this one is in the
+                    // layer.
                     add(_geoImage);
                     this.BringToFront(_geoImage);
                 }
