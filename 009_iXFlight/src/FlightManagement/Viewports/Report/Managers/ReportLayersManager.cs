@@ -180,6 +180,7 @@ namespace iXFlight.FlightManagement.Viewports.Report.Managers
                 if (_imagePresentationLayer != null)
                 {
                     BadImages = (_imagePresentationLayer as ReportImageLayer).BadImages;
+                    _viewport.Remove(_imagePresentationLayer);
                     _imagePresentationLayer.Dispose();
                     _imagePresentationLayer = null;
                 }
