@@ -134,6 +134,7 @@ namespace iXFlight.FlightManagement.Viewports.Report
             // call for the same type and id overwrites the earlier file.
             var fileName = ((App)Application.Current).ImagesFolder + "\\" + type.ToString() + $"{camConfigId}.png";
             bitmap.Save(fileName, ImageFormat.Png);
+            bitmap.Dispose();
             // Overlap is treated as the last map of a run, so the shared layers are hidden
             // afterwards.
             if (type == MapType.Overlap)
