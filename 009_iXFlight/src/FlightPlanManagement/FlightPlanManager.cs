@@ -210,7 +210,7 @@ class FlightPlanManager
         {
             if (_flightPlans.ContainsKey(projectName))
             {
-                _flightPlans[projectName].Cleanup();
+                _flightPlans[projectName]?.Cleanup();
                 _flightPlans.Remove(projectName);
             }
         }
