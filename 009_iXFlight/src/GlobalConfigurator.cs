@@ -497,7 +497,8 @@ namespace iXFlight
                                                 _iXFlightManager.OnEndOfFlightProcedure, _iXFlightManager.ArchiveMissions);
                 _iXFlightManager.ReplanViewModel = replanViewModel;
 
-                _replanManager.ReplanViewModel = replanViewModel;
+                if (_replanManager != null)
+                    _replanManager.ReplanViewModel = replanViewModel;
             }
 
             var logViewModel = new LogViewModel(_operationLogBufferSink);
@@ -630,7 +631,8 @@ namespace iXFlight
                 _pilotWindowController = new PilotWindowController(_windowManager, _userDisplayEventGroup.ShowPilotWindow, _pilotWindowViewModel);
 
                 // The pilot viewport stops updating whenever a mission ends.
-                FlightManager.OnEndMission += _pilotWindowViewModel.StopUpdatingViewport;
+                if (FlightManager != null)
+                    FlightManager.OnEndMission += _pilotWindowViewModel.StopUpdatingViewport;
             }
 
             _camerasMessagesListener = new CamerasMessagesListener(_captureEngineEventGroup);
