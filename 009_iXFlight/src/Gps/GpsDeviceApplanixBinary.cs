@@ -54,8 +54,15 @@ namespace iXFlight.Gps
                     _readMutex.WaitOne();
                     if (_port != null && _port.IsPortOpen())
                     {
-                        int bytesRead = _port.ReadData(_inBuffer, _bufferSize);
-                        _readMutex.ReleaseMutex();
+                        int bytesRead;
+                        try
+                        {
+                            bytesRead = _port.ReadData(_inBuffer, _bufferSize);
+                        }
+                        finally
+                        {
+                            _readMutex.ReleaseMutex();
+                        }
 
                         // Only the first bytesRead bytes are valid. A zero-length read is skipped.
                         if (bytesRead > 0) { GetMessage(_inBuffer, bytesRead); }
