@@ -99,9 +99,15 @@ namespace iXFlight.Gps
                     if (_port != null && _port.IsPortOpen())
                     {
                         // Try to read from the port
-                        int num2 = _port.ReadData(_inBuffer, _inBufferSize);
-
-                        _readMutex.ReleaseMutex();
+                        int num2;
+                        try
+                        {
+                            num2 = _port.ReadData(_inBuffer, _inBufferSize);
+                        }
+                        finally
+                        {
+                            _readMutex.ReleaseMutex();
+                        }
 
                         // Если данные получены, то добавляем в буфер
                         if (num2 > 0)
@@ -748,8 +754,8 @@ namespace iXFlight.Gps
         }
 
         /// <summary>
-        /// GLL: 1-4 position, 5 UTC time, 6 status, 7 mode. Checks run before the try, so a
-        /// too-short sentence throws out of this method.
+        /// GLL: 1-4 position, 5 UTC time, 6 status, 7 mode. Status and mode are checked only
+        /// when present, so older sentences without them are accepted as is.
         /// </summary>
         protected void ProcessGllMessage(string msgStr)
         {
@@ -765,7 +771,7 @@ namespace iXFlight.Gps
                 return;
             }
             // Verify that data is valid or differencial
-            if (list[6] != "A")
+            if (list.Length >= 7 && list[6] != "A")
             {
                 _gpsLog.LogWarning("GLL process: wrong data activity ({0})", list[6]);
                 return;
@@ -822,7 +828,7 @@ namespace iXFlight.Gps
             }
             catch
             {
-                _gpsLog.LogWarning("GGA process: wrong time data {0}", list[5]);
+                _gpsLog.LogWarning("GGA process: wrong time data {0}", list.Length > 5 ? list[5] : "");
             }
         }
 
