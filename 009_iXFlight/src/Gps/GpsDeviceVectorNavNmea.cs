@@ -164,7 +164,7 @@ namespace iXFlight.Gps
         gpsData.speed.GroundSpeed = new SolviZa.Knots { MetersPerSecondValue = horVelocityMs }.KnotsValue;
 
         // convert from NED vertical speed
-        gpsData.speed.VerticalSpeed = double.Parse(message[12], _culture);
+        gpsData.speed.VerticalSpeed = -double.Parse(message[12], _culture);
 
         // calculate Ground track
         gpsData.speed.GroundTrack = ((Math.Atan2(eastSpeed, northSpeed) / Math.PI) * 180.0);

@@ -55,4 +55,22 @@ public class NmeaReplayTests
         Assert.Equal(345601.0, capture.weeksSeconds.WeekSeconds);
         Assert.Equal(0, capture.geoid.TimeStampTicks);
     }
+
+    [Fact]
+    public void VectorNavInsSentenceGivesClimbAsPositiveVerticalSpeed()
+    {
+        var groups = new GpsTestGroups();
+        groups.PortSettings.GpsLogFileName.Data = Path.Combine(AppContext.BaseDirectory, "Gps", "Data", "vectornav-vnins.log");
+        var port = new PortGpsLogSimulator(groups.PortSettings, groups.Simulator, false, null, groups.Log);
+        Assert.True(port.OpenPort());
+        var device = new GpsDeviceVectorNavNmea(groups.Data, groups.Log, groups.RawLog);
+        device.SetPort(port);
+        device.EnableDevice();
+        Assert.True(GpsTestGroups.WaitFor(() => groups.Data.Capture.Data.IsValid));
+        device.Terminate();
+
+        // The sentence carries the NED velocities north 3, east 4 and down -1.5 m/s: a climb.
+        var speed = groups.Data.Capture.Data.speed;
+        Assert.Equal((1.5, 53.13), (speed.VerticalSpeed, Math.Round(speed.GroundTrack, 2)));
+    }
 }
