@@ -262,10 +262,9 @@ namespace iXFlight.Gps
                     break;
 
                 // GSOF uses two handlers: the NMEA handler, created with its last argument true,
-                // and the GSOF handler on the binary port. Both port opens must succeed. If the
-                // NMEA port opens and the binary port fails, the NMEA port is left open with no
-                // device attached. The next teardown does not close it, because _currentNmeaDevice
-                // is still null.
+                // and the GSOF handler on the binary port. Both port opens must succeed. If either
+                // open fails, the NMEA port is closed again here, because the teardown closes it
+                // only when _currentNmeaDevice is set.
                 case EventGroups.GpsDevice.ApplanixGsof:
                     if (_gpsPortSettingsEventGroup.GpsPort.Data == GpsPortType.FromGpsLogFile)
                     {
@@ -280,6 +279,10 @@ namespace iXFlight.Gps
                             _gpsLog.LogInformation("New GPS device (LogFile): Applanix GSOF + NMEA {0}", newDevice);
                             _operationLog.LogInformation("New GPS device (LogFile): Applanix GSOF + NMEA");
                         }
+                        else
+                        {
+                            CloseNmeaPort();
+                        }
                     }
                     else if (OpenNmeaPort() && OpenBinaryPort())
                     {
@@ -291,6 +294,10 @@ namespace iXFlight.Gps
                         _currentBinaryDevice.EnableDevice();
                         _gpsLog.LogInformation("New GPS device: Applanix GSOF + NMEA {0}", newDevice);
                         _operationLog.LogInformation("New GPS device: Applanix GSOF + NMEA");
+                    }
+                    else
+                    {
+                        CloseNmeaPort();
                     }
                     break;
 
@@ -308,6 +315,11 @@ namespace iXFlight.Gps
                         _binaryControlDevice.EnableDevice();
                         _gpsLog.LogInformation("New GPS device: Applanix POSAV {0}", newDevice);
                         _operationLog.LogInformation("New GPS device: Applanix POSAV");
+                    }
+                    else
+                    {
+                        CloseBinaryPort();
+                        CloseControlPort();
                     }
                     break;
 
