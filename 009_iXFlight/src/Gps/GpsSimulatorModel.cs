@@ -290,7 +290,7 @@ namespace iXFlight.Gps
             if (!_gpsSimulatorEventGroup.Pause.Data)
             {
                 // The ground track is frozen while paused, but the timer keeps running.
-                _gpsSimulatorEventGroup.GroundTrack.Data = (_gpsSimulatorEventGroup.GroundTrack.Data + _turnRate) % 360;
+                _gpsSimulatorEventGroup.GroundTrack.Data = (_gpsSimulatorEventGroup.GroundTrack.Data + _turnRate + 360) % 360;
             }
         }
 
