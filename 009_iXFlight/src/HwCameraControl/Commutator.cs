@@ -52,9 +52,9 @@ namespace iXFlight.HwCameraControl {
                     return;
                 }
 
-                // Replacing the controller always disposes the previous one. For a local
-                // controller this closes the hardware device. Setting null therefore releases the
-                // device.
+                // Replacing the controller always disposes the previous one. For the most recently
+                // created local controller this closes the hardware device. Setting null therefore
+                // releases the device.
                 _internalController?.Dispose();
                 _internalController = value;
                 // Listeners bound to Controller and IsLocalController are notified together,
@@ -305,6 +305,7 @@ namespace iXFlight.HwCameraControl {
         private class LocalController : IInternalController {
 
             private bool _disposed = false;
+            private static LocalController _current;
             private readonly object _syncAccess = new object();
 
             private IoCommandProcessor Processor { get; }
@@ -316,6 +317,7 @@ namespace iXFlight.HwCameraControl {
             public LocalController(IReceiveMessage p = null, Func<IoControlCommandResponse, Task<bool>> sender = null) {
 
                 LogDebug("I/O: Creating LOCAL controller...");
+                _current = this;
 
                 // Setup logger to recieve debug info from this and subsequent calls
                 IxdeVik.iXControl.Controller.SetLogger(_logger);
@@ -470,12 +472,15 @@ namespace iXFlight.HwCameraControl {
                         return;
                     }
 
-                    var r = IxdeVik.iXControl.Controller.CloseDevice();
-                    if (r != Result.Success) {
-                        LogError($"Error on IO Device close {r}.");
-                    }
+                    if (_current == this) {
+                        var r = IxdeVik.iXControl.Controller.CloseDevice();
+                        if (r != Result.Success) {
+                            LogError($"Error on IO Device close {r}.");
+                        }
 
-                    IxdeVik.iXControl.Controller.SetLogger(null);
+                        IxdeVik.iXControl.Controller.SetLogger(null);
+                        _current = null;
+                    }
                     _disposed = true;
                     // Once the device is closed, the finalizer has nothing left to do.
                     GC.SuppressFinalize(this);
