@@ -335,10 +335,9 @@ namespace iXFlight.HwCameraControl
 				await controller.EnableForcedBlackUpdate().ConfigureAwait(false);
 				try
 				{
-					// Passes the field token rather than the parameter; both are the same source
-					// when called from DoBlackCalibration, because the field is assigned before
-					// this task starts.
-					await TriggerHardwareCaptureAsync(systemReadyTimeout, _triggerTaskCancellation.Token, onMep).ConfigureAwait(false);
+					// Passes the token this calibration was started with, so a newer trigger
+					// cancels this capture too.
+					await TriggerHardwareCaptureAsync(systemReadyTimeout, token, onMep).ConfigureAwait(false);
 				}
 				finally
 				{
@@ -429,9 +428,16 @@ namespace iXFlight.HwCameraControl
 				return;
 			var com = Commutator.Instance;
 			IoHardwareState hwState = IoHardwareState.NotAvailable;
-			if (com.Controller != null && await com.Controller.HasHardware())
+			try
 			{
-				hwState = com.IsLocalController ? IoHardwareState.Local : IoHardwareState.Remote;
+				if (com.Controller != null && await com.Controller.HasHardware())
+				{
+					hwState = com.IsLocalController ? IoHardwareState.Local : IoHardwareState.Remote;
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.LogDebug($"HWControlManager: hardware check failed. {ex.Message}");
 			}
 			Logger.LogDebug($"IoHardwareStateEvent new value {hwState}");
 			CameraEvents.IoHardwareStateEvent.Data = hwState;
@@ -518,10 +524,10 @@ namespace iXFlight.HwCameraControl
 						return Task.CompletedTask;
 					}
 
-					// The returned task is nested inside the continuation task, so the success and
-					// failure continuations follow the check step, not the switch itself.
+					// The returned task is unwrapped, so the success and failure continuations
+					// follow the switch itself.
 					return shouldAccessoriesPowerOn ? controller.EnableAccessoriesPower() : controller.DisableAccessoriesPower();
-				}, TaskContinuationOptions.RunContinuationsAsynchronously);
+				}, TaskContinuationOptions.RunContinuationsAsynchronously).Unwrap();
 			task.ContinueWith(
 				t => { Logger.LogDebug("H/W IO: succeeded to switch accessories power line " + (shouldAccessoriesPowerOn ? "ON" : "OFF"));},
 				TaskContinuationOptions.OnlyOnRanToCompletion);
@@ -567,7 +573,7 @@ namespace iXFlight.HwCameraControl
 				}
 
 				return shouldPowerCameraOn ? controller.EnableCameraPower() : controller.DisableCameraPower();
-			}, TaskContinuationOptions.RunContinuationsAsynchronously);
+			}, TaskContinuationOptions.RunContinuationsAsynchronously).Unwrap();
 			task.ContinueWith(
 				t => { Logger.LogDebug("H/W IO: succeeded to switch cameras power line " + (shouldPowerCameraOn ? "ON" : "OFF"));},
 				TaskContinuationOptions.OnlyOnRanToCompletion);
