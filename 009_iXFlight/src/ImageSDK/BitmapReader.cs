@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace iXFlight.ImageSDK;
@@ -51,6 +52,8 @@ internal static class BitmapReader
         var data2 = new byte[area * 4];
 
         // internal conversion to ABGR format
+        if (img.Format != PixelFormats.Bgra32)
+            img = new FormatConvertedBitmap(img, PixelFormats.Bgra32, null, 0);
         img.CopyPixels(new System.Windows.Int32Rect(0, 0,
             width, height), data2, width * 4, 0);
 
