@@ -126,7 +126,7 @@ namespace iXFlight.ImageSDK.Viewer
         {
             var shape = sender as Rectangle;
             _mouseDown = true;
-            _mouseDownPosition = e.GetPosition(shape);
+            _mouseDownPosition = e.GetPosition(GetView() as IInputElement);
         }
 
         public void OnMouseUp(object sender, MouseButtonEventArgs e)
@@ -142,7 +142,7 @@ namespace iXFlight.ImageSDK.Viewer
             if (_mouseDown)
             {
                 var shape = sender as Rectangle;
-                var mousePosition = e.GetPosition(shape);
+                var mousePosition = e.GetPosition(GetView() as IInputElement);
                 // The drag anchor is advanced on every move, so each event pans only by the change
                 // since the last one and the motion never adds up twice.
                 var move = mousePosition - _mouseDownPosition;
