@@ -21,11 +21,14 @@ internal class MissionMetaDataJsonConverter : JsonConverter<MissionMetaData>
 
         MissionMetaData missionMetaData = new MissionMetaData();
         
-        // There is no EndObject check, so reading continues past this object's end to the end of
-        // the reader's data; inside a larger document, properties of later objects with the same
-        // names would be applied here.
+        // Reading stops at this object's EndObject, leaving the reader positioned on it.
         while (reader.Read())
         {
+            if (reader.TokenType == JsonTokenType.EndObject)
+            {
+                return missionMetaData;
+            }
+
             if (reader.TokenType == JsonTokenType.PropertyName)
             {
                 string propertyName = reader.GetString()!;
