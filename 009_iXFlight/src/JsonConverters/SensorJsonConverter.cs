@@ -19,10 +19,15 @@ internal class SensorJsonConverter : JsonConverter<Sensor>
 
         Sensor sensor = new Sensor();
         
-        // Without an EndObject check this loop consumes all remaining tokens, so properties after
-        // the sensor object with matching names would overwrite its values.
+        // The loop stops at the sensor's EndObject, so tokens after the sensor object are left
+        // for the caller and cannot overwrite its values.
         while (reader.Read())
         {
+            if (reader.TokenType == JsonTokenType.EndObject)
+            {
+                return sensor;
+            }
+
             if (reader.TokenType == JsonTokenType.PropertyName)
             {
                 string propertyName = reader.GetString()!;
