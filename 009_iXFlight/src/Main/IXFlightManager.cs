@@ -191,7 +191,9 @@ namespace iXFlight.Main
 
         public void OnInitializationDone()
         {
-            UpdateState(nameof(OnInitializationDone), IXFlightState.kIdle);
+            // A flight resumed by -ContinueCrash during start-up keeps its flying state.
+            if (State != IXFlightState.kFlyingMission)
+                UpdateState(nameof(OnInitializationDone), IXFlightState.kIdle);
         }
 
         /// <summary>
@@ -373,6 +375,7 @@ namespace iXFlight.Main
                     ProjectManager.GetFlightPlan(missionMetaData.ProjectFolder).UpdateCaptureStatesBasedOnCrashedMission(missionExecution);
                 }
                 ReplanViewModel.OpenFlightViewWorkplace();
+                UpdateState(nameof(ContinueFlyingAfterCrash), IXFlightState.kFlyingMission);
             }
             catch (Exception e)
             {
@@ -419,6 +422,7 @@ namespace iXFlight.Main
             {
                 FileUtil.DeleteDirectoryContent(missionFolder);
                 FileUtil.DeleteDirectory(missionMetaData.FullMissionFolderPath);
+                RemoveIsFlyingFlag();
             }
             catch (Exception e)
             {
@@ -672,8 +676,8 @@ namespace iXFlight.Main
         #region Fly Mission
 
         /// <summary>
-        /// After a caught error the state is set to kIdle, but the last line still sets
-        /// kFlyingMission. Only an invalid plan returns early at idle.
+        /// After a caught error the state is set to kIdle and the method returns. An invalid plan
+        /// also returns early at idle.
         /// </summary>
         public void OnFlyMission()
         {
@@ -705,6 +709,7 @@ namespace iXFlight.Main
             {
                 UpdateState(nameof(OnFlyMission), IXFlightState.kIdle);
                 Logger.LogError("iXFlightManager: Cannot fly mission " + mission?.MissionFolder, e);
+                return;
             }
 
             UpdateState(nameof(OnFlyMission), IXFlightState.kFlyingMission);
@@ -717,8 +722,7 @@ namespace iXFlight.Main
 
         /// <summary>
         /// A recovered mission is passed in and reused. A new one is created only when none is
-        /// given, and only new missions join the project's list. Errors are logged and the possibly
-        /// null mission is returned.
+        /// given, and only new missions join the project's list. Errors are logged and rethrown.
         /// </summary>
         private Mission InitializeAndStartMissionForFlying(Mission mission = null)
         {
@@ -745,6 +749,7 @@ namespace iXFlight.Main
             {
                 Logger.LogError("iXFlightManager: Cannot init and start mission " + mission?.MissionFolder, e);
                 PopupMessage.Show("Error", "iX Flight Pro could not start mission");
+                throw;
             }
 
             return mission;
@@ -782,6 +787,7 @@ namespace iXFlight.Main
             {
                 Logger.LogError("iXFlightManager: Cannot fly mission " + mission?.MissionFolder, e);
                 PopupMessage.Show("Error", "iX Flight Pro could not fly mission");
+                throw;
             }
             finally
             {
@@ -1036,9 +1042,9 @@ namespace iXFlight.Main
                 // includes system info. The user's setting is kept for later manual zips.
                 bool includeSysInfoToZip = PostFlightEventGroup.IncludeSysInfoToZip.Data;
                 PostFlightEventGroup.IncludeSysInfoToZip.Data = false;
-                // ZipFlightData throws if cancel was already pressed, then swaps in a new token
-                // source. The reassignment is why it is passed by ref, so finally cancels and
-                // disposes the source the zip really used.
+                // ZipFlightData throws if cancel was already pressed. The zip start cancels and
+                // disposes the source of the run before it, so the report ran on a linked source
+                // and the zip gets this one, which the cancel button still reaches.
                 await ZipFlightData(executions, projectName, projectDirectory, ref cancellation, progress);
                 PostFlightEventGroup.IncludeSysInfoToZip.Data = includeSysInfoToZip;
 
@@ -1163,7 +1169,7 @@ namespace iXFlight.Main
 
             Project project = ProjectManager.CurrentProject;
 
-            return MissionReportManager.OnStartReportGeneration(projectName, executions, projectDirectory, project.DocumentsReportsFolder, cancellation, false);
+            return MissionReportManager.OnStartReportGeneration(projectName, executions, projectDirectory, project.DocumentsReportsFolder, CancellationTokenSource.CreateLinkedTokenSource(cancellation.Token), false);
         }
 
         private Task ZipFlightData(List<Execution> executions, string projectName, string projectDirectory, ref CancellationTokenSource cancellation, 
@@ -1174,7 +1180,6 @@ namespace iXFlight.Main
             progress.IncrementProgress = 1;
             progress.ProgressText = "Collecting flight data";
             cancellation.Token.ThrowIfCancellationRequested();
-            cancellation = new CancellationTokenSource();
 
             Project project = ProjectManager.CurrentProject;
 
