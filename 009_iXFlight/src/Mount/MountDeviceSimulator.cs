@@ -278,6 +278,7 @@ namespace iXFlight.Mount
                             if (_flightViewEventGroup.FlightPlanStatusDataEvent.Data == FlightPlanState.Bad || (!_flightViewEventGroup.OwnShipOnFlightLine.Data && !isTimeTrigerring()))
                             {
                                 StopLine();
+                                mountShutdownTime = 0;
                                 Thread.Sleep((int)100);
                             }
                             else
@@ -401,8 +402,12 @@ namespace iXFlight.Mount
             // aircraft attitude.
             _roll = -1f * (float)imuRoll;
             _pitch = -1f * (float)imuPitch;
-            // The unwrapped difference is stored, so a yaw of 190 counts as drift over 25 in the
-            // read thread.
+            // The difference is wrapped into -180..180 before it is stored, so a yaw of 190 counts
+            // as -170, still drift over 25 in the read thread.
+            if (syn > 180)
+                syn -= 360;
+            else if (syn < -180)
+                syn += 360;
             _yaw = (float)syn;
 
             int yOut;
