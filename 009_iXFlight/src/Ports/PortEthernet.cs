@@ -121,9 +121,14 @@ namespace iXFlight.Ports
                         if (ReadTimeoutMs > 0) _tcpStream.ReadTimeout = ReadTimeoutMs;
                         else _tcpStream.ReadTimeout = -1;
 
-                        // Returns 0 when the peer closes the connection; that case goes through
-                        // the short sleep below.
+                        // Returns 0 when the peer closes the connection; the port is then closed
+                        // so IsPortOpen reports it.
                         noBytes = _tcpStream.Read(buffer, 0, bufferSize);
+                        if (noBytes == 0 && bufferSize > 0)
+                        {
+                            _log.LogError($"Tcp Port {_tcpAddress} : {_tcpPort} closed by remote");
+                            ClosePort();
+                        }
                     }
                     else
                     {
