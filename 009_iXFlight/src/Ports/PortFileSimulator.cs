@@ -76,9 +76,10 @@ namespace iXFlight.Ports
         {
             if (_isOpen)
             {
-                // _isOpen stays true and _fs is kept after closing, so IsPortOpen still reports
-                // true.
+                // _fs is kept after closing, and IsPortOpen reports false until the port is
+                // opened again.
                 _fs.Close();
+                _isOpen = false;
                 return true;
             }
             return true;
