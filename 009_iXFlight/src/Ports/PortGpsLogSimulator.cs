@@ -121,6 +121,7 @@ namespace iXFlight.Ports
             if (_isOpen)
             {
                 _sr.Close();
+                _isOpen = false;
                 return true;
             }
             return true;
@@ -183,7 +184,7 @@ namespace iXFlight.Ports
                 if (bytesToCopy > 0)
                 {
                     int ix0;
-                    string str2;
+                    string str2 = "";
                     // Check for timestamp prefix
                     ix0 = _str.IndexOf(":");
                     // A prefix ending in ':' within the first 5 characters is a message tag, e.g.
@@ -237,11 +238,11 @@ namespace iXFlight.Ports
                     // bytes.
                     var sa = _str.Split(',');
 
-                    // Compares a count of values with a count of characters: it keeps the text
-                    // after bufferSize characters, not after bufferSize values.
+                    // Keeps the values after the first bufferSize values, with the tag restored
+                    // so the next call parses them the same way.
                     if (sa.Length > bufferSize)
                     {
-                        _str = _str.Substring(bufferSize);
+                        _str = str2 + ":" + string.Join(",", sa, bufferSize, sa.Length - bufferSize);
 
                         if (_isBinary)
                         {
