@@ -761,10 +761,10 @@ namespace iXFlight.PostFlight
                 }
                 else
                 {
-                    // The first remaining line decides the time format for all rows. First()
+                    // The first remaining line with Info decides the time format for all rows. First()
                     // throws if every line was removed as bad, which sends the run to the failure
                     // branch.
-                    BasicLogLineParser.Time loggedTime = _mission.LoggedLines.First().Info.Start;
+                    BasicLogLineParser.Time loggedTime = _mission.LoggedLines.First(l => l.Info != null).Info.Start;
                     if (loggedTime.GpsWeeks != 0)
                     {
                         startLineTimes = _mission.LoggedLines.Where(l => l.Info != null).Select(item => item.Info.Start.GpsWeeks + ":" + item.Info.Start.GPSWeekSeconds).ToArray();
@@ -817,6 +817,7 @@ namespace iXFlight.PostFlight
                             List<string[]> values = new List<string[]>() { numbersInLine, rawFilePaths };
 
                             reportCreator.AddParagraphTitle($"Images Within Area Of Interest - {cameraConfigGroup.Key} Camera", false);
+                            reportCreator.AddTable($"{lines.Length} images", lines, columns2, values);
                         }
                     }
                 }
