@@ -437,8 +437,8 @@ namespace iXFlight.PostFlight
                     continue;
                 }
 
-                // A dump whose time falls within two overlapping missions is matched to both and
-                // gets one entry for each.
+                // A dump whose time falls within two overlapping missions is matched to both but
+                // gets only one entry.
                 var missionDumpFiles = relevantDumpFiles.Where(f => startTime <= f.CreationTime && (f.CreationTime <= endTime));
 
                 if (!missionDumpFiles.Any())
@@ -451,6 +451,10 @@ namespace iXFlight.PostFlight
                 foreach (var file in missionDumpFiles)
                 {
                     progressUpdate("Zipping Crash-dump reports...", false);
+                    if (archive.GetEntry("CrashDumps/" + file.Name) != null)
+                    {
+                        continue;
+                    }
                     var entry = archive.CreateEntry("CrashDumps/" + file.Name);
                     WriteFileToArchive(file.FullName, entry, cancelCreationToken);
                 }
