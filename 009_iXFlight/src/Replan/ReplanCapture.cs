@@ -81,7 +81,7 @@ namespace iXFlight.Replan
                     {
                         State = ReplanCaptureState.Selected;
                     }
-                    else
+                    else if(!_isSelected)
                     {
                         State = _fallbackState;
                         IsAutoSelected = false;
