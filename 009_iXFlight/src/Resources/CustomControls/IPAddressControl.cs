@@ -252,7 +252,8 @@ namespace iXFlight.Resources.CustomControls
         protected override void OnGotFocus(RoutedEventArgs e)
         {
             base.OnGotFocus(e);
-            _octets[0].Focus();
+            if (ReferenceEquals(e.OriginalSource, this))
+                _octets[0].Focus();
         }
     }
 }
