@@ -180,12 +180,14 @@ namespace iXFlight.Resources.CustomControls
         }
 
         /// <summary>
-        /// Rebuilds the text and puts the caret at the end of the last item. It assumes at least
-        /// one item, because an empty list makes the index -1.
+        /// Rebuilds the text and puts the caret at the end of the last item. With no items only
+        /// the text is rebuilt.
         /// </summary>
         private void Reset()
         {
             GenerateWrappers();
+            if (_itemWrappers.Count == 0)
+                return;
             ActiveIndex = _itemWrappers.Count - 1;
             var lastWrapper = _itemWrappers[ActiveIndex];
             var newCaretIndex = lastWrapper.StartIndex + lastWrapper.Length;
@@ -295,9 +297,10 @@ namespace iXFlight.Resources.CustomControls
                     GenerateWrappers();
                     break;
 
-                // Replace and Move are ignored, so the text is not rebuilt for them.
+                // Replace and Move rebuild the whole text.
                 case NotifyCollectionChangedAction.Replace:
                 case NotifyCollectionChangedAction.Move:
+                    GenerateWrappers();
                     break;
 
                 default:
@@ -536,7 +539,7 @@ namespace iXFlight.Resources.CustomControls
                 var wrapper = FindItemAtCursor(i);
                 wrappers.Add(wrapper);
                 var wrapperLength = wrapper.Length;
-                if (startIndex > wrapper.StartIndex)
+                if (startIndex >= wrapper.StartIndex)
                 {
                     wrapperLength -= startIndex - wrapper.StartIndex;
                     wrapperLength++;
@@ -707,7 +710,7 @@ namespace iXFlight.Resources.CustomControls
             var lastTextChange = e.Changes.Last();
             if (lastTextChange.AddedLength > 1)
             {
-                SelectionStart = CaretIndex;
+                SelectionStart = lastTextChange.Offset;
                 SelectionLength = lastTextChange.AddedLength;
             }
         }
