@@ -46,6 +46,14 @@ namespace iXFlight.Resources.CustomControls
             }, _tokenSource.Token);
         }
 
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            // Any release ends the press, including one outside the button that raises no Click.
+            _tokenSource?.Cancel();
+
+            base.OnMouseLeftButtonUp(e);
+        }
+
         protected override void OnClick()
         {
             if (_isPressed)
