@@ -31,7 +31,7 @@ namespace iXFlight.SunAngle
             double JulianDate =
                 1461 * (year + 4800 + year1) / 4 +
                 367 * (month - 2 - 12 * year1) / 12 -
-                3 * (year + 4900 + year1) / 100 / 4 +
+                3 * ((year + 4900 + year1) / 100) / 4 +
                 day - 32075 - 0.5 + UTDecimalHours / 24 - 2451545;
 
             // Angles in the series below are in radians and grow linearly with days since the
