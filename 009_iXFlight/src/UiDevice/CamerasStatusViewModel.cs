@@ -217,8 +217,8 @@ class CamerasStatusViewModel : DeviceStatusViewModel, IOpenCameraObserver
 
 			// The event carries free bytes, and dividing by the typical file size gives the number
 			// of images that still fit. For example, 5,000,000,000 bytes / 50,000,000 bytes per
-			// file = 100 files. This throws if the typical file size is zero.
-			var storageCapacity = e.Data / camera.TypicalFileSize.Value.Raw;
+			// file = 100 files. A typical file size of zero gives 0 files.
+			var storageCapacity = camera.TypicalFileSize.Value.Raw == 0 ? 0 : e.Data / camera.TypicalFileSize.Value.Raw;
 			UpdateDiskFreeSpaceStatus(item, storageCapacity, camera.TypicalFileSize.Value.Raw);
 		}
 
@@ -684,7 +684,7 @@ class CamerasStatusViewModel : DeviceStatusViewModel, IOpenCameraObserver
 		// group.
 		if (_eventGroup is not null)
 		{
-			OnTerminate();
+			_eventGroup.ExpectedCamerasCount.Unsubscribe(_dataEventDispatcher, (int)EventId.kExpectedCamerasCount);
 		}
 
 		var eventGroup = _projectManager.CurrentProject.FlightPLanEventGroup;
@@ -697,8 +697,8 @@ class CamerasStatusViewModel : DeviceStatusViewModel, IOpenCameraObserver
 
 	protected override void OnTerminate()
 	{
-		_cameraSystemEvents.EnableCapturing.Subscribe(_dataEventDispatcher, (int)EventId.kEnableCapturing);
-		_skinDataEvent.Subscribe(_dataEventDispatcher, (int)EventId.kSkinEvent);
+		_cameraSystemEvents.EnableCapturing.Unsubscribe(_dataEventDispatcher, (int)EventId.kEnableCapturing);
+		_skinDataEvent.Unsubscribe(_dataEventDispatcher, (int)EventId.kSkinEvent);
 		
 		if (_eventGroup is not null)
 		{
@@ -731,7 +731,7 @@ class CamerasStatusViewModel : DeviceStatusViewModel, IOpenCameraObserver
 																								 {
 																									 if (args.PropertyName != nameof(CameraStatus.Status))
 																										 return;
-																									 UpdateCameraSystemStatus();
+																									 UpdateCamerasCount(false);
 																								 });
 													// Dictionary.Add throws if a camera with the same
 													// serial is already open.
