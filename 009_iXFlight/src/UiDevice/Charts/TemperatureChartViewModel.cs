@@ -20,10 +20,10 @@ internal class TemperatureChartViewModel : PropertyChangedBase
 
     public TemperatureChartViewModel()
     {
-        // X is seconds relative to the moment the chart reads the point, so older samples get
+        // X is minutes relative to the moment the chart reads the point, so older samples get
         // negative values and the newest sits near zero.
         CartesianMapper<DateModel> mapper = Mappers.Xy<DateModel>()
-            .X(dayModel => (dayModel.DateTime - DateTime.Now).TotalSeconds)
+            .X(dayModel => (dayModel.DateTime - DateTime.Now).TotalMinutes)
             .Y(dayModel => dayModel.Value);
         SeriesCollection = new SeriesCollection(mapper);
 
