@@ -41,7 +41,7 @@ namespace iXFlight.UiDevice
             return Task.Run(async () =>
             {
                 var systemLogs = System.Diagnostics.EventLog.GetEventLogs();
-                var systemLog = systemLogs.FirstOrDefault(log => log.LogDisplayName == "System");
+                var systemLog = systemLogs.FirstOrDefault(log => log.Log == "System");
                 if (systemLog != null)
                 {
                     // Walks from newest to oldest so it can stop at the first entry older than 24
