@@ -411,6 +411,10 @@ namespace iXFlight.UiDevice
         {
             // PlanFolder must name an existing directory, because Directory.GetFiles throws
             // otherwise. The match is on the exact file name "ROI.txt".
+            if (PlanFolder == null)
+            {
+                return;
+            }
             if (Directory.GetFiles(PlanFolder).FirstOrDefault(file => Path.GetFileName(file) == "ROI.txt") == null)
             {
                 SelectROIDialogViewModel.Folder = PlanFolder;
