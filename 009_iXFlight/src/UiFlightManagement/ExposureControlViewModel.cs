@@ -293,7 +293,8 @@ internal class ExposureControlViewModel : PropertyChangedBase, IOpenCameraObserv
     /// </summary>
     private void UpdateLinkedGroups()
     {
-        // This iterates _cameraList without _cameraListLock, unlike the other readers of the list.
+        // This iterates _cameraList under _cameraListLock, like the other readers of the list.
+        lock (_cameraListLock)
         foreach (var camera in _cameraList)
         {
             var cameraSettingsGroup = _captureEngineEvents.GetCameraSettingsEventGroup(camera.CameraId);
