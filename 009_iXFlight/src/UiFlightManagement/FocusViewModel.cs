@@ -134,9 +134,11 @@ namespace iXFlight.UiFlightManagement
                 // zero.
                 if(_property.Value.Raw == _property.Range.MinValue)
                     return;
-                // The subtraction is unsigned, so a step larger than the value wraps to a huge
-                // number, which Math.Max then does not clamp.
-                var newValue = Math.Max(_property.Value.Raw - steps, _property.Range.MinValue);
+                // The subtraction is unsigned, so it runs only when the step is smaller than the
+                // value; otherwise the minimum is used.
+                var newValue = _property.Value.Raw > steps
+                    ? Math.Max(_property.Value.Raw - steps, _property.Range.MinValue)
+                    : _property.Range.MinValue;
                 _property.SetValue(newValue);
                 EncoderValue = _property.Value.Raw.ToString();
             }
