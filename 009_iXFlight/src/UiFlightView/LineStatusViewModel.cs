@@ -104,7 +104,8 @@ namespace iXFlight.UiFlightView
                     break;
 
                 case (int)EventId.kIsProjectLoadedEvent:
-                    NotifyOfPropertyChange("HandleDataEvent");
+                    NotifyOfPropertyChange(() => StartLineActive);
+                    NotifyOfPropertyChange(() => EndLineActive);
                     break;
 
                 case (int)EventId.kIsInSequenceEvent:
