@@ -79,6 +79,7 @@ namespace iXFlight.UiFlightView
                 if (_terralensControl != null)
                     _terralensControl.LogMessageEvent += TerraLensUserControlLogging;
                 if (_terralensControl != null && _pilotViewport != null) {
+                    _terralensControl.Initialize((TerraLensBlackboard)_blackboard, "TerraLensPilot");
                     _pilotViewport.SetTerraLensControl(_terralensControl);
                     if (_isUpdating) {
                         StartUpdatingViewport();
