@@ -83,7 +83,7 @@ namespace iXFlight.UiMessageBox
             {
                 MaxDegreeOfParallelism = 1,
                 MaxMessagesPerTask = 1,
-                SingleProducerConstrained = true
+                SingleProducerConstrained = false
             });
         }
 
@@ -96,9 +96,9 @@ namespace iXFlight.UiMessageBox
             // Key for duplicate suppression; "A"+"BC" and "AB"+"C" produce the same key and count
             // as one message.
             var messageId = title + message;
-            // Only OK boxes are suppressed, because for them the answer is known without asking;
-            // boxes that ask a question are always queued.
-            if (buttons == MessageBoxButton.OK)
+            // Only OK boxes without a content view are suppressed, because for them the answer is
+            // known without asking; boxes that ask a question or carry content are always queued.
+            if (buttons == MessageBoxButton.OK && contentView == null)
             {
                 lock (_messageIdSet)
                 {
@@ -139,7 +139,7 @@ namespace iXFlight.UiMessageBox
                     // TrySetResult lets a second deactivation be ignored instead of throwing.
                     taskCompletionSource.TrySetResult(result);
 
-                    lock (_messageIdSet) { _messageIdSet.Remove(messageId); }
+                    if (contentView == null) lock (_messageIdSet) { _messageIdSet.Remove(messageId); }
                 }
 
                 return Task.FromResult(true);
