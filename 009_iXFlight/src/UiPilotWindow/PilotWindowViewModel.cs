@@ -470,6 +470,7 @@ namespace iXFlight.UiPilotWindow
             {
                 case EventId.kIsEmptyProject:
                     NotifyOfPropertyChange(() => IsEmptyProject);
+                    NotifyOfPropertyChange(() => ShowLineArrangerButton);
                     break;
                 // An undefined MEP status is ignored. Any defined status sets the success flag and
                 // starts one blink.
