@@ -58,11 +58,17 @@ namespace iXFlight.UiPreFlight
             using var _ = new BusyCursor();
             // Work runs on a pool thread, so IsTestingEnabled changes are raised from off the UI
             // thread.
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
                 IsTestingEnabled = false;
-                _planStatus.RunTests();
-                IsTestingEnabled = true;
+                try
+                {
+                    await _planStatus.RunTests();
+                }
+                finally
+                {
+                    IsTestingEnabled = true;
+                }
             });
         }
 
@@ -87,12 +93,21 @@ namespace iXFlight.UiPreFlight
                     tasks.Add(checkListItem.RunTests());
                 }
                 // Blocks the pool thread until all selected items end; a failing test makes
-                // WaitAll throw, so the lines after it are skipped and the buttons stay disabled.
-                Task.WaitAll(tasks.ToArray());
-                IsTestingEnabled = true;
-                foreach (var imageHandler in imageHandlers)
+                // WaitAll throw, but testing is still re-enabled and pre-flight mode still ends.
+                try
                 {
-                    imageHandler.StopPreflightCheck();
+                    Task.WaitAll(tasks.ToArray());
+                }
+                catch (AggregateException)
+                {
+                }
+                finally
+                {
+                    IsTestingEnabled = true;
+                    foreach (var imageHandler in imageHandlers)
+                    {
+                        imageHandler.StopPreflightCheck();
+                    }
                 }
             });
         }
