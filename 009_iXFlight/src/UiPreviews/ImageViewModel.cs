@@ -150,10 +150,11 @@ namespace iXFlight.UiPreviews
 						// Preview decoding runs on a worker thread. The resulting bitmap is
 						// assigned back on the UI thread, where bound properties are expected to
 						// change.
+						var image = _imageIIQ;
 						Task.Run(() =>
 						{
 								{
-										var source = new ViewerSourceFile(_imageIIQ);
+										var source = new ViewerSourceFile(image);
 										source.GetPreview(Invoker<ViewerBitmap>.Dispatch(
 												bitmap => { var result = BitmapSource.Create(
 														bitmap.Size.Width, bitmap.Size.Height,
@@ -165,6 +166,10 @@ namespace iXFlight.UiPreviews
 														
 												Execute.OnUIThread(() =>
 												{
+														if (_imageIIQ != image)
+														{
+																return;
+														}
 														Thumbnail = result;
 														NotifyOfPropertyChange(nameof(Thumbnail));
 												} );
