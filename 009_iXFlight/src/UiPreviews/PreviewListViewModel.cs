@@ -173,7 +173,9 @@ namespace iXFlight.UiPreviews
                 _previewParkedList.Add(newCollection);
 	            while (_previewParkedList.Count > MaxListSize)
 	            {
-		            _previewParkedList.RemoveAt(_previewParkedList.Count - 1);
+		            var removedParked = _previewParkedList[0];
+		            _previewParkedList.RemoveAt(0);
+		            removedParked.Dispose();
 	            }
             }
 
