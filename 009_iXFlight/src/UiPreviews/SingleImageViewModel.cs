@@ -119,8 +119,8 @@ namespace iXFlight.UiPreviews {
             // unreference sender
             var currentFile = (Viewer.ViewerSource as ViewerSourceFile)?.Image;
             // Live view on the current camera is turned off first on every call; when the same
-            // camera stays selected the source is not reselected, so its live view is not turned
-            // back on here.
+            // camera stays selected the source is not reselected, and its live view is turned
+            // back on below.
             var currentCamSource = Viewer.ViewerSource as ViewerSourceCamera;
             var currentCam = currentCamSource?.Camera;
             if (currentCam != null)
@@ -151,6 +151,10 @@ namespace iXFlight.UiPreviews {
                             Logger.LogError("ViewerCamera: cannot start LiveView " + e.Message);
                             PopupMessage.Show("Error", "Cannot start Live View");
                         }
+                    }
+                    else
+                    {
+                        cam.IsLiveViewEnable = true;
                     }
                 }
                 else
