@@ -117,12 +117,12 @@ class PreviewInfoViewModel :Screen, IDataEventHandler
 				if (_image != null)
 				{
 					(int degLat, int minLat, int secLAt) = _image.GPSPosition.Latitude.ConvertToDegMinSec();
-					// The hemisphere comes from the sign of the degrees, so a value such as -0.5
-					// degrees whose degree part is 0 is labelled N.
-					Latitude = $"{degLat}°{minLat}'{secLAt}\"" + (degLat >= 0 ? "N" : "S");
+					// The hemisphere comes from the sign of the latitude itself, so a value such as
+					// -0.5 degrees whose degree part is 0 is labelled S.
+					Latitude = $"{degLat}°{minLat}'{secLAt}\"" + (_image.GPSPosition.Latitude >= 0 ? "N" : "S");
 
 					(int degLon, int minLon, int secLon) = _image.GPSPosition.Longitude.ConvertToDegMinSec();
-					Longitude = $"{degLon}°{minLon}'{secLon}\"" + (degLon >= 0 ? "E" : "W");
+					Longitude = $"{degLon}°{minLon}'{secLon}\"" + (_image.GPSPosition.Longitude >= 0 ? "E" : "W");
 
 					DistanceUnit unit = _altDistanceDisplayUnit.Data;
 					double       value = StandardToUiUnitConverter.GetDistance(_image.GPSPosition.Altitude, unit);
