@@ -117,6 +117,7 @@ class PreviewListItemViewModel : PropertyChangedBase, IDataEventHandler, IDispos
 	public void SetSelectedCamera(int cameraId)
 	{
 		_cameraId = cameraId;
+		Interlocked.Increment(ref _previewGeneration);
 		if (_imageCollection == null)
 		{
 			Source = null;
@@ -230,7 +231,8 @@ class PreviewListItemViewModel : PropertyChangedBase, IDataEventHandler, IDispos
 	private void LoadPreview(IXImage image)
 	{
 		// Decoding runs off the UI thread; the result is frozen so it can be handed to the UI
-		// thread, and results from overlapping loads can arrive in any order.
+		// thread; only the result of the most recent load is applied.
+		int generation = Interlocked.Increment(ref _previewGeneration);
 		Task.Run(() =>
 		         {
 			         DateTime    start  = DateTime.Now;
@@ -247,6 +249,11 @@ class PreviewListItemViewModel : PropertyChangedBase, IDataEventHandler, IDispos
 				         // Invoke blocks the worker until the UI thread has applied the result.
 				         _uiDispatcher.Invoke(() =>
 				                              {
+					                              if (generation != Volatile.Read(ref _previewGeneration))
+					                              {
+						                              return;
+					                              }
+
 					                              Source               = source;
 					                              ExposureDeviation    = exposureDeviation;
 					                              // The decode time is appended, so Info grows by one
@@ -413,6 +420,7 @@ class PreviewListItemViewModel : PropertyChangedBase, IDataEventHandler, IDispos
 	private string _imageLabel = "";
 	private ImageSource? _source;
 	private int _cameraId;
+	private int _previewGeneration;
 	private bool _isSelected;
 	private double _exposureDeviation;
 
