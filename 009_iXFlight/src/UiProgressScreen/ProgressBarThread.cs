@@ -13,6 +13,7 @@ namespace iXFlight.UiProgressScreen
    internal class ProgressBarThread
    {
       private readonly AutoResetEvent _isStarted = new AutoResetEvent(false);
+      private readonly object _closeLock = new object();
 
       protected Window _progressScreen = null;
       private Thread _progressWindowThread = null;
@@ -40,6 +41,8 @@ namespace iXFlight.UiProgressScreen
       {
          // Before the window thread has published its dispatcher, only a flag can be set;
          // ThreadMain checks it before and after creating the window.
+         lock (_closeLock)
+         {
          if (_dispatcher == null)
          {
             this._shouldClose = true;
@@ -63,6 +66,7 @@ namespace iXFlight.UiProgressScreen
             this._shouldClose = true;
             this._progressScreen = null;
             this._progressWindowThread = null;
+         }
          }
       }
 
@@ -106,10 +110,15 @@ namespace iXFlight.UiProgressScreen
          this._progressScreen.Show();
          // The dispatcher is stored only after Show, so Update and Close do nothing with it until
          // the window is visible.
-         this._dispatcher = Dispatcher.CurrentDispatcher;
+         bool shouldClose;
+         lock (_closeLock)
+         {
+            this._dispatcher = Dispatcher.CurrentDispatcher;
+            shouldClose = this._shouldClose;
+         }
          this._isStarted.Set();
          // Second check covers a Close that arrived while the window was being created.
-         if (this._shouldClose)
+         if (shouldClose)
          {
             this._progressScreen.Close();
          }
