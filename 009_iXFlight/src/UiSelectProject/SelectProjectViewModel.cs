@@ -175,9 +175,9 @@ namespace iXFlight.UiSelectProject
             
             // save the name of the current project
             var currentProjectName = "";
-            // The last row is excluded by the Count-1 bound, so a selected last project is not
-            // kept and the selection falls back to -1 below.
-            if ((ProjectList.Count != 0) && (Index > -1) && (Index < ProjectList.Count-1))
+            // Only a selection inside the list is kept; otherwise the selection falls back to -1
+            // below.
+            if ((ProjectList.Count != 0) && (Index > -1) && (Index < ProjectList.Count))
             {
                 currentProjectName = ProjectList[Index].ProjectName;
             }
