@@ -247,7 +247,7 @@ namespace iXFlight.UiSettings.AllCamerasView.FileNameBuilder.FileNameBuildingSer
                         Logger.LogError("FileNameBuildingService: Couldn't deserialize segment with name: " + entry);
                     }
                 }
-                else if (entry.StartsWith("CNT"))
+                else if (entry.StartsWith("CNT_"))
                 {
                     var seg = _allBlocksList.FirstOrDefault(s => s is CounterSegment);
                     if (seg is not null)
