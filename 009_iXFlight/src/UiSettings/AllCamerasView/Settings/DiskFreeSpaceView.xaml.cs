@@ -6,6 +6,7 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings
     {
         public DiskFreeSpaceView()
         {
+            this.InitializeComponent();
         }
     }
 }
