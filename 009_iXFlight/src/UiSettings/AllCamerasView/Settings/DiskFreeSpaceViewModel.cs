@@ -143,7 +143,11 @@ class DiskFreeSpaceViewModel : CameraSettingViewModel<uint>
         {
             uint typicalFileSize = Property.Value.Raw;
             // Free bytes divided by file size gives the file count, for example 10 GiB / 20 MiB =
-            // 512 files. A file size of 0 throws DivideByZeroException.
+            // 512 files. A file size of 0 gives a count of 0.
+            if (typicalFileSize == 0)
+            {
+                return 0;
+            }
             return (uint)(diskEvent.Data / typicalFileSize);
         };
 
