@@ -403,10 +403,15 @@ namespace iXFlight.UiSettings.AllCamerasView.Settings.UiFileName
             }
         }
 
-        private void OnItemToggled(ISegment segment)
+        private async void OnItemToggled(ISegment segment)
         {
             try
             {
+                if (InItemEditMode())
+                {
+                    await ExitEditing();
+                    ValidateItems();
+                }
                 // A toggle flips membership: a block in use is removed, otherwise it is inserted
                 // at the caret.
                 if (segment.IsInUse)
