@@ -10,6 +10,7 @@ namespace iXFlight.UiSettings.DataObjectSettings
         /// </summary>
         public SettingsButtonView()
         {
+            InitializeComponent();
         }
     }
 }
