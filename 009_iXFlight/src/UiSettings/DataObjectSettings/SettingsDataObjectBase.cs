@@ -30,6 +30,7 @@ namespace iXFlight.UiSettings.DataObjectSettings
         private string? _unit;
         private string? _description;
         private bool _hasChanged;
+        private bool _isShiftMenuEnabled;
 
         public SettingsDataObjectBase(DataEventBase dataEvent)
         {
@@ -162,9 +163,19 @@ namespace iXFlight.UiSettings.DataObjectSettings
             }
         }
 
-        public bool IsShiftMenuEnabled { get; set; }
+        public bool IsShiftMenuEnabled
+        {
+            get { return _isShiftMenuEnabled; }
+            set
+            {
+                if (Set(ref _isShiftMenuEnabled, value))
+                {
+                    NotifyOfPropertyChange(nameof(IsDebugMenuEnabled));
+                }
+            }
+        }
         /// <summary>
-        /// Mirrors IsShiftMenuEnabled; neither property raises change notification.
+        /// Mirrors IsShiftMenuEnabled; notified whenever IsShiftMenuEnabled changes.
         /// </summary>
         public bool IsDebugMenuEnabled
         {
