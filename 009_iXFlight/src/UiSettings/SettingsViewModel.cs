@@ -703,17 +703,18 @@ namespace iXFlight.UiSettings
                     // A match on a section title keeps all its groups and items; a match on a
                     // group title keeps all its items.
                     section_found |= expression_found.IsMatch(section.Title);
+                    bool section_title_found = section_found;
                     foreach (SettingsGroupViewModel group in section.GroupList)
                     {
-                        bool group_found = section_found;
+                        bool group_found = section_title_found;
                         group_found |= expression_found.IsMatch(group.Title);
+                        bool group_title_found = group_found;
                         foreach (Settings2Item item in group.SettingList)
                         {
-                            bool item_found = group_found;
+                            bool item_found = group_title_found;
                             item_found |= expression_found.IsMatch(item.Title);
                             item.IsFiltered = !item_found;
-                            // A matching item keeps its parent group and, through it, the section,
-                            // so later items in the same group are kept too.
+                            // A matching item keeps its parent group and, through it, the section.
                             if (item_found)
                             {
                                 group_found = true;
