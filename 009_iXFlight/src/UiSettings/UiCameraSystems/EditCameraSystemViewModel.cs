@@ -32,6 +32,7 @@ namespace iXFlight.UiSettings.UiCameraSystems
             }
 
             _cameraSystem = cameraSystem;
+            _selectedCamera = _cameraSystem?.Cameras.FirstOrDefault(c => c.IsSelected);
 
             if (_cameraSystem != null)
             {
