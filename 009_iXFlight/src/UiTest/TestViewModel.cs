@@ -135,6 +135,12 @@ namespace iXFlight.UiTest
                 }
             }
 
+            if (_flightPlanDataEventGroup == null)
+            {
+                Logger.LogError("No project opened, cannot change expected camera number!");
+                return;
+            }
+
             Logger.LogDebug($"Changed flightplan to {ExpectedCameraCount} cameras");
             _flightPlanDataEventGroup.ExpectedCamerasCount.Data = ExpectedCameraCount;
         }
