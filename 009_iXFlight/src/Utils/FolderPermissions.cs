@@ -34,9 +34,9 @@ namespace iXFlight.Utils
                 {
                     if (!(authorizationRule is FileSystemAccessRule rule)) continue;
 
-                    // A rule counts if it grants any bit of Modify and names an account or group
+                    // A rule counts if it grants any write bit of Modify and names an account or group
                     // the current user belongs to.
-                    if ((rule.FileSystemRights & modify) > 0 &&
+                    if ((rule.FileSystemRights & modify & FileSystemRights.Write) > 0 &&
                         rule.IdentityReference is NTAccount identityReferenceNTAccount &&
                         windowsPrincipal.IsInRole(identityReferenceNTAccount.Value))
                     {
