@@ -13,7 +13,7 @@ namespace iXFlight.EventHandlers
 		/// </summary>
 		public static void CheckForUnexpectedShutdowns()
 		{
-			var sysLog = EventLog.GetEventLogs().FirstOrDefault(log => log.LogDisplayName == "System");
+			var sysLog = EventLog.GetEventLogs().FirstOrDefault(log => log.Log == "System");
 
 			if (sysLog != null)
 			{
