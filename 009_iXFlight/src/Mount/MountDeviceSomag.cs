@@ -182,9 +182,15 @@ namespace iXFlight.Mount
                     _readMutex.WaitOne();
                     if (_port != null && _port.IsPortOpen())
                     {
-                        var readout = _port.ReadData(_inBuffer, _inBuffer.Length);
-                        
-                        _readMutex.ReleaseMutex();
+                        int readout;
+                        try
+                        {
+                            readout = _port.ReadData(_inBuffer, _inBuffer.Length);
+                        }
+                        finally
+                        {
+                            _readMutex.ReleaseMutex();
+                        }
 
                         if (readout > 0)
                         {
