@@ -79,6 +79,7 @@ namespace iXFlight.Ports
             if (_isOpen)
             {
                 _sr.Close();
+                _isOpen = false;
                 return true;
             }
             return true;
