@@ -10,6 +10,7 @@ namespace iXFlight.Utils
     {
         public WindowControlView()
         {
+            InitializeComponent();
         }
     }
 }
