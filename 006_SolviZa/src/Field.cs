@@ -80,13 +80,14 @@ namespace SolviZa {
         public unsafe string Name {
             get {
                 sbyte* theInt8 = ((NorraRia.Field*)this.getNativeObject())->getFieldName();
-                // This runs before the copy below, so the native string must stay valid once the
-                // wrapper becomes collectable.
                 GC.KeepAlive(this);
                 if (theInt8 != null) {
                     // new String(sbyte*) copies the bytes up to the NUL terminator as ANSI text,
                     // so UTF8 field contents outside ASCII can read wrongly.
-                    return new String(theInt8);
+                    String name = new String(theInt8);
+                    // The wrapper is kept alive until the native string has been copied.
+                    GC.KeepAlive(this);
+                    return name;
                 } else {
                     // A null native pointer gives null rather than an empty string.
                     return null;
@@ -104,7 +105,9 @@ namespace SolviZa {
                 sbyte* theInt8 = ((NorraRia.Field*)this.getNativeObject())->getFieldDescription();
                 GC.KeepAlive(this);
                 if (theInt8 != null) {
-                    return new String(theInt8);
+                    String description = new String(theInt8);
+                    GC.KeepAlive(this);
+                    return description;
                 } else {
                     return null;
                 }
@@ -120,7 +123,9 @@ namespace SolviZa {
             sbyte* int8 = ((NorraRia.Field*)this.getNativeObject())->getAsString();
             GC.KeepAlive(this);
             if (int8 != null) {
-                return new String(int8);
+                String text = new String(int8);
+                GC.KeepAlive(this);
+                return text;
             } else {
                 return null;
             }
