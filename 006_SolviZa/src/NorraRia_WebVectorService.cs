@@ -36,8 +36,9 @@ namespace SolviZa
 		  sbyte* value = NorraRiaWrapper.webVectorLayerGetTitle(this.getNativeObject());
 		  if (value != null)
 		  {
+			string title = new string(value);
 			GC.KeepAlive(this);
-			return (new string(value));
+			return (title);
 		  }
 
 		  return (null);
