@@ -102,7 +102,7 @@ public class S57VectorMap : VectorMap {
 			unsafe
 			{
 				// Copies the native ANSI string into a managed string.
-				sbyte* stg = NorraRia.S57VectorMap.MapNameGet( this.getNativeObject() ); GC.KeepAlive(this);  return new String(stg);
+				sbyte* stg = NorraRia.S57VectorMap.MapNameGet( this.getNativeObject() ); String name = new String(stg); GC.KeepAlive(this);  return name;
 			}
 		}
 	}
