@@ -35,7 +35,7 @@ namespace SolviZa
                  if (value != null)
                  {
                      
-                     System.Drawing.Bitmap bitmapToSet = value, tempBitmap;
+                     System.Drawing.Bitmap bitmapToSet = value, tempBitmap = null;
                      // Bitmaps not in 32bpp ARGB are converted first, so the native side always
                      // receives 4 bytes per pixel.
                      if (value.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb )
@@ -76,6 +76,11 @@ namespace SolviZa
                      }
                      //Unlock imagedata  
                      bitmapToSet.UnlockBits(imageBitmapData);
+                     if (tempBitmap != null)
+                     {
+                         bitmapToSet.Dispose();
+                         tempBitmap.Dispose();
+                     }
                      
                  }
                  // Any result other than SUCCESS, including a null bitmap, is raised as an image
