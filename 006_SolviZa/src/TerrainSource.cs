@@ -21,8 +21,9 @@ namespace SolviZa
 				{
 					// Keeps this wrapper alive until the native string has been read, so
 					// finalization cannot free the native object under the pointer.
+					string themeName = new string(result);
 					GC.KeepAlive(this);
-					return new string(result);
+					return themeName;
 				}
 				else 
 					return null;
