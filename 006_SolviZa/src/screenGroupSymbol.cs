@@ -50,10 +50,11 @@ namespace SolviZa
       get
       {
         sbyte* tmp_sbyteptr = Module1.dro(getNativeObject());
-        GC.KeepAlive(this);
         // Copies the native bytes into a managed string, so the result does not depend on the
         // native buffer lasting.
-        return new string(tmp_sbyteptr);
+        string ret_val = new string(tmp_sbyteptr);
+        GC.KeepAlive(this);
+        return ret_val;
       }
     }
     unsafe public uint SymbolSize
