@@ -201,6 +201,7 @@ namespace TerraLensUserControlLibrary {
                     BitmapSizeOptions.FromEmptyOptions());
                     bs.Freeze();
                     PlatformInvokeGDI32.DeleteObject(ip);//GetHbitmap() an unmanaged GDI resource and must be released to avoid memory leak
+                    bitmap.Dispose();
                 }
                 Monitor.Exit(_locker);
 
