@@ -1,6 +1,6 @@
 /*
  * Stand-in for P1iXControlCpp64.dll, the native library of the iXControl trigger box (a device, not here),
- * which 009_iXFlight/src/IxdeVik/iXControl/IxdeVik.iXControl.Controller.cs imports. It simulates one box:
+ * which iXFlight/src/IxdeVik/iXControl/IxdeVik.iXControl.Controller.cs imports. It simulates one box:
  * available, with power control, system always ready. Camera power, accessories power and forced black
  * update stay as set (both powers start on); a trigger sets the MEP flag, which CheckAndResetMepFlag
  * reports once and clears. SetLogger keeps the callback and every call is logged through it. A timer that
