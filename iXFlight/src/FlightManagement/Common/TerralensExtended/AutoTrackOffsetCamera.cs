@@ -176,17 +176,17 @@ namespace iXFlight.FlightManagement.Common.TerralensExtended
         }
         #endregion IPilotCamera
         #region dispose
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             if (_disposed) { return; }
-            if (A_0)
+            if (disposing)
             {
                 _viewportSpecificEventGroup.RestorePanningOffsets.Unsubscribe(_dataEventDispatcher, kRestorePanning);
                 this._dataEventDispatcher = null;
             }
             _disposed = true;
 
-            base.Dispose(A_0); // Call base class implementation.
+            base.Dispose(disposing); // Call base class implementation.
         }
         #endregion dispose
     }

@@ -24,10 +24,10 @@ namespace iXFlight.FlightManagement.Common.TerralensExtended
         public MapSourceInfo SourceInformation { get; }
         public Map Map { get; }
         public bool IsActive { get; set; }
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             if (_disposed) { return; }
-            if (A_0)
+            if (disposing)
             {
                 // Both are disposed under the viewport lock so they are not released while a view
                 // is using them.
@@ -39,7 +39,7 @@ namespace iXFlight.FlightManagement.Common.TerralensExtended
             }
             _disposed = true;
 
-            base.Dispose(A_0); // Call base class implementation.
+            base.Dispose(disposing); // Call base class implementation.
         }
     }
 }

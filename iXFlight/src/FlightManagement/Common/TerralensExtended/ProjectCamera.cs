@@ -252,10 +252,10 @@ sealed class ProjectCamera : Camera2D, IDataEventHandler, ICameraWithOffset
     #endregion IDataEventHandler
 
     #region dispose
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
         if (_disposed) { return; }
-        if (A_0)
+        if (disposing)
         {
             UnsubscribeToDataEvents();
             _dataEventDispatcher = null;
@@ -263,7 +263,7 @@ sealed class ProjectCamera : Camera2D, IDataEventHandler, ICameraWithOffset
             _center = null;
         }
         _disposed = true;
-        base.Dispose(A_0); // Call base class implementation.
+        base.Dispose(disposing); // Call base class implementation.
     }
     #endregion dispose
 }

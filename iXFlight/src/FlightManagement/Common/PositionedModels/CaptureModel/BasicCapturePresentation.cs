@@ -79,13 +79,13 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.CaptureModel
         }
 
         protected ScreenString _capNumLabel;
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             _capture = null;
             _marker = null;
             _capNumLabel = null;
 
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
     }
 }

@@ -79,14 +79,14 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel
         /// References are cleared before base disposal; the groups were added as children, so the
         /// base class handles their removal.
         /// </summary>
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             _labelDown = null;
             _labelUp = null;
             _groupDown = null;
             _groupUp = null;
 
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
     }
 

@@ -88,14 +88,14 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
         /// <summary>
         /// Only the dictionary is cleared here; the presentations are left to the base dispose.
         /// </summary>
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             lock (_finishedLines)
             {
                 _finishedLines.Clear();
             }
 
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
     }
 }

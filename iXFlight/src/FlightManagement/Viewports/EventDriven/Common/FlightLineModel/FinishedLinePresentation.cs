@@ -66,11 +66,11 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
             }
         }
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             UnsubscribeToDataEvents();
             _polyline = null;
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
     }
 }

@@ -210,7 +210,7 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Operator.ImageModel
 			}
 		}
         #endregion
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             // Dispose can run while _imagePresentations is still null, so the null check comes
             // first.
@@ -221,7 +221,7 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Operator.ImageModel
 					_imagePresentations.Clear();
 				}
             }
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
 	}
 }

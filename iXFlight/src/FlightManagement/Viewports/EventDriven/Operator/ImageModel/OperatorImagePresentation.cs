@@ -187,14 +187,14 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Operator.ImageModel
         #endregion
 
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
 		{
 			// Unsubscribes first so no size event reaches the cleared fields.
 			_viewportSpecificEventGroup.CapturePointSize.Unsubscribe(kSymbolSizeChange);
 			_geoImage = null;
 			_geoThumbnail = null;
 			_capture = null;
-			base.Dispose(A_0);
+			base.Dispose(disposing);
 		}
         #region Public Properties
         /// <summary>
