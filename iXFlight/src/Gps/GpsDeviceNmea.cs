@@ -99,10 +99,10 @@ namespace iXFlight.Gps
                     if (_port != null && _port.IsPortOpen())
                     {
                         // Try to read from the port
-                        int num2;
+                        int bytesRead;
                         try
                         {
-                            num2 = _port.ReadData(_inBuffer, _inBufferSize);
+                            bytesRead = _port.ReadData(_inBuffer, _inBufferSize);
                         }
                         finally
                         {
@@ -110,11 +110,11 @@ namespace iXFlight.Gps
                         }
 
                         // Если данные получены, то добавляем в буфер
-                        if (num2 > 0)
+                        if (bytesRead > 0)
                         {
-                            // Only the first num2 bytes are decoded; the rest of _inBuffer may
+                            // Only the first bytesRead bytes are decoded; the rest of _inBuffer may
                             // hold stale data from an earlier read.
-                            nmeaMessageString = nmeaMessageString + Encoding.GetEncoding("ASCII").GetString(_inBuffer, 0, num2);
+                            nmeaMessageString = nmeaMessageString + Encoding.GetEncoding("ASCII").GetString(_inBuffer, 0, bytesRead);
 
                             // The result replaces the accumulated string, dropping any bytes
                             // already consumed or any leading text without a '$'.

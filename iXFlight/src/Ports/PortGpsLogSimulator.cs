@@ -184,16 +184,16 @@ namespace iXFlight.Ports
                 if (bytesToCopy > 0)
                 {
                     int ix0;
-                    string str2 = "";
+                    string tag = "";
                     // Check for timestamp prefix
                     ix0 = _str.IndexOf(":");
                     // A prefix ending in ':' within the first 5 characters is a message tag, e.g.
                     // "GSOF:..." gives tag "GSOF".
                     if ((ix0 > 0) && (ix0 <= 5))
                     {
-                        str2 = _str.Substring(0, ix0);
+                        tag = _str.Substring(0, ix0);
                         // Check for non-NMEA messages
-                        if (str2.Contains("GSOF") || str2.Contains("POSAV")) isNmea = false;
+                        if (tag.Contains("GSOF") || tag.Contains("POSAV")) isNmea = false;
 
                         _str = _str.Substring(ix0 + 1);
                         bytesToCopy = _str.Length;
@@ -242,7 +242,7 @@ namespace iXFlight.Ports
                     // so the next call parses them the same way.
                     if (sa.Length > bufferSize)
                     {
-                        _str = str2 + ":" + string.Join(",", sa, bufferSize, sa.Length - bufferSize);
+                        _str = tag + ":" + string.Join(",", sa, bufferSize, sa.Length - bufferSize);
 
                         if (_isBinary)
                         {
