@@ -276,8 +276,7 @@ namespace iXFlight.UiSettings.DataObjectSettings
                     // converted and produces the warning instead.
                     if (result is double)
                     {
-                        double result2 = (double)result;
-                        _minWidth = result2;
+                        _minWidth = (double)result;
                     }
                     else
                     {
