@@ -20,7 +20,7 @@ namespace AppEngine
     {
         // Second version of AggregatedSelectableCameraProperty<T> (this block and the one further down):
         // left out of the build. MultiHeadCamera.MakeAggregator calls Factory(id, aggregator[, selector]),
-        // which only the version in MultiHeadCamera.3.cs has, so that one is built.
+        // which only the version in MultiHeadCamera.CompoundProperties.cs has, so that one is built.
 #if AGGREGATED_SELECTABLE_VERSION_B
         private sealed partial class AggregatedSelectableCameraProperty<T> : AggregatedProperty<ISelectableCameraProperty<T>>
         {
