@@ -55,7 +55,7 @@ namespace AppEngine
                     // ToDictionary throws ArgumentException if two entries share an id, so the
                     // constructor fails on a duplicate. The cast to PropertyRouter.PropertyId lets
                     // the shared base router work with ids from every camera family.
-                    SettersBool = new PropertyRouter.PropertySetters<bool>(setters.ToDictionary(em => (PropertyRouter.PropertyId)em.Key, en=>en.Value));
+                    SettersBool = new PropertyRouter.PropertySetters<bool>(setters.ToDictionary(kv => (PropertyRouter.PropertyId)kv.Key, kv=>kv.Value));
                     // Each Register call comes directly after its table is assigned, and it
                     // receives that same table.
                     this.RegisterAndPerformInitializerForAppProperties(SettersBool);
@@ -68,7 +68,7 @@ namespace AppEngine
                     };
                     // The dictionary initializer above already rejects duplicate keys. Here
                     // ToDictionary only converts the key type.
-                    SettersInt = new PropertyRouter.PropertySetters<int>(settersInt.ToDictionary(em => (PropertyRouter.PropertyId)em.Key, en=>en.Value));
+                    SettersInt = new PropertyRouter.PropertySetters<int>(settersInt.ToDictionary(kv => (PropertyRouter.PropertyId)kv.Key, kv=>kv.Value));
                     // The int table is registered before the uint table because the constructor
                     // runs the registrations in the order written.
                     this.RegisterAndPerformInitializerForAppProperties(SettersInt);
@@ -96,7 +96,7 @@ namespace AppEngine
                         { (IxmPropertyId)CamProps.Ixm.TypicalFileSize, (c, p) => c.TypicalFileSize = p}
                     };
                     // Conversion to the router's common id type, the same as for the int table.
-                    SettersUint = new PropertyRouter.PropertySetters<uint>(settersUint.ToDictionary(em => (PropertyRouter.PropertyId)em.Key, en=>en.Value));
+                    SettersUint = new PropertyRouter.PropertySetters<uint>(settersUint.ToDictionary(kv => (PropertyRouter.PropertyId)kv.Key, kv=>kv.Value));
                     // The uint registration follows immediately, before any long setters exist.
                     this.RegisterAndPerformInitializerForAppProperties(SettersUint);
 
@@ -140,7 +140,7 @@ namespace AppEngine
                     new {Id = (IxmPropertyId)CamProps.Ixm.USBmassstoragesetup, Setter = (Action<C, CaptureEngine.Contract.ISelectableCameraProperty<long>>)((c, p) =>  c.USBmassstoragesetup = p)},
                     new {Id = (IxmPropertyId)CamProps.Ixm.EVSteps, Setter = (Action<C, CaptureEngine.Contract.ISelectableCameraProperty<long>>)((c, p) =>  c.EVSteps = p)},
                     new {Id = (IxmPropertyId)CamProps.Ixm.StorageMode, Setter = (Action<C, CaptureEngine.Contract.ISelectableCameraProperty<long>>)((c, p) =>  c.StorageMode = p)}
-                }.ToDictionary(em => (PropertyRouter.PropertyId)em.Id, en => en.Setter);
+                }.ToDictionary(entry => (PropertyRouter.PropertyId)entry.Id, entry => entry.Setter);
                     // This table is already keyed by PropertyId because the ToDictionary above
                     // converted it. It is passed as is.
                     SettersLong = new PropertyRouter.PropertySetters<long>(settersLong);
@@ -164,7 +164,7 @@ namespace AppEngine
                         { (IxmPropertyId)CamProps.Ixm.FocusDriveDistanceCurrent, (c, p) => c.FocusDriveDistanceCurrent = p },
                         { (IxmPropertyId)CamProps.Ixm.SensorTemperature, (c, p) => c.SensorTemperature = p },
                         { (IxmPropertyId)CamProps.Ixm.LeafShutterTemperature, (c, p) => c.ShutterTemperature = p}
-                    }.ToDictionary(em => (PropertyRouter.PropertyId)em.Key, en=>en.Value);
+                    }.ToDictionary(kv => (PropertyRouter.PropertyId)kv.Key, kv=>kv.Value);
                     // These double properties are selectable (ISO, aperture, shutter speed,
                     // exposure compensation and their min/max limits). They are kept separate from
                     // the plain doubles because their setters take
@@ -182,7 +182,7 @@ namespace AppEngine
                         { (IxmPropertyId)CamProps.Ixm.ApertureMin, (c,p) => c.ApertureMin = p},
                         { (IxmPropertyId)CamProps.Ixm.ApertureMax, (c,p) => c.ApertureMax = p},
 
-                    }.ToDictionary(em => (PropertyRouter.PropertyId)em.Key, en=>en.Value);
+                    }.ToDictionary(kv => (PropertyRouter.PropertyId)kv.Key, kv=>kv.Value);
                     // The double setters are the only ones built from two tables: one for plain
                     // properties and one for selectable properties. An id placed in the wrong
                     // table gets a setter expecting the other interface.
@@ -215,7 +215,7 @@ namespace AppEngine
                         { (IxmPropertyId)CamProps.Ixm.ShutterSerialNo, (c,p) => c.ShutterSerialNo = p},
                         { (IxmPropertyId)CamProps.Ixm.CurrentTime, (c,p) => c.CurrentTime = p},
                         { (IxmPropertyId)CamProps.Ixm.SetTime, (c,p) => c.SetTime = p},
-                    }.ToDictionary(em => (PropertyRouter.PropertyId)em.Key, en=>en.Value);
+                    }.ToDictionary(kv => (PropertyRouter.PropertyId)kv.Key, kv=>kv.Value);
                     // The string dictionary initializer rejects repeated ids before this
                     // conversion runs.
                     SettersString = new PropertyRouter.PropertySetters<string>(settersString);
@@ -237,7 +237,7 @@ namespace AppEngine
                     };
                     // Custom white balance values use the ValueColorFloat type. These are the last
                     // non-empty table the constructor builds.
-                    SettersValueColorFloat = new PropertyRouter.PropertySetters<ValueColorFloat>(settersValueColorFloat.ToDictionary(em => (PropertyRouter.PropertyId)em.Key, en=>en.Value));
+                    SettersValueColorFloat = new PropertyRouter.PropertySetters<ValueColorFloat>(settersValueColorFloat.ToDictionary(kv => (PropertyRouter.PropertyId)kv.Key, kv=>kv.Value));
                     // After this call, everything that remains is empty tables for the structured
                     // value types.
                     this.RegisterAndPerformInitializerForAppProperties(SettersValueColorFloat);

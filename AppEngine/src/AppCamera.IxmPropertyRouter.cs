@@ -117,7 +117,7 @@ namespace AppEngine
                 /// Projects a setter entry to its key. The implicit conversion turns the
                 /// IxmPropertyId key into a PropertyId.
                 /// </summary>
-                private static PropertyId em<T>(
+                private static PropertyId KeyOf<T>(
                     KeyValuePair<IxmPropertyId, Action<AppCamera, T>> p)
                 {
                     return p.Key;
@@ -126,7 +126,7 @@ namespace AppEngine
                 /// <summary>
                 /// Projects an entry to its value, whatever the value type.
                 /// </summary>
-                private static T en<T>(
+                private static T ValueOf<T>(
                     KeyValuePair<IxmPropertyId, T> p)
                 {
                     return p.Value;
