@@ -254,8 +254,8 @@ namespace AppEngine
         internal static AppCamera OnCameraClosed(AppCameraManager @this, ICamera camera, bool wasRemoved)
         {
             var appCamera = @this.RemoveCameraHead(camera);
-            var camera1 = @this._openedCameras.FirstOrDefault(c => c.IsMyCamera(camera));
-            if (camera1 == null)
+            var openedCamera = @this._openedCameras.FirstOrDefault(c => c.IsMyCamera(camera));
+            if (openedCamera == null)
             {
                 return appCamera as AppCamera;
             }
@@ -265,17 +265,17 @@ namespace AppEngine
                 foreach (var item in @this._openCameraObservers)
                 {
                     if (item.TryGetTarget(out var observer))
-                        observer.OnCameraClosed.Invoke(camera1, wasRemoved);
+                        observer.OnCameraClosed.Invoke(openedCamera, wasRemoved);
                 }
 
-                @this._openedCameras.Remove(camera1);
+                @this._openedCameras.Remove(openedCamera);
             });
             while (!task.Wait(5000))
             {
                 Logger.LogError(
                     "Error: can't notify observers about closed camera within 5 seconds. Application probably hangs.");
             }
-            return camera1;
+            return openedCamera;
         }
 
         internal static void OnCameraOpened(AppCameraManager @this, AppCamera appCamera)

@@ -91,12 +91,12 @@ namespace AppEngine
                         master.Value, 
                         (v, slave) =>
                         {
-                            if (!slave.TryGetTarget(out var _slave))
+                            if (!slave.TryGetTarget(out var slaveProperty))
                             {
                                 throw new NullReferenceException("Slave property is null.");
                             }
 
-                            return _aggregator(v, _slave.Value);
+                            return _aggregator(v, slaveProperty.Value);
                         });
                 }
             }
@@ -124,10 +124,10 @@ namespace AppEngine
 
             private readonly int _masterPropertyId;
 
-            private MasterProxyCameraProperty(int propertyId, int masterProperty)
+            private MasterProxyCameraProperty(int propertyId, int masterPropertyId)
                 : base(propertyId)
             {
-                _masterPropertyId = masterProperty;
+                _masterPropertyId = masterPropertyId;
             }
 
             public override void SetMaster(ICameraProperty<T> master)

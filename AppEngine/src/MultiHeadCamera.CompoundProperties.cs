@@ -324,7 +324,7 @@ namespace AppEngine
                 UpdateState(slave, this, new PropertyChangedEventArgs("IsReadOnly"));
             }
 
-            private static void UpdateState(TNative m, CompoundCameraProperty<TNative> c, PropertyChangedEventArgs args)
+            private static void UpdateState(TNative slave, CompoundCameraProperty<TNative> c, PropertyChangedEventArgs args)
             {
                 // Only state changes of a slave are forwarded. Its Value changes are handled by
                 // the subclasses.
@@ -613,14 +613,14 @@ namespace AppEngine
                     }
                     // This is master's list followed by each slave's, duplicates kept. Index
                     // positions here are what Select(int) and CurrentIndex use.
-                    return Slaves.Aggregate(all, (_, slave) =>
+                    return Slaves.Aggregate(all, (combined, slave) =>
                     {
                         if (!slave.TryGetTarget(out var p))
                         {
                             throw new NullReferenceException("Slave property is null.");
                         }
-                        _.AddRange(p.Values);
-                        return _;
+                        combined.AddRange(p.Values);
+                        return combined;
                     });
                 }
             }

@@ -261,11 +261,11 @@ namespace AppEngine
                         _pipelineRunningToken.ThrowIfCancellationRequested();
                         var pair = cache[i];
                         var data = pair.Data;
-                        var accessor = imageDataAccessor(pair.Data);
-                        if (accessor?.Image == image)
+                        var imageData = imageDataAccessor(pair.Data);
+                        if (imageData?.Image == image)
                         {
-                            accessor.Path = path;
-                            accessor.IsSaved = status;
+                            imageData.Path = path;
+                            imageData.IsSaved = status;
                             // By the time an image is saved, its pair must already be settled. A
                             // pending compound here is treated as an error.
                             if (!data.TryGetCompoundImageReady(out var compoundImage))

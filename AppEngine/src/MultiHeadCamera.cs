@@ -357,8 +357,8 @@ namespace AppEngine
             bool isTransfering = firstCamera.IsImageTransferInProgress;
             // The second head may already have been collected. In that case only the first head's
             // state counts.
-            if (weakSecondCamera.TryGetTarget(out var firstHead))
-                isTransfering |= firstHead.IsImageTransferInProgress;
+            if (weakSecondCamera.TryGetTarget(out var secondCamera))
+                isTransfering |= secondCamera.IsImageTransferInProgress;
 
             return isTransfering;
         }

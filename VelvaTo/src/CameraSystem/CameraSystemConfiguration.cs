@@ -146,8 +146,8 @@ public class CameraSystemConfiguration : PropertyChangedBase
     {
         // Arguments are pixel size in micrometres, sensor width and height in millimetres, then
         // pixel counts across and down.
-        var snsora = new Sensor(3.76, 43.8566, 32.9, 11664, 8750);
-        var fov = new FieldOfView(snsora, 150.1);
-        return new HwCameraConfiguration("Default Camera", fov, snsora, 0, 150.1);
+        var sensor = new Sensor(3.76, 43.8566, 32.9, 11664, 8750);
+        var fov = new FieldOfView(sensor, 150.1);
+        return new HwCameraConfiguration("Default Camera", fov, sensor, 0, 150.1);
     }
 }
