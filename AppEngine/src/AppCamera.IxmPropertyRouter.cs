@@ -62,12 +62,12 @@ namespace AppEngine
                 /// </summary>
                 public override long AEOnValue
                 {
-                    get { return 4; }
+                    get { return (long)ExposureProgram.Ixm.Auto; }
                 }
 
                 public override long AEOffValue
                 {
-                    get { return 0; }
+                    get { return (long)ExposureProgram.Ixm.Manual; }
                 }
 
                 /// <summary>
@@ -76,17 +76,17 @@ namespace AppEngine
                 /// </summary>
                 public override long ActivateNowValue
                 {
-                    get { return 8; }
+                    get { return (long)NetSettingsStatusAction.Imx.ActivateNow; }
                 }
 
                 public override long ForOnRestartValue
                 {
-                    get { return 9; }
+                    get { return (long)NetSettingsStatusAction.Imx.ForOnRestart; }
                 }
 
                 public override long RevertValue
                 {
-                    get { return 7; }
+                    get { return (long)NetSettingsStatusAction.Imx.Revert; }
                 }
 
                 /// <summary>
@@ -95,22 +95,22 @@ namespace AppEngine
                 /// </summary>
                 public override long Applied
                 {
-                    get { return 3; }
+                    get { return (long)NetSettingsStatusAction.Imx.Applied; }
                 }
 
                 public override long AppliedOnRestart
                 {
-                    get { return 4; }
+                    get { return (long)NetSettingsStatusAction.Imx.OnRestart; }
                 }
 
                 public override long Changed
                 {
-                    get { return 5; }
+                    get { return (long)NetSettingsStatusAction.Imx.Changed; }
                 }
 
                 public override long Failed
                 {
-                    get { return 6; }
+                    get { return (long)NetSettingsStatusAction.Imx.Failed; }
                 }
 
                 /// <summary>
@@ -135,7 +135,7 @@ namespace AppEngine
                 public class Matcher : CameraMatcherByModelId
                 {
                     public Matcher()
-                        : base(10) { }
+                        : base((int)CamProps.Ixm.ModelId) { }
 
                     /// <summary>
                     /// Both bits of 0x110 must be set, so 0x1F0 matches while 0x100 and 0x010 do

@@ -46,8 +46,8 @@ namespace AppEngine
                 /// <summary>
                 /// Automatic-exposure on and off are sent as 6 and 2 for this family.
                 /// </summary>
-                public override long AEOnValue => 6;
-                public override long AEOffValue => 2;
+                public override long AEOnValue => (long)ExposureProgram.Ixu.Auto;
+                public override long AEOffValue => (long)ExposureProgram.Ixu.Manual;
                 /// <summary>
                 /// A value of -1 is used for actions and states this family gives no value for.
                 /// </summary>
@@ -104,7 +104,7 @@ namespace AppEngine
                     /// The property with id 10 is the one whose raw uint value is read as the model
                     /// id.
                     /// </summary>
-                    public Matcher() : base(10)
+                    public Matcher() : base((int)CamProps.Ixu.DigitalBack_ModelId)
                     {
                     }
 

@@ -46,7 +46,7 @@ namespace AppEngine {
 
     public sealed class UnavailableCameraProperty<T> : DisabledCameraProperty<T> {
 
-        private UnavailableCameraProperty() : base(propertyId: -1) {
+        private UnavailableCameraProperty() : base(propertyId: Constants.UnknownPropertyId) {
         }
 
         /// <summary>

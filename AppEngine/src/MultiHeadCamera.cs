@@ -294,7 +294,7 @@ namespace AppEngine
             _properties.Clear();
             foreach (var (propertyId, factory) in _propertyInitializers)
             {
-                if (propertyId == -1)
+                if (propertyId == Constants.UnknownPropertyId)
                     continue;
 
                 if (_properties.ContainsKey(propertyId))

@@ -38,7 +38,7 @@ namespace TerraLensUserControlLibrary {
         readonly object _locker = new object();
         readonly DispatcherTimer _onChangeRetryTimer = new DispatcherTimer();
 
-        int _updateIntervalMs = 100;
+        int _updateIntervalMs = KUpdateIntervalFastMs;
 
         /// <summary>
         /// Static, so every instance of this control in the process shares one update lock.
@@ -257,7 +257,7 @@ namespace TerraLensUserControlLibrary {
             StartUpdatingViewport(KUpdateIntervalFastMs, 0);
         }
 
-        public void StartUpdatingViewport(int intervalMs = 100, uint count = 0) {
+        public void StartUpdatingViewport(int intervalMs = KUpdateIntervalFastMs, uint count = 0) {
             lock(_lockData) {
                 _keepUpdating = true;
 
