@@ -148,8 +148,7 @@ namespace AppEngine
 
         private void AddPropertyInitializer((int, Func<ICanBeVisited<ICameraPropertyFactoryDelegate<string>>>) entry)
         {
-            var initializer = entry;
-            _propertyInitializers.Add((initializer.Item1, initializer.Item2));
+            _propertyInitializers.Add((entry.Item1, entry.Item2));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

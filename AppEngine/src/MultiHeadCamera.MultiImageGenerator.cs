@@ -325,11 +325,11 @@ namespace AppEngine
             }
 
             /// <summary>
-            /// The GPS event id is cast to ulong, and the pair identity is built from that id
+            /// The GPS event id is widened to ulong, and the pair identity is built from that id
             /// together with the UTC timestamp.
             /// </summary>
             private static GpsImageId CreateGpsImageId(IHaveAuxAndMetaDataOfImage image) =>
-                new GpsImageId((ulong) image.Metadata.GpsEventId, image.Metadata.GpsTimeStampUTC);
+                new GpsImageId(image.Metadata.GpsEventId, image.Metadata.GpsTimeStampUTC);
 
             private sealed class MultiImageData
             {

@@ -494,7 +494,6 @@ namespace VelvaTo.FlightManagement.PostFlight
                                 LoggedLines.Add(restLine);
                             }
 
-                            var imageCollectionIndex = parser.Image.ImageCollectionIndex;
                             restLine.Images.Add(parser.Image.UniqueId, parser.Image);
                             LoggedImages.Add(parser.Image.UniqueId, parser.Image);
                         }
