@@ -294,7 +294,7 @@ namespace AppEngine
             _properties.Clear();
             foreach (var (propertyId, factory) in _propertyInitializers)
             {
-                if (propertyId == -1)
+                if (propertyId == Constants.UnknownPropertyId)
                     continue;
 
                 if (_properties.ContainsKey(propertyId))
@@ -357,8 +357,8 @@ namespace AppEngine
             bool isTransfering = firstCamera.IsImageTransferInProgress;
             // The second head may already have been collected. In that case only the first head's
             // state counts.
-            if (weakSecondCamera.TryGetTarget(out var firstHead))
-                isTransfering |= firstHead.IsImageTransferInProgress;
+            if (weakSecondCamera.TryGetTarget(out var secondCamera))
+                isTransfering |= secondCamera.IsImageTransferInProgress;
 
             return isTransfering;
         }

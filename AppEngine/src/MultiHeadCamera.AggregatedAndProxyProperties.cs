@@ -20,7 +20,7 @@ namespace AppEngine
     {
         // Second version of AggregatedSelectableCameraProperty<T> (this block and the one further down):
         // left out of the build. MultiHeadCamera.MakeAggregator calls Factory(id, aggregator[, selector]),
-        // which only the version in MultiHeadCamera.3.cs has, so that one is built.
+        // which only the version in MultiHeadCamera.CompoundProperties.cs has, so that one is built.
 #if AGGREGATED_SELECTABLE_VERSION_B
         private sealed partial class AggregatedSelectableCameraProperty<T> : AggregatedProperty<ISelectableCameraProperty<T>>
         {
@@ -91,12 +91,12 @@ namespace AppEngine
                         master.Value, 
                         (v, slave) =>
                         {
-                            if (!slave.TryGetTarget(out var _slave))
+                            if (!slave.TryGetTarget(out var slaveProperty))
                             {
                                 throw new NullReferenceException("Slave property is null.");
                             }
 
-                            return _aggregator(v, _slave.Value);
+                            return _aggregator(v, slaveProperty.Value);
                         });
                 }
             }
@@ -124,10 +124,10 @@ namespace AppEngine
 
             private readonly int _masterPropertyId;
 
-            private MasterProxyCameraProperty(int propertyId, int masterProperty)
+            private MasterProxyCameraProperty(int propertyId, int masterPropertyId)
                 : base(propertyId)
             {
-                _masterPropertyId = masterProperty;
+                _masterPropertyId = masterPropertyId;
             }
 
             public override void SetMaster(ICameraProperty<T> master)

@@ -148,8 +148,7 @@ namespace AppEngine
 
         private void AddPropertyInitializer((int, Func<ICanBeVisited<ICameraPropertyFactoryDelegate<string>>>) entry)
         {
-            var initializer = entry;
-            _propertyInitializers.Add((initializer.Item1, initializer.Item2));
+            _propertyInitializers.Add((entry.Item1, entry.Item2));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -324,7 +323,7 @@ namespace AppEngine
                 UpdateState(slave, this, new PropertyChangedEventArgs("IsReadOnly"));
             }
 
-            private static void UpdateState(TNative m, CompoundCameraProperty<TNative> c, PropertyChangedEventArgs args)
+            private static void UpdateState(TNative slave, CompoundCameraProperty<TNative> c, PropertyChangedEventArgs args)
             {
                 // Only state changes of a slave are forwarded. Its Value changes are handled by
                 // the subclasses.
@@ -613,14 +612,14 @@ namespace AppEngine
                     }
                     // This is master's list followed by each slave's, duplicates kept. Index
                     // positions here are what Select(int) and CurrentIndex use.
-                    return Slaves.Aggregate(all, (_, slave) =>
+                    return Slaves.Aggregate(all, (combined, slave) =>
                     {
                         if (!slave.TryGetTarget(out var p))
                         {
                             throw new NullReferenceException("Slave property is null.");
                         }
-                        _.AddRange(p.Values);
-                        return _;
+                        combined.AddRange(p.Values);
+                        return combined;
                     });
                 }
             }
