@@ -1,5 +1,5 @@
 // Stands in for a camera (a device). Its property table uses the property codes of the camera
-// family AppEngine routes by model id 0x110 (AppCamera.6.cs, CamProps.Ixm); values change as set.
+// family AppEngine routes by model id 0x110 (AppCamera.PropertyCodes.cs, CamProps.Ixm); values change as set.
 // A trigger runs the capture pipeline: it writes the raw file (P1.ImageSdk stand-in format) with
 // the current settings into the capture folder, then calls IterationStarted, ProcessImageAsync,
 // GetImageFileName, NotifyImageSaved and IterationDone. While live view is on it sends about ten
