@@ -155,9 +155,9 @@ namespace SolviZa
 	/// <summary>
 	/// Disposal adds nothing of its own; both paths defer to GeoidModel.
 	/// </summary>
-	protected override void Dispose(bool A_0)
+	protected override void Dispose(bool disposing)
 	{
-	  if (A_0)
+	  if (disposing)
 	  {
 		try
 		{

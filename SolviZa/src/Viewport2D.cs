@@ -80,9 +80,9 @@ public partial class Viewport2D : Viewport
 	/// No managed resources of its own; both the disposing and finalizing paths defer to the base
 	/// class.
 	/// </summary>
-	protected override void Dispose(bool A_0)
+	protected override void Dispose(bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			try
 			{

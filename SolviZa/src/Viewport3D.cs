@@ -225,9 +225,9 @@ namespace SolviZa
 
 	#region Cleanup
 
-	protected override void Dispose(bool A_0)
+	protected override void Dispose(bool disposing)
 	{
-	  if (A_0)
+	  if (disposing)
 	  {
 		try
 		{
