@@ -35,11 +35,11 @@ namespace SolviZa
 			}
 		}
 
-		protected void raise_ProcessUpdateModelEvent(object value0, UpdateModelEvent value1)
+		protected void raise_ProcessUpdateModelEvent(object sender, UpdateModelEvent e)
 		{
-			UpdateModelEventHandler event0 = updateModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(value0, value1);
+			UpdateModelEventHandler handlers = updateModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(sender, e);
 		}
 
 		public event DestroyModelEventHandler ProcessDestroyModelEvent
@@ -62,11 +62,11 @@ namespace SolviZa
 			}
 		}
 
-		protected void raise_ProcessDestroyModelEvent(object value0, DestroyModelEvent value1)
+		protected void raise_ProcessDestroyModelEvent(object sender, DestroyModelEvent e)
 		{
-			DestroyModelEventHandler event0 = destroyModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(value0, value1);
+			DestroyModelEventHandler handlers = destroyModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(sender, e);
 		}
 
 		private void destroy()
@@ -103,20 +103,20 @@ namespace SolviZa
 		/// </summary>
 		public void notifyUpdate()
 		{
-			UpdateModelEventHandler event0;
+			UpdateModelEventHandler handlers;
 			UpdateModelEvent e = new UpdateModelEvent();
-			event0 = this.updateModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(this, e);
+			handlers = this.updateModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(this, e);
 		}
 
 		public void notifyDestroy()
 		{
-			DestroyModelEventHandler event0;
+			DestroyModelEventHandler handlers;
 			DestroyModelEvent e = new DestroyModelEvent();
-			event0 = this.destroyModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(this, e);
+			handlers = this.destroyModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(this, e);
 		}
 
 		/// <summary>
@@ -124,11 +124,11 @@ namespace SolviZa
 		/// </summary>
 		protected virtual void cleanUp()
 		{
-			DestroyModelEventHandler event0;
+			DestroyModelEventHandler handlers;
 			DestroyModelEvent e = new DestroyModelEvent();
-			event0 = this.destroyModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(this, e);
+			handlers = this.destroyModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(this, e);
 		}
 
 		/// <summary>

@@ -39,13 +39,13 @@ namespace SolviZa
 			}
 		}
 
-		protected void raise_ProcessAddModelEvent(object value0, AddModelEvent value1)
+		protected void raise_ProcessAddModelEvent(object sender, AddModelEvent e)
 		{
 			// The handler list is copied to a local before the null check, so a listener removed
 			// on another thread between the check and the call cannot cause a null invocation.
-			AddModelEventHandler event0 = addModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(value0, value1);
+			AddModelEventHandler handlers = addModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(sender, e);
 		}
 
 		public event RemoveModelEventHandler ProcessRemoveModelEvent
@@ -68,11 +68,11 @@ namespace SolviZa
 			}
 		}
 
-		protected void raise_ProcessRemoveModelEvent(object value0, RemoveModelEvent value1)
+		protected void raise_ProcessRemoveModelEvent(object sender, RemoveModelEvent e)
 		{
-			RemoveModelEventHandler event0 = removeModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(value0, value1);
+			RemoveModelEventHandler handlers = removeModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(sender, e);
 		}
 
 		public event UpdateModelManagerEventHandler ProcessUpdateModelManagerEvent
@@ -95,11 +95,11 @@ namespace SolviZa
 			}
 		}
 
-		protected void raise_ProcessUpdateModelManagerEvent(object value0, UpdateModelManagerEvent value1)
+		protected void raise_ProcessUpdateModelManagerEvent(object sender, UpdateModelManagerEvent e)
 		{
-			UpdateModelManagerEventHandler event0 = updateModelManagerHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(value0, value1);
+			UpdateModelManagerEventHandler handlers = updateModelManagerHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(sender, e);
 		}
 
 		public event DestroyModelManagerHandler ProcessDestroyModelManagerEvent
@@ -122,11 +122,11 @@ namespace SolviZa
 			}
 		}
 
-		protected void raise_ProcessDestroyModelManagerEvent(object value0, DestroyModelManagerEvent value1)
+		protected void raise_ProcessDestroyModelManagerEvent(object sender, DestroyModelManagerEvent e)
 		{
-			DestroyModelManagerHandler event0 = destroyModelManagerHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(value0, value1);
+			DestroyModelManagerHandler handlers = destroyModelManagerHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(sender, e);
 		}
 
 		public abstract void clear();
@@ -167,21 +167,21 @@ namespace SolviZa
 		/// </summary>
 		public void notifyAdd(Model modelObject)
 		{
-			AddModelEventHandler event0;
+			AddModelEventHandler handlers;
 			AddModelEvent e = new AddModelEvent(modelObject);
-			event0 = this.addModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(this, e);
+			handlers = this.addModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(this, e);
 		}
 
 		public void
 		notifyRemove(Model modelObject)
 		{
-			RemoveModelEventHandler event0;
+			RemoveModelEventHandler handlers;
 			RemoveModelEvent e = new RemoveModelEvent(modelObject);
-			event0 = this.removeModelHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(this, e);
+			handlers = this.removeModelHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(this, e);
 		}
 
 		/// <summary>
@@ -190,21 +190,21 @@ namespace SolviZa
 		public void
 		notifyUpdate()
 		{
-			UpdateModelManagerEventHandler event0;
+			UpdateModelManagerEventHandler handlers;
 			UpdateModelManagerEvent e = new UpdateModelManagerEvent();
-			event0 = this.updateModelManagerHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(this, e);
+			handlers = this.updateModelManagerHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(this, e);
 		}
 
 		public void
 		notifyDestruction()
 		{
-			DestroyModelManagerHandler event0;
+			DestroyModelManagerHandler handlers;
 			DestroyModelManagerEvent e = new DestroyModelManagerEvent();
-			event0 = this.destroyModelManagerHandlers;
-			if (!ReferenceEquals(event0, null))
-				event0(this, e);
+			handlers = this.destroyModelManagerHandlers;
+			if (!ReferenceEquals(handlers, null))
+				handlers(this, e);
 		}
 
 		public abstract int NumberOfObjects
