@@ -12,18 +12,18 @@ namespace SolviZa
 		public AttentionPointPresentation(GeoPoint geoPosition)
 		{
 			_model = null;
-			bool flag0;
-			flag0 = false;
+			bool constructed;
+			constructed = false;
 			try
 			{
 				setPosition(geoPosition);
-				flag0 = true;
+				constructed = true;
 			}
 			finally
 			{
 				// On failure during setup the presentation is disposed, which runs cleanUp and
 				// detaches any model.
-				if (!flag0)
+				if (!constructed)
 					Dispose(true);
 			}
 		}
@@ -31,17 +31,17 @@ namespace SolviZa
 		public AttentionPointPresentation(PositionedModel model)
 		{
 			_model = model;
-			bool flag0;
-			flag0 = false;
+			bool constructed;
+			constructed = false;
 			try
 			{
 				// A null model makes setPosition throw, which leads to disposal here.
 				setPosition(model);
-				flag0 = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag0)
+				if (!constructed)
 					Dispose(true);
 			}
 		}

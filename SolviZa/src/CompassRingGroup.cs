@@ -22,8 +22,8 @@ namespace SolviZa
 		{
 			ring = new ScreenCircle();
 			tickLines = new ScreenDisjointPolyline();
-			bool flag0;
-			flag0 = false;
+			bool constructed;
+			constructed = false;
 			try
 			{
 				add(ring);
@@ -85,11 +85,11 @@ namespace SolviZa
 				Radius = rhs.Radius;
 				tickLines.Visibility = true;
 				GC.KeepAlive(this);
-				flag0 = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag0)
+				if (!constructed)
 					Dispose(true);
 			}
 		}
@@ -105,18 +105,18 @@ namespace SolviZa
 			tickLines = new ScreenDisjointPolyline();
 			_majorTickSize = Module1.MajorTickWidth;
 			_minorTickSize = Module1.MinorTickWidth;
-			bool flag0;
-			flag0 = false;
+			bool constructed;
+			constructed = false;
 			try
 			{
 				labelLocationSet = new List<Angle>();
 				add(ring);
 				add(tickLines);
-				flag0 = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag0)
+				if (!constructed)
 					Dispose(true);
 			}
 		}

@@ -15,8 +15,8 @@ namespace SolviZa
 
 		public PositionedModel()
 		{
-			bool flag0;
-			flag0 = false;
+			bool constructed;
+			constructed = false;
 			try
 			{
 				orientation3d = new Orientation3D();
@@ -24,13 +24,13 @@ namespace SolviZa
 				geoPosition = new LatLongPoint();
 				horizontalSpeed = new MetersPerSecond();
 				vertSpeed = new MetersPerSecond();
-				flag0 = true;
+				constructed = true;
 			}
 			finally
 			{
 				// If any allocation throws, the partly built object is disposed, which raises the
 				// destroy event to any subscribers.
-				if (!flag0)
+				if (!constructed)
 					Dispose(true);
 			}
 		}
