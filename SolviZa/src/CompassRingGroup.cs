@@ -28,7 +28,7 @@ namespace SolviZa
 			{
 				add(ring);
 				add(tickLines);
-				IEnumerator<DisplayObject> E0;
+				IEnumerator<DisplayObject> sourceChildren;
 				Color geoColor;
 				geoColor = rhs.GroupColor;
 				// A null colour or line style on the source falls back to white and a basic line.
@@ -58,21 +58,21 @@ namespace SolviZa
 
 				ring.EdgeWidth = rhs.LineWidth;
 				tickLines.setLineWidth(rhs.LineWidth);
-				E0 = rhs.enumerator();
-				if (E0.MoveNext())
+				sourceChildren = rhs.enumerator();
+				if (sourceChildren.MoveNext())
 				{
 					CompassRingLabelString compassRingLabel;
 					do
 					{
 						// Only labels whose exact runtime type is CompassRingLabelString are
 						// cloned; subclasses and the ring and ticks are skipped.
-						if (E0.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
+						if (sourceChildren.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
 						{
-							compassRingLabel = (CompassRingLabelString)(E0.Current);
+							compassRingLabel = (CompassRingLabelString)(sourceChildren.Current);
 							add(compassRingLabel.clone());
 						}
 					}
-					while (E0.MoveNext());
+					while (sourceChildren.MoveNext());
 				}
 
 				// The angle list is copied from the source, so each ring keeps its own list.
@@ -230,18 +230,18 @@ namespace SolviZa
 		public void addLabelLocations(CompassRingLabelString labelPrototype, List<Angle> labelLocation)
 		{
 			labelLocationSet.AddRange(labelLocation);
-			var E0 = labelLocation.GetEnumerator();
-			if (E0.MoveNext())
+			var locations = labelLocation.GetEnumerator();
+			if (locations.MoveNext())
 			{
 				do
 				{
 					{
 						Angle labelAngle;
-						labelAngle = E0.Current;
+						labelAngle = locations.Current;
 						add(labelPrototype.clone());
 					}
 				}
-				while (E0.MoveNext());
+				while (locations.MoveNext());
 			}
 
 			GC.KeepAlive(this);
@@ -333,26 +333,26 @@ namespace SolviZa
 			double polarX;
 			double polarY;
 			double adjustedAngle;
-			int num1;
-			var E0 = enumerator();
-			num1 = 0;
+			int labelIndex;
+			var children = enumerator();
+			labelIndex = 0;
 			ScreenPoint[] arrayPoints;
-			if (E0.MoveNext())
+			if (children.MoveNext())
 			{
-				while (num1 < labelLocationSet.Count)
+				while (labelIndex < labelLocationSet.Count)
 				{
 					// Children that are not labels are skipped without using an angle; the loop
 					// stops when either angles or children run out.
-					if (E0.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
+					if (children.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
 					{
 						double dWidth;
 						Angle labelAngle;
 						CompassRingLabelString compassRingLabel;
 						int num2;
-						num2 = num1;
-						num1 = num1 + 1;
+						num2 = labelIndex;
+						labelIndex = labelIndex + 1;
 						labelAngle = labelLocationSet[num2];
-						compassRingLabel = (CompassRingLabelString)(E0.Current);
+						compassRingLabel = (CompassRingLabelString)(children.Current);
 						dWidth = Radius.PixelValue;
 						// Angles are compass bearings from north, clockwise; 90 degrees minus the
 						// bearing gives the math angle, and Y is negated because screen Y grows
@@ -366,7 +366,7 @@ namespace SolviZa
 						compassRingLabel.generateLabelText(labelAngle);
 					}
 
-					if (!E0.MoveNext())
+					if (!children.MoveNext())
 						break;
 				}
 			}

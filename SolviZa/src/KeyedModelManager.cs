@@ -46,17 +46,17 @@ namespace SolviZa
 		{
 			if (objects.Count > 0)
 			{
-				Model M0;
-				IEnumerator E0;
-				E0 = objects.Values.GetEnumerator();
-				while (E0.MoveNext())
+				Model model;
+				IEnumerator models;
+				models = objects.Values.GetEnumerator();
+				while (models.MoveNext())
 				{
 					// A failing listener or a non-Model value is swallowed so every remaining
 					// model still gets its remove event before the table is emptied.
 					try
 					{
-						M0 = (Model)(E0.Current);
-						notifyRemove(M0);
+						model = (Model)(models.Current);
+						notifyRemove(model);
 					}
 					catch (Exception)
 					{
