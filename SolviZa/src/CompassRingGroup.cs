@@ -348,10 +348,7 @@ namespace SolviZa
 						double dWidth;
 						Angle labelAngle;
 						CompassRingLabelString compassRingLabel;
-						int num2;
-						num2 = labelIndex;
-						labelIndex = labelIndex + 1;
-						labelAngle = labelLocationSet[num2];
+						labelAngle = labelLocationSet[labelIndex++];
 						compassRingLabel = (CompassRingLabelString)(children.Current);
 						dWidth = Radius.PixelValue;
 						// Angles are compass bearings from north, clockwise; 90 degrees minus the
