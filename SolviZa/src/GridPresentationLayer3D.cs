@@ -28,81 +28,81 @@ namespace SolviZa
 		/// </summary>
 		public void createGridLines(GridLinePresentation3D latitudeLinePrototype, GridLinePresentation3D longitudeLinePrototype, GeoPoint firstCorner, GeoPoint secondCorner, List<Angle> latitudeVector, List<Angle> longitudeVector)
 		{
-			LatLongPoint latLongPoint;
-			LatLongPoint latLongPoint2;
-            Angle angle;
-			Angle angle1;
-			Angle angle2;
-			Angle angle5;
+			LatLongPoint startPoint;
+			LatLongPoint endPoint;
+            Angle secondLongitude;
+			Angle firstLongitude;
+			Angle firstLatitude;
+			Angle secondLatitude;
 			Angle minLongitude;
 			Angle maxLongitude;
 			Angle minLatitude;
 			Angle maxLatitude;
-			angle2 = firstCorner.Latitude;
-			angle1 = firstCorner.Longitude;
-			angle5 = secondCorner.Latitude;
-			angle = secondCorner.Longitude;
-			latLongPoint = new LatLongPoint();
-			latLongPoint2 = new LatLongPoint();
+			firstLatitude = firstCorner.Latitude;
+			firstLongitude = firstCorner.Longitude;
+			secondLatitude = secondCorner.Latitude;
+			secondLongitude = secondCorner.Longitude;
+			startPoint = new LatLongPoint();
+			endPoint = new LatLongPoint();
 			// The min/max choice puts the smaller longitude first whatever order the corners come
 			// in, so every latitude line runs in the same direction.
-			foreach (Angle angle3 in latitudeVector)
+			foreach (Angle latitude in latitudeVector)
 			{
-				if (angle1.Radians < angle.Radians)
+				if (firstLongitude.Radians < secondLongitude.Radians)
 				{
-					minLongitude = angle1;
+					minLongitude = firstLongitude;
 				}
 				else
 				{
-					minLongitude = angle;
+					minLongitude = secondLongitude;
 				}
-				if (angle1.Radians > angle.Radians)
+				if (firstLongitude.Radians > secondLongitude.Radians)
 				{
-					maxLongitude = angle1;
+					maxLongitude = firstLongitude;
 				}
 				else
 				{
-					maxLongitude = angle;
+					maxLongitude = secondLongitude;
 				}
-				GridLinePresentation3D gridLinePresentation3D = latitudeLinePrototype.clone();
+				GridLinePresentation3D latitudeLine = latitudeLinePrototype.clone();
 				// Each clone takes the layer's current LongitudesAsSet, so changing the property
 				// later does not touch lines already added.
-				gridLinePresentation3D.LongitudesAsSet = m_longitudesAsSet;
-				latLongPoint.Latitude = angle3;
-				latLongPoint.Longitude = minLongitude;
-				latLongPoint2.Latitude = angle3;
-				latLongPoint2.Longitude = maxLongitude;
-				// latLongPoint and latLongPoint2 are reused for every line, so setPoints must read
+				latitudeLine.LongitudesAsSet = m_longitudesAsSet;
+				startPoint.Latitude = latitude;
+				startPoint.Longitude = minLongitude;
+				endPoint.Latitude = latitude;
+				endPoint.Longitude = maxLongitude;
+				// startPoint and endPoint are reused for every line, so setPoints must read
 				// their values before the next iteration overwrites them.
-				gridLinePresentation3D.setPoints(latLongPoint, latLongPoint2);
-				this.add(gridLinePresentation3D);
+				latitudeLine.setPoints(startPoint, endPoint);
+				this.add(latitudeLine);
 			}
-			foreach (Angle angle4 in longitudeVector)
+			foreach (Angle longitude in longitudeVector)
 			{
-				if (angle2.Radians < angle5.Radians)
+				if (firstLatitude.Radians < secondLatitude.Radians)
 				{
-					minLatitude = angle2;
+					minLatitude = firstLatitude;
 				}
 				else
 				{
-					minLatitude = angle5;
+					minLatitude = secondLatitude;
 				}
-				if (angle2.Radians > angle5.Radians)
+				if (firstLatitude.Radians > secondLatitude.Radians)
 				{
-					maxLatitude = angle2;
+					maxLatitude = firstLatitude;
 				}
 				else
 				{
-					maxLatitude = angle5;
+					maxLatitude = secondLatitude;
 				}
-				GridLinePresentation3D gridLinePresentation3D2 = longitudeLinePrototype.clone();
-				gridLinePresentation3D2.LongitudesAsSet = this.m_longitudesAsSet;
-				latLongPoint.Latitude = minLatitude;
-				latLongPoint.Longitude = angle4;
-				latLongPoint2.Latitude = maxLatitude;
-				latLongPoint2.Longitude = angle4;
-				gridLinePresentation3D2.setPoints(latLongPoint, latLongPoint2);
-				this.add(gridLinePresentation3D2);
+				GridLinePresentation3D longitudeLine = longitudeLinePrototype.clone();
+				longitudeLine.LongitudesAsSet = this.m_longitudesAsSet;
+				startPoint.Latitude = minLatitude;
+				startPoint.Longitude = longitude;
+				endPoint.Latitude = maxLatitude;
+				endPoint.Longitude = longitude;
+				longitudeLine.setPoints(startPoint, endPoint);
+				this.add(longitudeLine);
 			}
 		}
 		/// <summary>
@@ -112,45 +112,45 @@ namespace SolviZa
 		/// </summary>
 		public void createGridLines(GridLinePresentation3D latitudeLinePrototype, GridLinePresentation3D longitudeLinePrototype, GeoPoint firstCorner, GeoPoint secondCorner, uint numberOfLatitudeLines, uint numberOfLongitudeLines)
 		{
-			Angle angle;
-			Angle angle1;
-			Angle angle2;
-            List<double> list = new List<double>();
-			List<double> list1 = new List<double>();
-			angle2 = firstCorner.Latitude;
-			angle = firstCorner.Longitude;
-			Angle angle4 = secondCorner.Latitude;
-			angle1 = secondCorner.Longitude;
+			Angle firstLongitude;
+			Angle secondLongitude;
+			Angle firstLatitude;
+            List<double> latitudes = new List<double>();
+			List<double> longitudes = new List<double>();
+			firstLatitude = firstCorner.Latitude;
+			firstLongitude = firstCorner.Longitude;
+			Angle secondLatitude = secondCorner.Latitude;
+			secondLongitude = secondCorner.Longitude;
 			if (numberOfLatitudeLines > 0U)
 			{
 				if (numberOfLatitudeLines > 1U)
 				{
 					// The divisor is count-1 so that the last line lands exactly on the second
 					// corner.
-					double num = (angle4.Radians - angle2.Radians) / (numberOfLatitudeLines - 1U);
-					uint num2 = 0U;
-					if (num2 < numberOfLatitudeLines)
+					double latitudeStep = (secondLatitude.Radians - firstLatitude.Radians) / (numberOfLatitudeLines - 1U);
+					uint latitudeIndex = 0U;
+					if (latitudeIndex < numberOfLatitudeLines)
 					{
 						do
 						{
-							double num3 = (double)num2 * num;
+							double latitudeOffset = (double)latitudeIndex * latitudeStep;
 							// When both corners share a latitude the step is 0, so every value
 							// repeats and this check keeps only one line.
-							if (!list.Contains(angle2.Radians + num3))
+							if (!latitudes.Contains(firstLatitude.Radians + latitudeOffset))
 							{
-								list.Add(angle2.Radians + num3);
+								latitudes.Add(firstLatitude.Radians + latitudeOffset);
 							}
-							num2 += 1U;
+							latitudeIndex += 1U;
 						}
-						while (num2 < numberOfLatitudeLines);
+						while (latitudeIndex < numberOfLatitudeLines);
 					}
 				}
 				else if (numberOfLatitudeLines == 1U)
 				{
-					double num4 = (angle4.Radians - angle2.Radians) * 0.5;
-					if (!list.Contains(angle2.Radians + num4))
+					double latitudeHalfSpan = (secondLatitude.Radians - firstLatitude.Radians) * 0.5;
+					if (!latitudes.Contains(firstLatitude.Radians + latitudeHalfSpan))
 					{
-						list.Add(angle2.Radians + num4);
+						latitudes.Add(firstLatitude.Radians + latitudeHalfSpan);
 					}
 				}
 			}
@@ -158,69 +158,69 @@ namespace SolviZa
 			{
 				if (numberOfLongitudeLines > 1U)
 				{
-					double num5;
+					double longitudeStep;
 					// With LongitudesAsSet on and the first longitude greater than the second, the
 					// span wraps eastward across the ±π seam. Adding 2π to the end gives the
 					// eastward distance. For example, from 3 rad to -3 rad the span becomes 2π-6,
 					// about 0.283 rad.
-					if (m_longitudesAsSet && angle > angle1)
+					if (m_longitudesAsSet && firstLongitude > secondLongitude)
 					{
-						double num6 = angle1.Radians + 6.283185307179586;
-						num5 = (num6 - angle.Radians) / (numberOfLongitudeLines - 1U);
+						double wrappedLongitude = secondLongitude.Radians + 6.283185307179586;
+						longitudeStep = (wrappedLongitude - firstLongitude.Radians) / (numberOfLongitudeLines - 1U);
 					}
 					else
 					{
-						num5 = (angle1.Radians - angle.Radians) / (numberOfLongitudeLines - 1U);
+						longitudeStep = (secondLongitude.Radians - firstLongitude.Radians) / (numberOfLongitudeLines - 1U);
 					}
-					uint num7 = 0U;
-					if (num7 < numberOfLongitudeLines)
+					uint longitudeIndex = 0U;
+					if (longitudeIndex < numberOfLongitudeLines)
 					{
 						do
 						{
-							double num8 = (double)num7 * num5;
+							double longitudeOffset = (double)longitudeIndex * longitudeStep;
 							// On the wrapped path the values can go past π. They are passed to
 							// Angle unchanged.
-							if (!list1.Contains(angle.Radians + num8))
+							if (!longitudes.Contains(firstLongitude.Radians + longitudeOffset))
 							{
-								list1.Add(angle.Radians + num8);
+								longitudes.Add(firstLongitude.Radians + longitudeOffset);
 							}
-							num7 += 1U;
+							longitudeIndex += 1U;
 						}
-						while (num7 < numberOfLongitudeLines);
+						while (longitudeIndex < numberOfLongitudeLines);
 					}
 				}
 				else if (numberOfLongitudeLines == 1U)
 				{
-					double num9;
-					if (m_longitudesAsSet && angle > angle1)
+					double longitudeHalfSpan;
+					if (m_longitudesAsSet && firstLongitude > secondLongitude)
 					{
-						double num10 = angle1.Radians + 6.283185307179586;
-						num9 = (num10 - angle.Radians) * 0.5;
+						double wrappedLongitude = secondLongitude.Radians + 6.283185307179586;
+						longitudeHalfSpan = (wrappedLongitude - firstLongitude.Radians) * 0.5;
 					}
 					else
 					{
-						num9 = (angle1.Radians - angle.Radians) * 0.5;
+						longitudeHalfSpan = (secondLongitude.Radians - firstLongitude.Radians) * 0.5;
 					}
-					if (!list1.Contains(angle.Radians + num9))
+					if (!longitudes.Contains(firstLongitude.Radians + longitudeHalfSpan))
 					{
-						list1.Add(angle.Radians + num9);
+						longitudes.Add(firstLongitude.Radians + longitudeHalfSpan);
 					}
 				}
 			}
 			// Sorting makes the lines get added in ascending angle order.
-			list.Sort();
-			list1.Sort();
-			List<Angle> list2 = new List<Angle>();
-			List<Angle> list3 = new List<Angle>();
-			foreach (double num11 in list)
+			latitudes.Sort();
+			longitudes.Sort();
+			List<Angle> latitudeAngles = new List<Angle>();
+			List<Angle> longitudeAngles = new List<Angle>();
+			foreach (double latitude in latitudes)
 			{
-				list2.Add(new Angle(num11));
+				latitudeAngles.Add(new Angle(latitude));
 			}
-			foreach (double num12 in list1)
+			foreach (double longitude in longitudes)
 			{
-				list3.Add(new Angle(num12));
+				longitudeAngles.Add(new Angle(longitude));
 			}
-			this.createGridLines(latitudeLinePrototype, longitudeLinePrototype, firstCorner, secondCorner, list2, list3);
+			this.createGridLines(latitudeLinePrototype, longitudeLinePrototype, firstCorner, secondCorner, latitudeAngles, longitudeAngles);
 		}
 
         /// <summary>
@@ -236,34 +236,34 @@ namespace SolviZa
 				GC.KeepAlive(this);
 				return;
 			}
-			List<double> list = new List<double>();
-			List<double> list1 = new List<double>();
-            global::GeoPointSelector geoPointSelector = new global::GeoPointSelector(global::GeoPointSelector.LatitudeSelect);
-            global::GeoPointSelector geoPointSelector1 = new global::GeoPointSelector(global::GeoPointSelector.LongitudeSelect);
+			List<double> latitudes = new List<double>();
+			List<double> longitudes = new List<double>();
+            global::GeoPointSelector latitudeSelector = new global::GeoPointSelector(global::GeoPointSelector.LatitudeSelect);
+            global::GeoPointSelector longitudeSelector = new global::GeoPointSelector(global::GeoPointSelector.LongitudeSelect);
             foreach (GeoPoint geoPoint in gridPoints)
 			{
-				double num = geoPointSelector.select(geoPoint).Radians;
-				if (!list.Contains(num))
+				double latitude = latitudeSelector.select(geoPoint).Radians;
+				if (!latitudes.Contains(latitude))
 				{
-					list.Add(num);
+					latitudes.Add(latitude);
 				}
-				double num1 = geoPointSelector1.select(geoPoint).Radians;
-				if (!list1.Contains(num1))
+				double longitude = longitudeSelector.select(geoPoint).Radians;
+				if (!longitudes.Contains(longitude))
 				{
-					list1.Add(num1);
+					longitudes.Add(longitude);
 				}
 			}
-			List<Angle> list2 = new List<Angle>();
-			List<Angle> list3 = new List<Angle>();
-			foreach (double num2 in list)
+			List<Angle> latitudeAngles = new List<Angle>();
+			List<Angle> longitudeAngles = new List<Angle>();
+			foreach (double latitude in latitudes)
 			{
-				list2.Add(new Angle(num2));
+				latitudeAngles.Add(new Angle(latitude));
 			}
-			foreach (double num3 in list1)
+			foreach (double longitude in longitudes)
 			{
-				list3.Add(new Angle(num3));
+				longitudeAngles.Add(new Angle(longitude));
 			}
-			this.createGridLines(latitudeLinePrototype, longitudeLinePrototype, firstCorner, secondCorner, list2, list3);
+			this.createGridLines(latitudeLinePrototype, longitudeLinePrototype, firstCorner, secondCorner, latitudeAngles, longitudeAngles);
 		}
 
 		public void removeAllLines()
@@ -279,53 +279,53 @@ namespace SolviZa
 		{
 			get
 			{
-				GeoPoint geoPoint;
-				GeoPoint geoPoint2;
-				bool flag;
-				bool flag1 = false;
-				flag = false;
-                Angle angle;
-				Angle angle3;
-				Angle angle1 = null;
-				Angle angle2 = null;
-				angle2 = null;
-				angle = null;
-				angle3 = null;
+				GeoPoint secondPoint;
+				GeoPoint firstPoint;
+				bool latitudeLineFound;
+				bool longitudeLineFound = false;
+				latitudeLineFound = false;
+                Angle firstLatitude;
+				Angle secondLatitude;
+				Angle firstLongitude = null;
+				Angle secondLongitude = null;
+				secondLongitude = null;
+				firstLatitude = null;
+				secondLatitude = null;
 				var gridLinePresentation = (IEnumerator<DisplayObject>)this.enumerator();
 				while (gridLinePresentation.MoveNext())
 				{
 					GridLinePresentation3D gridLinePresentation3D = (GridLinePresentation3D)gridLinePresentation.Current;
 					if (!(gridLinePresentation3D is null))
 					{
-						geoPoint2 = (GeoPoint)gridLinePresentation3D.FirstPoint;
-						geoPoint = (GeoPoint)gridLinePresentation3D.SecondPoint;
-						if (Math.Abs(geoPoint2.Latitude.Radians - geoPoint.Latitude.Radians) < 1E-06 && !flag)
+						firstPoint = (GeoPoint)gridLinePresentation3D.FirstPoint;
+						secondPoint = (GeoPoint)gridLinePresentation3D.SecondPoint;
+						if (Math.Abs(firstPoint.Latitude.Radians - secondPoint.Latitude.Radians) < 1E-06 && !latitudeLineFound)
 						{
-							angle1 = geoPoint2.Longitude;
-							angle2 = geoPoint.Longitude;
-							flag = true;
+							firstLongitude = firstPoint.Longitude;
+							secondLongitude = secondPoint.Longitude;
+							latitudeLineFound = true;
 						}
-						if (Math.Abs(geoPoint2.Longitude.Radians - geoPoint.Longitude.Radians) < 1E-06 && !flag1)
+						if (Math.Abs(firstPoint.Longitude.Radians - secondPoint.Longitude.Radians) < 1E-06 && !longitudeLineFound)
 						{
-							angle = geoPoint2.Latitude;
-							angle3 = geoPoint.Latitude;
-							flag1 = true;
+							firstLatitude = firstPoint.Latitude;
+							secondLatitude = secondPoint.Latitude;
+							longitudeLineFound = true;
 						}
 					}
-					if (flag1 && flag)
+					if (longitudeLineFound && latitudeLineFound)
 					{
 						break;
 					}
 				}
-				if (flag1 && flag)
+				if (longitudeLineFound && latitudeLineFound)
 				{
 					// The first corner pairs the first point of the longitude line with the first
 					// point of the latitude line. The order of the corners follows the order in
 					// which those lines were stored.
-					var geoPoint3 = new LatLongPoint(angle, angle1);
-					var geoPoint4 = new LatLongPoint(angle3, angle2);
+					var firstCorner = new LatLongPoint(firstLatitude, firstLongitude);
+					var secondCorner = new LatLongPoint(secondLatitude, secondLongitude);
 					GC.KeepAlive(this);
-					return new GeoExtent(geoPoint3, geoPoint4);
+					return new GeoExtent(firstCorner, secondCorner);
 				}
 				return null;
 			}
@@ -338,13 +338,13 @@ namespace SolviZa
 		public List<GeoPoint> getIntersectionPoints()
 		{
             uint numberOfLatitudeLines;
-            uint num;
-            uint num1;
-            List<Angle> list;
-			List<Angle> list1;
-            List<GeoPoint> list2 = new List<GeoPoint>();
-			list1 = new List<Angle>();
-			list = new List<Angle>();
+            uint numberOfLongitudeLines;
+            uint index;
+            List<Angle> longitudes;
+			List<Angle> latitudes;
+            List<GeoPoint> points = new List<GeoPoint>();
+			latitudes = new List<Angle>();
+			longitudes = new List<Angle>();
 			GridLinePresentation3D gridLinePresentation3D;
 			var gridLinePresentation = (IEnumerator<DisplayObject>)this.enumerator();
 			while (gridLinePresentation.MoveNext())
@@ -357,66 +357,66 @@ namespace SolviZa
 					// A line that passes both tolerance tests is counted as a latitude line only.
 					if (Math.Abs(firstPoint.Latitude.Radians - secondPoint.Latitude.Radians) < 1E-06)
 					{
-						list1.Add(firstPoint.Latitude);
+						latitudes.Add(firstPoint.Latitude);
 					}
 					else if (Math.Abs(checked(firstPoint.Longitude.Radians - secondPoint.Longitude.Radians)) < 1E-06)
 					{
-						list.Add(firstPoint.Longitude);
+						longitudes.Add(firstPoint.Longitude);
 					}
 				}
 			}
-			numberOfLatitudeLines = checked((uint)list1.Count);
-			num = checked((uint)list.Count);
-			num1 = 0U;
-			if (num1 < numberOfLatitudeLines)
+			numberOfLatitudeLines = checked((uint)latitudes.Count);
+			numberOfLongitudeLines = checked((uint)longitudes.Count);
+			index = 0U;
+			if (index < numberOfLatitudeLines)
 			{
 				// The first phase pairs index i with index i while i stays below both counts.
-				while (num1 < num)
+				while (index < numberOfLongitudeLines)
 				{
-					var latLongPoint = new LatLongPoint();
-					latLongPoint.Latitude = list1[checked((int)num1)];
-					latLongPoint.Longitude = list[checked((int)num1)];
-					list2.Add(latLongPoint);
-					checked { num1 += 1U; }
-					if (num1 >= numberOfLatitudeLines)
+					var point = new LatLongPoint();
+					point.Latitude = latitudes[checked((int)index)];
+					point.Longitude = longitudes[checked((int)index)];
+					points.Add(point);
+					checked { index += 1U; }
+					if (index >= numberOfLatitudeLines)
 						break;
 				}
 			}
 			// Extra longitudes are paired with the last latitude. The else branch pairs extra
 			// latitudes with the last longitude. If either list is empty, the result is empty.
-			if (numberOfLatitudeLines < num && numberOfLatitudeLines > 0U)
+			if (numberOfLatitudeLines < numberOfLongitudeLines && numberOfLatitudeLines > 0U)
 			{
-				uint num3 = numberOfLatitudeLines - 1U;
-				uint num4 = numberOfLatitudeLines;
+				uint lastLatitudeIndex = numberOfLatitudeLines - 1U;
+				uint longitudeIndex = numberOfLatitudeLines;
 				do
 				{
-					var latLongPoint1 = new LatLongPoint();
-					latLongPoint1.Latitude = list1[(int)num3];
-					latLongPoint1.Longitude = list[(int)num4];
-					list2.Add(latLongPoint1);
-					num4 += 1U;
+					var point = new LatLongPoint();
+					point.Latitude = latitudes[(int)lastLatitudeIndex];
+					point.Longitude = longitudes[(int)longitudeIndex];
+					points.Add(point);
+					longitudeIndex += 1U;
 				}
-				while (num4 < num);
+				while (longitudeIndex < numberOfLongitudeLines);
 			}
-			else if (numberOfLatitudeLines > num && num > 0U)
+			else if (numberOfLatitudeLines > numberOfLongitudeLines && numberOfLongitudeLines > 0U)
 			{
-				num1 = num;
-				if (num < numberOfLatitudeLines)
+				index = numberOfLongitudeLines;
+				if (numberOfLongitudeLines < numberOfLatitudeLines)
 				{
-					uint num5 = num - 1U;
+					uint lastLongitudeIndex = numberOfLongitudeLines - 1U;
 					do
 					{
-						var latLongPoint2 = new LatLongPoint();
-						latLongPoint2.Latitude = list1[(int)num1];
-						latLongPoint2.Longitude = list[(int)num5];
-						list2.Add(latLongPoint2);
-						num1 += 1U;
+						var point = new LatLongPoint();
+						point.Latitude = latitudes[(int)index];
+						point.Longitude = longitudes[(int)lastLongitudeIndex];
+						points.Add(point);
+						index += 1U;
 					}
-					while (num1 < numberOfLatitudeLines);
+					while (index < numberOfLatitudeLines);
 				}
 			}
 			GC.KeepAlive(this);
-			return list2;
+			return points;
 		}
 		/// <summary>
 		/// Counts the children that pass the latitude-line test. Both this count and
@@ -490,20 +490,20 @@ namespace SolviZa
 		public List<Angle> getLatitudes()
 		{
 			GridLinePresentation3D gridLinePresentation3D;
-            IEnumerator<DisplayObject> verbose;
-			GeoPoint geoPoint;
+            IEnumerator<DisplayObject> children;
+			GeoPoint firstPoint;
             List<Angle> list = new List<Angle>();
-			verbose = this.enumerator();
-			while (verbose.MoveNext())
+			children = this.enumerator();
+			while (children.MoveNext())
 			{
-				gridLinePresentation3D = (GridLinePresentation3D)verbose.Current;
+				gridLinePresentation3D = (GridLinePresentation3D)children.Current;
 				if (!(gridLinePresentation3D is null))
 				{
-					geoPoint = (GeoPoint)gridLinePresentation3D.FirstPoint;
+					firstPoint = (GeoPoint)gridLinePresentation3D.FirstPoint;
 					GeoPoint secondPoint = (GeoPoint)gridLinePresentation3D.SecondPoint;
-					if (Math.Abs(geoPoint.Latitude.Radians - secondPoint.Latitude.Radians) < 1E-06)
+					if (Math.Abs(firstPoint.Latitude.Radians - secondPoint.Latitude.Radians) < 1E-06)
 					{
-						list.Add(geoPoint.Latitude);
+						list.Add(firstPoint.Latitude);
 					}
 				}
 			}
@@ -513,20 +513,20 @@ namespace SolviZa
 		public List<Angle> getLongitudes()
 		{
             GridLinePresentation3D gridLinePresentation3D;
-            IEnumerator<DisplayObject> verbose;
-			GeoPoint geoPoint;
+            IEnumerator<DisplayObject> children;
+			GeoPoint firstPoint;
             List<Angle> list = new List<Angle>();
-			verbose = this.enumerator();
-			while (verbose.MoveNext())
+			children = this.enumerator();
+			while (children.MoveNext())
 			{
-				gridLinePresentation3D = (GridLinePresentation3D)verbose.Current;
+				gridLinePresentation3D = (GridLinePresentation3D)children.Current;
 				if (!(gridLinePresentation3D is null))
 				{
-					geoPoint = (GeoPoint)gridLinePresentation3D.FirstPoint;
+					firstPoint = (GeoPoint)gridLinePresentation3D.FirstPoint;
 					GeoPoint secondPoint = (GeoPoint)gridLinePresentation3D.SecondPoint;
-					if (Math.Abs(geoPoint.Longitude.Radians - secondPoint.Longitude.Radians) < 1E-06)
+					if (Math.Abs(firstPoint.Longitude.Radians - secondPoint.Longitude.Radians) < 1E-06)
 					{
-						list.Add(geoPoint.Longitude);
+						list.Add(firstPoint.Longitude);
 					}
 				}
 			}
