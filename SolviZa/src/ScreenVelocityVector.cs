@@ -81,20 +81,20 @@ namespace SolviZa
  
         public void update(SolviZa.Azimuth heading, SolviZa.Speed speed)
         {
-            var value1 = speed.MetersPerSecondValue * this._timeInterval;
+            var distanceTravelled = speed.MetersPerSecondValue * this._timeInterval;
 
             // Example: 10 m/s over an interval of 3 with a unit speed of 5 m/s gives 6 unit
             // distances.
-            var temp = value1 / this._unitSpeed.MetersPerSecondValue;
+            var unitCount = distanceTravelled / this._unitSpeed.MetersPerSecondValue;
 
-            ScreenDistance someD = this._unitDistance * temp;
+            ScreenDistance someD = this._unitDistance * unitCount;
 
-            var temp2 = Math.Sin(heading.AngleValue.Radians);
-            var temp3 = Math.Cos(heading.AngleValue.Radians);
+            var sinHeading = Math.Sin(heading.AngleValue.Radians);
+            var cosHeading = Math.Cos(heading.AngleValue.Radians);
 
-            var newX = (Int32)(temp2 * someD.PixelValue);
+            var newX = (Int32)(sinHeading * someD.PixelValue);
             // Screen Y grows downward, so the cosine term is negated to draw heading 0 upward.
-            var newY = (Int32)(temp3 * -someD.PixelValue);
+            var newY = (Int32)(cosHeading * -someD.PixelValue);
 
             List<ScreenPoint> tuple = new List<ScreenPoint>();
             tuple.Add(new ScreenPoint());

@@ -74,23 +74,23 @@ namespace SolviZa
 
         public void update(SolviZa.Azimuth heading, SolviZa.Speed speed)
         {
-            var value1 = speed.MetersPerSecondValue * this._timeInterval;
+            var distanceTravelled = speed.MetersPerSecondValue * this._timeInterval;
 
-            var temp = value1 / this._unitSpeed.MetersPerSecondValue;
+            var unitCount = distanceTravelled / this._unitSpeed.MetersPerSecondValue;
 
             // The length in metres is unit distance times the number of unit speeds. Example: a 2
             // m unit with a ratio of 6 gives 12 m.
-            var value2 = this._unitDistance.MeterValue * temp;
+            var lengthInMeters = this._unitDistance.MeterValue * unitCount;
 
-            WorldDistance someD = new Meter(value2);
+            WorldDistance someD = new Meter(lengthInMeters);
 
-            var temp2 = Math.Sin(heading.AngleValue.Radians);
-            var temp3 = Math.Cos(heading.AngleValue.Radians);
+            var sinHeading = Math.Sin(heading.AngleValue.Radians);
+            var cosHeading = Math.Cos(heading.AngleValue.Radians);
 
             // Components are truncated to whole metres before the end point is built, so lengths
             // under one metre collapse to 0.
-            var newX = (Int32)(temp2 * someD.MeterValue);
-            var newY = (Int32)(temp3 * someD.MeterValue);
+            var newX = (Int32)(sinHeading * someD.MeterValue);
+            var newY = (Int32)(cosHeading * someD.MeterValue);
 
             List<WorldPoint> tuple = new List<WorldPoint>();
             tuple.Add(new CartesianPoint());
