@@ -286,41 +286,41 @@ namespace SolviZa
             set
             {
                 // Triangles is the fallback when value is outside the managed enum, because no
-                // case matches and arg0 keeps this initial value.
-                var arg0 = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangles;
+                // case matches and nativeType keeps this initial value.
+                var nativeType = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangles;
                 switch (value)
                 {
                     case MeshGroupType.MeshGroupTriangles:
                         {
-                            arg0 = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangles;
+                            nativeType = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangles;
                             break;
                         }
                     case MeshGroupType.MeshGroupTriangleStrip:
                         {
-                            arg0 = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangleStrip;
+                            nativeType = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangleStrip;
                             break;
                         }
 
                     case MeshGroupType.MeshGroupTriangleFan:
                         {
-                            arg0 = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangleFan;
+                            nativeType = NorraRia.MeshGroup.MeshGroupType.MeshGroupTriangleFan;
                             break;
                         }
 
                     case MeshGroupType.MeshGroupQuads:
                         {
-                            arg0 = NorraRia.MeshGroup.MeshGroupType.MeshGroupQuads;
+                            nativeType = NorraRia.MeshGroup.MeshGroupType.MeshGroupQuads;
                             break;
                         }
 
                     case MeshGroupType.MeshGroupQuadStrip:
                         {
-                            arg0 = NorraRia.MeshGroup.MeshGroupType.MeshGroupQuadStrip;
+                            nativeType = NorraRia.MeshGroup.MeshGroupType.MeshGroupQuadStrip;
                             break;
                         }
                 }
 
-                Module1.fhe((NorraRia.MeshGroup*)getNativeObject(), arg0);
+                Module1.fhe((NorraRia.MeshGroup*)getNativeObject(), nativeType);
                 GC.KeepAlive(this);
             }
         }
@@ -622,15 +622,15 @@ namespace SolviZa
         {
             get
             {
-                var temp1 = Module1.fpz((NorraRia.GeoMesh*)getNativeObject());
+                var clrEdge = Module1.fpz((NorraRia.GeoMesh*)getNativeObject());
                 // A null native edge color means none is set, and null is returned instead of a
                 // Color.
-                if (temp1 != null)
+                if (clrEdge != null)
                 {
                     // The color is converted to ARGB before it is wrapped, so callers always
                     // receive ARGB.
-                    var temp2 = Module1.dpv(temp1, ColorFormat.ColorARGB);
-                    var value = new Color(temp2);
+                    var intColor = Module1.dpv(clrEdge, ColorFormat.ColorARGB);
+                    var value = new Color(intColor);
                     GC.KeepAlive(this);
                     return value;
                 }
@@ -770,11 +770,11 @@ namespace SolviZa
         {
             get
             {
-                var temp1 = Module1.flq((NorraRia.GeoCorridor*)getNativeObject());
-                if (temp1 != null)
+                var clrEdge = Module1.flq((NorraRia.GeoCorridor*)getNativeObject());
+                if (clrEdge != null)
                 {
-                    var temp2 = Module1.dpv(temp1, ColorFormat.ColorARGB);
-                    var value = new Color(temp2);
+                    var intColor = Module1.dpv(clrEdge, ColorFormat.ColorARGB);
+                    var value = new Color(intColor);
                     GC.KeepAlive(this);
                     return value;
                 }
@@ -939,11 +939,11 @@ namespace SolviZa
         {
             get
             {
-                var temp1 = Module1.ghl((NorraRia.WorldMesh*)getNativeObject());
-                if (temp1 != null)
+                var clrEdge = Module1.ghl((NorraRia.WorldMesh*)getNativeObject());
+                if (clrEdge != null)
                 {
-                    var temp2 = Module1.dpv(temp1, ColorFormat.ColorARGB);
-                    var value = new Color(temp2);
+                    var intColor = Module1.dpv(clrEdge, ColorFormat.ColorARGB);
+                    var value = new Color(intColor);
                     GC.KeepAlive(this);
                     return value;
                 }
@@ -1188,13 +1188,13 @@ namespace SolviZa
             // The path is marshalled as an ANSI string, so characters outside the ANSI code page
             // may not survive. The unmanaged copy is freed only after the native call returns, and
             // it is not freed if that call throws.
-            var temp1 = (sbyte*)Marshal.StringToHGlobalAnsi(path);
+            var ansiPath = (sbyte*)Marshal.StringToHGlobalAnsi(path);
             // The format is always JPEG, which matches the documented rule that the path has no
             // extension.
-            var temp2 = Module1.eds((NorraRia.Viewport*)getNativeObject(), temp1, NorraRia.Viewport.ImageFormat.imageformat_jpg);
-            Marshal.FreeHGlobal((nint)temp1);
+            var result = Module1.eds((NorraRia.Viewport*)getNativeObject(), ansiPath, NorraRia.Viewport.ImageFormat.imageformat_jpg);
+            Marshal.FreeHGlobal((nint)ansiPath);
             GC.KeepAlive(this);
-            return temp2;
+            return result;
         }
 
         protected override void addDisplayObject(DisplayObject displayObject)
@@ -1279,14 +1279,14 @@ namespace SolviZa
         {
             get
             {
-                var temp1 = Module1.fhu((NorraRia.PickResult*)base.getNativeObject());
+                var nativePrimitive = Module1.fhu((NorraRia.PickResult*)base.getNativeObject());
                 // A picked native object may have no managed peer, for example one created inside
                 // the engine. Both the object and its peer pointer must be non-null before the
                 // GCHandle is read, otherwise FromIntPtr would throw; in that case the property
                 // returns null instead.
-                if (temp1 != null && Module1.dob((NorraRia.Object*)temp1, default(NorraRia.Object.PeerReference)) != null)
+                if (nativePrimitive != null && Module1.dob((NorraRia.Object*)nativePrimitive, default(NorraRia.Object.PeerReference)) != null)
                 {
-                    var ptrToGCHandle = new System.IntPtr(Module1.dob((NorraRia.Object*)temp1, default(NorraRia.Object.PeerReference)));
+                    var ptrToGCHandle = new System.IntPtr(Module1.dob((NorraRia.Object*)nativePrimitive, default(NorraRia.Object.PeerReference)));
                     var gcHandle = GCHandle.FromIntPtr(ptrToGCHandle);
                     var managedCounterpart = gcHandle.Target;
                     GC.KeepAlive(this);
@@ -1307,12 +1307,12 @@ namespace SolviZa
         {
             get
             {
-                var temp1 = Module1.fhv((NorraRia.PickResult*)base.getNativeObject());
+                var nativePresentation = Module1.fhv((NorraRia.PickResult*)base.getNativeObject());
                 // Same peer lookup as PickedPrimitive: null is returned when the engine reports no
                 // presentation or the presentation has no managed counterpart.
-                if (temp1 != null && Module1.dob((NorraRia.Object*)temp1, default(NorraRia.Object.PeerReference)) != null)
+                if (nativePresentation != null && Module1.dob((NorraRia.Object*)nativePresentation, default(NorraRia.Object.PeerReference)) != null)
                 {
-                    var ptrToGCHandle = new System.IntPtr(Module1.dob((NorraRia.Object*)temp1, default(NorraRia.Object.PeerReference)));
+                    var ptrToGCHandle = new System.IntPtr(Module1.dob((NorraRia.Object*)nativePresentation, default(NorraRia.Object.PeerReference)));
                     var gcHandle = GCHandle.FromIntPtr(ptrToGCHandle);
                     var managedCounterpart = gcHandle.Target;
                     GC.KeepAlive(this);
