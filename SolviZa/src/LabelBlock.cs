@@ -24,10 +24,10 @@ namespace SolviZa
 
             // The auto-positioned group may adjust the position, so the value read back below is
             // used for the leader line instead of the requested offset.
-            impl1.Position = offset;
+            autoPositionedGroup.Position = offset;
 
             // retrieve updated parameters
-            ScreenPoint labelOffset = impl1.Position;
+            ScreenPoint labelOffset = autoPositionedGroup.Position;
 
             //
             // Leader Line Setup
@@ -45,7 +45,7 @@ namespace SolviZa
                 if (anchorExtent.isPointContained(new ScreenPoint(0, 0)))
                 {
                     // the client is within the hitbox, no leader line needed
-                    impl2.Visibility = false;
+                    leaderLine.Visibility = false;
                 }
                 else
                 {
@@ -240,8 +240,8 @@ namespace SolviZa
                     tuple.Add(new ScreenPoint(clientX, clientY));
                     tuple.Add(new ScreenPoint(blockX, blockY));
 
-                    this.impl2.setPoints(tuple);
-                    impl2.Visibility = true;
+                    this.leaderLine.setPoints(tuple);
+                    leaderLine.Visibility = true;
                 }
             }
         }
@@ -274,33 +274,33 @@ namespace SolviZa
                 // up.
                 var correctionFactor = 1.5707963267948966;
 
-                var temp2 = temp + correctionFactor;
+                var azimuthRadians = temp + correctionFactor;
 
                 // if value is negative, add 2pi until the value is positive:
-                if (temp2 < 0)
+                if (azimuthRadians < 0)
                 {
                     do
                     {
-                        temp2 = temp2 + (System.Math.PI * 2);
+                        azimuthRadians = azimuthRadians + (System.Math.PI * 2);
                     }
-                    while (temp2 < 0);
+                    while (azimuthRadians < 0);
                 }
 
-                if (temp2 >= System.Math.PI * 2)
+                if (azimuthRadians >= System.Math.PI * 2)
                 {
                     do
                     {
-                        temp2 = temp2 - (System.Math.PI * 2);
+                        azimuthRadians = azimuthRadians - (System.Math.PI * 2);
                     }
-                    while (temp2 >= System.Math.PI * 2);
+                    while (azimuthRadians >= System.Math.PI * 2);
                 }
                 // This sets the existing Azimuth object's angle rather than replacing the object.
-                _offsetAzimuth.AngleValue = new Angle(temp2);
+                _offsetAzimuth.AngleValue = new Angle(azimuthRadians);
             }
         }
 
-        private AutoPositionedScreenGroup impl1;
-        private ScreenPolyline impl2;
+        private AutoPositionedScreenGroup autoPositionedGroup;
+        private ScreenPolyline leaderLine;
 
         public enum LeaderLineMode
         {
@@ -316,9 +316,9 @@ namespace SolviZa
                 this._leaderLineColor = value;
 
                 // The colour is stored either way and applied to the line when it is created.
-                if (this.impl2 != null) // set only if it exists
+                if (this.leaderLine != null) // set only if it exists
                 {
-                    this.impl2.PrimitiveColor = value;
+                    this.leaderLine.PrimitiveColor = value;
                 }
             }
             get
@@ -339,9 +339,9 @@ namespace SolviZa
             {
                 this._leaderLineStyle = value;
 
-                if (this.impl2 != null) // set only if it exists
+                if (this.leaderLine != null) // set only if it exists
                 {
-                    this.impl2.Style = value;
+                    this.leaderLine.Style = value;
                 }
             }
         }
@@ -359,7 +359,7 @@ namespace SolviZa
                 // once.
                 if (value)
                 {
-                    if (this.impl2 == null)
+                    if (this.leaderLine == null)
                     {
                         // create new polyline
                         var newLine = new ScreenPolyline();
@@ -371,11 +371,11 @@ namespace SolviZa
                         // add to the original group
                         this.add(newLine);
 
-                        // set impl to the new line
-                        this.impl2 = newLine;
+                        // set leaderLine to the new line
+                        this.leaderLine = newLine;
                     }
 
-                    ScreenPolyline st = impl2;
+                    ScreenPolyline st = leaderLine;
                     if (st != null)
                     {
                         st.Visibility = this._isLeaderLineVisible;
@@ -384,11 +384,11 @@ namespace SolviZa
                 }
                 else
                 {
-                    if(this.impl2 != null)
+                    if(this.leaderLine != null)
                     {
                         // The polyline stays in the group but is hidden; a later enable shows
                         // it again.
-                        impl2.Visibility = false;
+                        leaderLine.Visibility = false;
                     }
                 }
             }
@@ -543,13 +543,13 @@ namespace SolviZa
             {
                 // X = sin(azimuth) * distance, rounded half away from zero. Example: azimuth pi/2
                 // and distance 10 give X = 10.
-                var temp1 = Math.Sin(this._offsetAzimuth.AngleValue.Radians) * ((double)this._offsetDistance.PixelValue);
+                var unroundedX = Math.Sin(this._offsetAzimuth.AngleValue.Radians) * ((double)this._offsetDistance.PixelValue);
 
                 double dr;
-                if (temp1 < 0)
-                    dr = temp1 - 0.5;
+                if (unroundedX < 0)
+                    dr = unroundedX - 0.5;
                 else
-                    dr = temp1 + 0.5;
+                    dr = unroundedX + 0.5;
 
                 return new ScreenDistance((Int32)dr);
             }
@@ -633,14 +633,14 @@ namespace SolviZa
             set
             {
                 // Only one content group is kept; setting new content removes the old.
-                impl1.clear();
+                autoPositionedGroup.clear();
 
-                impl1.add(value);
+                autoPositionedGroup.add(value);
             }
             get
             {
                 // The cast assumes the front element is a ScreenGroup, as set by the setter.
-                var temp = (ScreenGroup)impl1.getFront();
+                var temp = (ScreenGroup)autoPositionedGroup.getFront();
 
                 return temp;
             }
@@ -653,29 +653,29 @@ namespace SolviZa
         {
             set
             {
-                var temp2 = value.FirstCorner;
-                var temp = value.SecondCorner;
+                var firstCorner = value.FirstCorner;
+                var secondCorner = value.SecondCorner;
 
                 // sorting values of x and y:
-                if (temp2.X > temp.X) // if temp2.X > temp.X , switch
+                if (firstCorner.X > secondCorner.X) // if firstCorner.X > secondCorner.X , switch
                 {
-                    _upperLeft.X = temp.X;
-                    _lowerRight.X = temp2.X;
+                    _upperLeft.X = secondCorner.X;
+                    _lowerRight.X = firstCorner.X;
                 }
                 else
                 {
-                    _upperLeft.X = temp2.X;
-                    _lowerRight.X = temp.X;
+                    _upperLeft.X = firstCorner.X;
+                    _lowerRight.X = secondCorner.X;
                 }
-                if (temp2.Y > temp.Y) // if temp2.Y > temp.Y , switch
+                if (firstCorner.Y > secondCorner.Y) // if firstCorner.Y > secondCorner.Y , switch
                 {
-                    _upperLeft.Y = temp.Y;
-                    _lowerRight.Y = temp2.Y;
+                    _upperLeft.Y = secondCorner.Y;
+                    _lowerRight.Y = firstCorner.Y;
                 }
                 else
                 {
-                    _upperLeft.Y = temp2.Y;
-                    _lowerRight.Y = temp.Y;
+                    _upperLeft.Y = firstCorner.Y;
+                    _lowerRight.Y = secondCorner.Y;
                 }
 
                 this.updateLayout();
@@ -691,11 +691,11 @@ namespace SolviZa
         {
             set
             {
-                this.impl1.Extent = value;
+                this.autoPositionedGroup.Extent = value;
             }
             get
             {
-                var temp = this.impl1.Extent;
+                var temp = this.autoPositionedGroup.Extent;
 
                 return temp;
             }
@@ -705,13 +705,13 @@ namespace SolviZa
         {
             set
             {
-                this.impl1.GroupConstraint = value;
+                this.autoPositionedGroup.GroupConstraint = value;
                 this.updateLayout();
             }
 
             get
             {
-                var temp = this.impl1.GroupConstraint;
+                var temp = this.autoPositionedGroup.GroupConstraint;
 
                 return temp;
             }
@@ -722,14 +722,14 @@ namespace SolviZa
             [param: MarshalAs(UnmanagedType.I1)]
             set
             {
-                this.impl1.AutoPositioningEnabled = value;
+                this.autoPositionedGroup.AutoPositioningEnabled = value;
                 this.updateLayout();
             }
 
             [return: MarshalAs(UnmanagedType.I1)]
             get
             {
-                var temp = this.impl1.AutoPositioningEnabled;
+                var temp = this.autoPositionedGroup.AutoPositioningEnabled;
 
                 return temp;
             }
@@ -747,7 +747,7 @@ namespace SolviZa
             // default value set to 0 for now
 
             _offsetDistance = new ScreenDistance();
-            impl2 = null; //initializing to nothing
+            leaderLine = null; //initializing to nothing
 
             bool error = false;
             try
@@ -756,7 +756,7 @@ namespace SolviZa
 
                 MyAutoPositionedGroup myG = new MyAutoPositionedGroup();
                 this.add(myG);
-                this.impl1 = myG;
+                this.autoPositionedGroup = myG;
 
                 this._upperLeft = new ScreenPoint();
                 this._lowerRight = new ScreenPoint();
