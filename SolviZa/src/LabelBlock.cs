@@ -261,11 +261,9 @@ namespace SolviZa
 
             _offsetDistance = new ScreenDistance((Int32)dr);
 
-            var temp0 = _offsetDistance;
-
             // With a zero distance the previous azimuth is kept, since the angle of a zero vector
             // carries no direction.
-            if (temp0.PixelValue != 0)
+            if (_offsetDistance.PixelValue != 0)
             {
                 var temp = System.Math.Atan2((double)offsetY.PixelValue, (double)offsetX.PixelValue);
 
