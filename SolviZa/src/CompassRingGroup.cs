@@ -100,7 +100,7 @@ namespace SolviZa
 			ring = new ScreenCircle();
 			// Defaults are major ticks every quarter turn (pi/2) and minor ticks every eighth turn
 			// (pi/4).
-			_majorInterval = new Angle(1.5707963267948966);
+			_majorInterval = new Angle(Module1.HalfPi);
 			_minorInterval = new Angle(0.7853981633974483);
 			tickLines = new ScreenDisjointPolyline();
 			_majorTickSize = Module1.MajorTickWidth;
@@ -151,7 +151,7 @@ namespace SolviZa
 			{
 				// Intervals outside 0 to 2 pi become a zero angle, and a zero interval draws no
 				// ticks of that kind.
-				if ((value.Radians >= 0.0) && (value.Radians <= 6.283185307179586))
+				if ((value.Radians >= 0.0) && (value.Radians <= Module1.TwoPi))
 					_majorInterval = value;
 				else
 					_majorInterval = new Angle();
@@ -178,7 +178,7 @@ namespace SolviZa
 		{
 			set
 			{
-				if ((value.Radians >= 0.0) && (value.Radians <= 6.283185307179586))
+				if ((value.Radians >= 0.0) && (value.Radians <= Module1.TwoPi))
 					_minorInterval = value;
 				else
 					_minorInterval = new Angle();
@@ -355,8 +355,8 @@ namespace SolviZa
 						// bearing gives the math angle, and Y is negated because screen Y grows
 						// downward. A label at 0 rad with radius 100 and major tick 10 lands at
 						// (0, -105).
-						polarX = Math.Cos(1.5707963267948966 - labelAngle.Radians) * ((MajorTickSize * 0.5) + dWidth);
-						labelY = -Math.Sin(1.5707963267948966 - labelAngle.Radians);
+						polarX = Math.Cos(Module1.HalfPi - labelAngle.Radians) * ((MajorTickSize * 0.5) + dWidth);
+						labelY = -Math.Sin(Module1.HalfPi - labelAngle.Radians);
 						dWidth = Radius.PixelValue;
 						polarY = (MajorTickSize * 0.5 + dWidth) * labelY;
 						compassRingLabel.Position = new ScreenPoint((int)(polarX), (int)(polarY));
@@ -382,7 +382,7 @@ namespace SolviZa
 				while (_minorInterval.Radians > 0.0)
 				{
 					arrayPoints = new ScreenPoint[2];
-					adjustedAngle = (1.5707963267948966) - interval;
+					adjustedAngle = (Module1.HalfPi) - interval;
 					polarX = Math.Cos(adjustedAngle);
 					polarY = -Math.Sin(adjustedAngle);
 					labelX = dRingMinCrdn;
@@ -393,7 +393,7 @@ namespace SolviZa
 					interval = _minorInterval.Radians + interval;
 					// Stops before 2 pi so the tick at north is not drawn twice; with pi/4 that
 					// gives 8 ticks.
-					if (!(interval < (6.283185307179586)))
+					if (!(interval < (Module1.TwoPi)))
 						break;
 				}
 			}
@@ -408,7 +408,7 @@ namespace SolviZa
 				while (_majorInterval.Radians > 0.0)
 				{
 					arrayPoints = new ScreenPoint[2];
-					adjustedAngle = (1.5707963267948966) - interval;
+					adjustedAngle = (Module1.HalfPi) - interval;
 					polarX = Math.Cos(adjustedAngle);
 					polarY = -Math.Sin(adjustedAngle);
 					labelX = dRingMinCrdn;
@@ -417,7 +417,7 @@ namespace SolviZa
 					arrayPoints[1] = new ScreenPoint((int)(labelY * polarX), (int)(labelY * polarY));
 					tickPoints.Add(arrayPoints);
 					interval = _majorInterval.Radians + interval;
-					if (!(interval < (6.283185307179586)))
+					if (!(interval < (Module1.TwoPi)))
 						break;
 				}
 			}

@@ -131,7 +131,7 @@ namespace SolviZa
             // bounds.
             if (bearingRad < 0.0)
             {
-                bearingRad = bearingRad + 6.283185307179586;
+                bearingRad = bearingRad + Module1.TwoPi;
             }
             // At the north pole, a bearing with a northward component (cosine of 0 or more) cannot
             // move the point, so it is returned unchanged. The south-pole branch mirrors this.
@@ -174,7 +174,7 @@ namespace SolviZa
 
                     do
                     {
-                        newLatRad = newLatRad - 6.283185307179586;
+                        newLatRad = newLatRad - Module1.TwoPi;
                     } while (newLatRad > Math.PI);
                 }
 
@@ -182,7 +182,7 @@ namespace SolviZa
                 {
                     do
                     {
-                        newLatRad = newLatRad + 6.283185307179586;
+                        newLatRad = newLatRad + Module1.TwoPi;
                     } while (newLatRad <= -Math.PI);
                 }
 

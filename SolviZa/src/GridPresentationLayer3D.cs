@@ -165,7 +165,7 @@ namespace SolviZa
 					// about 0.283 rad.
 					if (m_longitudesAsSet && firstLongitude > secondLongitude)
 					{
-						double wrappedLongitude = secondLongitude.Radians + 6.283185307179586;
+						double wrappedLongitude = secondLongitude.Radians + Module1.TwoPi;
 						longitudeStep = (wrappedLongitude - firstLongitude.Radians) / (numberOfLongitudeLines - 1U);
 					}
 					else
@@ -194,7 +194,7 @@ namespace SolviZa
 					double longitudeHalfSpan;
 					if (m_longitudesAsSet && firstLongitude > secondLongitude)
 					{
-						double wrappedLongitude = secondLongitude.Radians + 6.283185307179586;
+						double wrappedLongitude = secondLongitude.Radians + Module1.TwoPi;
 						longitudeHalfSpan = (wrappedLongitude - firstLongitude.Radians) * 0.5;
 					}
 					else

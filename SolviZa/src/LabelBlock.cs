@@ -270,7 +270,7 @@ namespace SolviZa
                 // Adding pi/2 turns Atan2's angle from the +X axis into an azimuth from screen-up
                 // with Y increasing downward. Example: (0, -10) gives -pi/2 + pi/2 = 0, straight
                 // up.
-                var correctionFactor = 1.5707963267948966;
+                var correctionFactor = Module1.HalfPi;
 
                 var azimuthRadians = temp + correctionFactor;
 

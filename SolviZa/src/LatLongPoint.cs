@@ -77,17 +77,17 @@ namespace SolviZa {
 
                 // Past the south pole, -100 degrees reflects to -80 degrees and the longitude
                 // turns by 180 degrees to stay on the same meridian line.
-                if (_latitude.Radians < -1.57079632679489661923) {
-                    _latitude = new Angle(-3.14159265358979323846) - _latitude;
+                if (_latitude.Radians < -Module1.HalfPi) {
+                    _latitude = new Angle(-Math.PI) - _latitude;
                     Angle newLongitude = _longitude + new Angle(Math.PI);
                     _longitude = newLongitude;
                     LatLongPoint.normalize(newLongitude);
                 }
-                else if (_latitude.Radians > 1.57079632679489661923) {
+                else if (_latitude.Radians > Module1.HalfPi) {
                     // Past the north pole, 100 degrees reflects to 80 degrees and the longitude
                     // moves 180 degrees to the opposite meridian.
-                    _latitude = new Angle(3.14159265358979323846) - _latitude;
-                    Angle newLongitude = _longitude + new Angle(3.14159265358979323846);
+                    _latitude = new Angle(Math.PI) - _latitude;
+                    Angle newLongitude = _longitude + new Angle(Math.PI);
                     _longitude = newLongitude;
                     LatLongPoint.normalize(newLongitude);
                 }
