@@ -349,9 +349,8 @@ namespace SolviZa
                 for (int i = 0; i < smH; )
                 {
                     List<ScreenPoint> pts = new List<ScreenPoint>();
-                    int cur;
-                    cur = i; i++; pts.Add(points[cur]);
-                    cur = i; i++; pts.Add(points[cur]);
+                    pts.Add(points[i++]);
+                    pts.Add(points[i++]);
                     ScreenPolyline tic = new ScreenPolyline();
                     tic.setPoints(pts);
                     tic.PrimitiveColor = gridColor;
@@ -366,9 +365,8 @@ namespace SolviZa
                 for (int i = 0; i < bigH; )
                 {
                     List<ScreenPoint> pts = new List<ScreenPoint>();
-                    int cur;
-                    cur = i; i++; pts.Add(pts2[cur]);
-                    cur = i; i++; pts.Add(pts2[cur]);
+                    pts.Add(pts2[i++]);
+                    pts.Add(pts2[i++]);
                     ScreenPolyline tic = new ScreenPolyline();
                     tic.setPoints(pts);
                     tic.PrimitiveColor = gridColor;
