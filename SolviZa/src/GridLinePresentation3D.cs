@@ -132,7 +132,7 @@ namespace SolviZa
             {
                 // The polyline's visibility is saved before the label children are changed, then
                 // restored afterwards. This keeps only the labels affected by this setter.
-                bool old_visibility = (bool) this._line.Visibility;
+                bool old_visibility = this._line.Visibility;
                 this._labelVisibility = value;
                 Module1.wm(enumerator(), value);
                 this._line.Visibility = old_visibility;
@@ -457,7 +457,7 @@ namespace SolviZa
             bool latLine = true;
             // A line whose two points share a longitude is treated as a longitude line. This flag
             // tells the label which coordinate its text should show.
-            if(((double)tempLong2.Radians - (double)tempLong.Radians) == 0) latLine = false;
+            if((tempLong2.Radians - tempLong.Radians) == 0) latLine = false;
             if(iter.MoveNext())
             do
             {
@@ -497,17 +497,17 @@ namespace SolviZa
             Angle lngEnd = secondPoint.Longitude;
             // The labels are interpolated linearly between the two end points. An offset of 0.5
             // between longitudes 0 and 1 gives 0.5.
-            double lonDif = (double) lngEnd.Radians - (double) lngStart.Radians;
-            double latDif = (double) latEnd.Radians - (double) latStart.Radians;
+            double lonDif = lngEnd.Radians - lngStart.Radians;
+            double latDif = latEnd.Radians - latStart.Radians;
             bool latLine = true;
             if(lonDif == 0.0)
             {
                 latLine = false;
             }
-            else if((bool)this.m_longitudesAsSet == true && lngStart > lngEnd)
+            else if(this.m_longitudesAsSet == true && lngStart > lngEnd)
             {
                 double lngInc = lngEnd.Radians + (2.0*System.Math.PI);
-                lonDif = lngInc - (double)lngStart.Radians;
+                lonDif = lngInc - lngStart.Radians;
             }
             System.Collections.Generic.List<double>.Enumerator eachOffset = this._labelLocationArray.GetEnumerator();
             if (eachOffset.MoveNext())
@@ -518,12 +518,12 @@ namespace SolviZa
                     // location lines up with its own label.
                     bool found = false;
                     while (!found && iter.MoveNext())
-                        found = ((DisplayObject)iter.Current).GetType().Equals(System.Type.GetType("SolviZa.GridLabelString3D"));
+                        found = iter.Current.GetType().Equals(System.Type.GetType("SolviZa.GridLabelString3D"));
                     if (found) 
                     {
-                        GridLabelString3D str = (GridLabelString3D)(DisplayObject)iter.Current;
-                        temp2DPoint.Latitude = new Angle((double) latStart.Radians + offset*latDif);
-                        temp2DPoint.Longitude = new Angle( (double) lngStart.Radians + offset*lonDif);
+                        GridLabelString3D str = (GridLabelString3D)iter.Current;
+                        temp2DPoint.Latitude = new Angle(latStart.Radians + offset*latDif);
+                        temp2DPoint.Longitude = new Angle( lngStart.Radians + offset*lonDif);
                         // Position is kept at zero altitude. Only the point passed in for the text
                         // carries LabelAltitude.
                         str.Position = new GeoPoint3D(temp2DPoint, new Meter());

@@ -291,7 +291,7 @@ namespace SolviZa
 				secondLongitude = null;
 				firstLatitude = null;
 				secondLatitude = null;
-				var gridLinePresentation = (IEnumerator<DisplayObject>)this.enumerator();
+				var gridLinePresentation = this.enumerator();
 				while (gridLinePresentation.MoveNext())
 				{
 					GridLinePresentation3D gridLinePresentation3D = (GridLinePresentation3D)gridLinePresentation.Current;
@@ -346,7 +346,7 @@ namespace SolviZa
 			latitudes = new List<Angle>();
 			longitudes = new List<Angle>();
 			GridLinePresentation3D gridLinePresentation3D;
-			var gridLinePresentation = (IEnumerator<DisplayObject>)this.enumerator();
+			var gridLinePresentation = this.enumerator();
 			while (gridLinePresentation.MoveNext())
 			{
 				gridLinePresentation3D = (GridLinePresentation3D)gridLinePresentation.Current;
@@ -432,7 +432,7 @@ namespace SolviZa
 				// wrapping.
 				checked
 				{
-					var gridLinePresentation = (IEnumerator<DisplayObject>)this.enumerator();
+					var gridLinePresentation = this.enumerator();
 					num = 0U;
 					if (gridLinePresentation.MoveNext())
 					{
@@ -462,7 +462,7 @@ namespace SolviZa
 				uint num;
 				checked
 				{
-					var gridLinePresentation = (IEnumerator<DisplayObject>)this.enumerator();
+					var gridLinePresentation = this.enumerator();
 					num = 0U;
 					if (gridLinePresentation.MoveNext())
 					{
@@ -567,7 +567,7 @@ namespace SolviZa
 		/// </summary>
 		public void updateGrid()
 		{
-			var gridLinePresentation = (IEnumerator<DisplayObject>)this.enumerator();
+			var gridLinePresentation = this.enumerator();
 			if (gridLinePresentation.MoveNext())
 			{
 				do
