@@ -22,13 +22,13 @@ namespace SolviZa
 		{
 			ring = new ScreenCircle();
 			tickLines = new ScreenDisjointPolyline();
-			bool flag0;
-			flag0 = false;
+			bool constructed;
+			constructed = false;
 			try
 			{
 				add(ring);
 				add(tickLines);
-				IEnumerator<DisplayObject> E0;
+				IEnumerator<DisplayObject> sourceChildren;
 				Color geoColor;
 				geoColor = rhs.GroupColor;
 				// A null colour or line style on the source falls back to white and a basic line.
@@ -58,21 +58,21 @@ namespace SolviZa
 
 				ring.EdgeWidth = rhs.LineWidth;
 				tickLines.setLineWidth(rhs.LineWidth);
-				E0 = rhs.enumerator();
-				if (E0.MoveNext())
+				sourceChildren = rhs.enumerator();
+				if (sourceChildren.MoveNext())
 				{
 					CompassRingLabelString compassRingLabel;
 					do
 					{
 						// Only labels whose exact runtime type is CompassRingLabelString are
 						// cloned; subclasses and the ring and ticks are skipped.
-						if (E0.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
+						if (sourceChildren.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
 						{
-							compassRingLabel = (CompassRingLabelString)(E0.Current);
+							compassRingLabel = (CompassRingLabelString)(sourceChildren.Current);
 							add(compassRingLabel.clone());
 						}
 					}
-					while (E0.MoveNext());
+					while (sourceChildren.MoveNext());
 				}
 
 				// The angle list is copied from the source, so each ring keeps its own list.
@@ -85,11 +85,11 @@ namespace SolviZa
 				Radius = rhs.Radius;
 				tickLines.Visibility = true;
 				GC.KeepAlive(this);
-				flag0 = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag0)
+				if (!constructed)
 					Dispose(true);
 			}
 		}
@@ -100,23 +100,23 @@ namespace SolviZa
 			ring = new ScreenCircle();
 			// Defaults are major ticks every quarter turn (pi/2) and minor ticks every eighth turn
 			// (pi/4).
-			_majorInterval = new Angle(1.5707963267948966);
+			_majorInterval = new Angle(Module1.HalfPi);
 			_minorInterval = new Angle(0.7853981633974483);
 			tickLines = new ScreenDisjointPolyline();
 			_majorTickSize = Module1.MajorTickWidth;
 			_minorTickSize = Module1.MinorTickWidth;
-			bool flag0;
-			flag0 = false;
+			bool constructed;
+			constructed = false;
 			try
 			{
 				labelLocationSet = new List<Angle>();
 				add(ring);
 				add(tickLines);
-				flag0 = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag0)
+				if (!constructed)
 					Dispose(true);
 			}
 		}
@@ -151,7 +151,7 @@ namespace SolviZa
 			{
 				// Intervals outside 0 to 2 pi become a zero angle, and a zero interval draws no
 				// ticks of that kind.
-				if ((value.Radians >= 0.0) && (value.Radians <= 6.283185307179586))
+				if ((value.Radians >= 0.0) && (value.Radians <= Module1.TwoPi))
 					_majorInterval = value;
 				else
 					_majorInterval = new Angle();
@@ -178,7 +178,7 @@ namespace SolviZa
 		{
 			set
 			{
-				if ((value.Radians >= 0.0) && (value.Radians <= 6.283185307179586))
+				if ((value.Radians >= 0.0) && (value.Radians <= Module1.TwoPi))
 					_minorInterval = value;
 				else
 					_minorInterval = new Angle();
@@ -230,18 +230,18 @@ namespace SolviZa
 		public void addLabelLocations(CompassRingLabelString labelPrototype, List<Angle> labelLocation)
 		{
 			labelLocationSet.AddRange(labelLocation);
-			var E0 = labelLocation.GetEnumerator();
-			if (E0.MoveNext())
+			var locations = labelLocation.GetEnumerator();
+			if (locations.MoveNext())
 			{
 				do
 				{
 					{
 						Angle labelAngle;
-						labelAngle = E0.Current;
+						labelAngle = locations.Current;
 						add(labelPrototype.clone());
 					}
 				}
-				while (E0.MoveNext());
+				while (locations.MoveNext());
 			}
 
 			GC.KeepAlive(this);
@@ -333,40 +333,37 @@ namespace SolviZa
 			double polarX;
 			double polarY;
 			double adjustedAngle;
-			int num1;
-			var E0 = enumerator();
-			num1 = 0;
+			int labelIndex;
+			var children = enumerator();
+			labelIndex = 0;
 			ScreenPoint[] arrayPoints;
-			if (E0.MoveNext())
+			if (children.MoveNext())
 			{
-				while (num1 < labelLocationSet.Count)
+				while (labelIndex < labelLocationSet.Count)
 				{
 					// Children that are not labels are skipped without using an angle; the loop
 					// stops when either angles or children run out.
-					if (E0.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
+					if (children.Current.GetType().Equals(Type.GetType("SolviZa.CompassRingLabelString")))
 					{
 						double dWidth;
 						Angle labelAngle;
 						CompassRingLabelString compassRingLabel;
-						int num2;
-						num2 = num1;
-						num1 = num1 + 1;
-						labelAngle = labelLocationSet[num2];
-						compassRingLabel = (CompassRingLabelString)(E0.Current);
+						labelAngle = labelLocationSet[labelIndex++];
+						compassRingLabel = (CompassRingLabelString)(children.Current);
 						dWidth = Radius.PixelValue;
 						// Angles are compass bearings from north, clockwise; 90 degrees minus the
 						// bearing gives the math angle, and Y is negated because screen Y grows
 						// downward. A label at 0 rad with radius 100 and major tick 10 lands at
 						// (0, -105).
-						polarX = Math.Cos(1.5707963267948966 - labelAngle.Radians) * ((MajorTickSize * 0.5) + dWidth);
-						labelY = -Math.Sin(1.5707963267948966 - labelAngle.Radians);
+						polarX = Math.Cos(Module1.HalfPi - labelAngle.Radians) * ((MajorTickSize * 0.5) + dWidth);
+						labelY = -Math.Sin(Module1.HalfPi - labelAngle.Radians);
 						dWidth = Radius.PixelValue;
 						polarY = (MajorTickSize * 0.5 + dWidth) * labelY;
 						compassRingLabel.Position = new ScreenPoint((int)(polarX), (int)(polarY));
 						compassRingLabel.generateLabelText(labelAngle);
 					}
 
-					if (!E0.MoveNext())
+					if (!children.MoveNext())
 						break;
 				}
 			}
@@ -385,7 +382,7 @@ namespace SolviZa
 				while (_minorInterval.Radians > 0.0)
 				{
 					arrayPoints = new ScreenPoint[2];
-					adjustedAngle = (1.5707963267948966) - interval;
+					adjustedAngle = (Module1.HalfPi) - interval;
 					polarX = Math.Cos(adjustedAngle);
 					polarY = -Math.Sin(adjustedAngle);
 					labelX = dRingMinCrdn;
@@ -396,7 +393,7 @@ namespace SolviZa
 					interval = _minorInterval.Radians + interval;
 					// Stops before 2 pi so the tick at north is not drawn twice; with pi/4 that
 					// gives 8 ticks.
-					if (!(interval < (6.283185307179586)))
+					if (!(interval < (Module1.TwoPi)))
 						break;
 				}
 			}
@@ -411,7 +408,7 @@ namespace SolviZa
 				while (_majorInterval.Radians > 0.0)
 				{
 					arrayPoints = new ScreenPoint[2];
-					adjustedAngle = (1.5707963267948966) - interval;
+					adjustedAngle = (Module1.HalfPi) - interval;
 					polarX = Math.Cos(adjustedAngle);
 					polarY = -Math.Sin(adjustedAngle);
 					labelX = dRingMinCrdn;
@@ -420,7 +417,7 @@ namespace SolviZa
 					arrayPoints[1] = new ScreenPoint((int)(labelY * polarX), (int)(labelY * polarY));
 					tickPoints.Add(arrayPoints);
 					interval = _majorInterval.Radians + interval;
-					if (!(interval < (6.283185307179586)))
+					if (!(interval < (Module1.TwoPi)))
 						break;
 				}
 			}
