@@ -114,33 +114,27 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
         /// </summary>
         private void GetImageAndPosition(int i, ref Position pos, ref ScreenImage image)
         {
+            // The cross image is the same with or without captures: green, orange or red.
+            var name = i % 3 == 0 ? "GreenishPlus" : i % 3 == 1 ? "OrangePlus" : "RedPlus";
+            image = new ScreenImage()
+            {
+                FileName = $"{AppDomain.CurrentDomain.BaseDirectory ?? "."}/{name}.png",
+                TransparentColor = new Color(255, 255, 255)
+            };
+
             // Exit early if no captures
             if (_line.Captures.Count == 0)
             {
-                // With no captures, the first and last capture positions cannot be read, so the
-                // cross image and a default position are returned.
-                var name = i % 3 == 0 ? "GreenishPlus" : i % 3 == 1 ? "OrangePlus" : "RedPlus";
-                image = new ScreenImage()
-                {
-                    FileName = $"{AppDomain.CurrentDomain.BaseDirectory ?? "."}/{name}.png",
-                    TransparentColor = new Color(255, 255, 255)
-                };
+                // With no captures, the first and last capture positions cannot be read, so a
+                // default position is returned.
                 pos = new Position();
                 return;
             }
-
-            var dir = AppDomain.CurrentDomain.BaseDirectory ?? ".";
 
             switch (i % 3)
             {
                 // Green
                 case 0:
-                    image = new ScreenImage()
-                    {
-                        FileName = $"{dir}/GreenishPlus.png",
-                        TransparentColor = new Color(255, 255, 255)
-                    };
-
                     if (i < 3) {
                         pos = MathExtended.CalculatePointWithDisplacement(_line.GetFirstCapturePosition(), _startBearing, _innerMeters);
                         break;
@@ -150,12 +144,6 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
                     break;
                 // Orange
                 case 1:
-                    image = new ScreenImage()
-                    {
-                        FileName = $"{dir}/OrangePlus.png",
-                        TransparentColor = new Color(255, 255, 255)
-                    };
-
                     if (i < 3)
                     {
                         pos = MathExtended.CalculatePointWithDisplacement(_line.GetFirstCapturePosition(), _startBearing, _middleMeters);
@@ -166,11 +154,6 @@ namespace iXFlight.FlightManagement.Viewports.EventDriven.Common.FlightLineModel
                     break;
                 // Red
                 case 2:
-                    image = new ScreenImage()
-                    {
-                        FileName = $"{dir}/RedPlus.png",
-                        TransparentColor = new Color(255, 255, 255)
-                    };
                     if (i < 3)
                     {
                         pos = MathExtended.CalculatePointWithDisplacement(_line.GetFirstCapturePosition(), _startBearing, _outerMeters);
