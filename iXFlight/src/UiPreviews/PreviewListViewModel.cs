@@ -173,9 +173,7 @@ namespace iXFlight.UiPreviews
                 _previewParkedList.Add(newCollection);
 	            while (_previewParkedList.Count > MaxListSize)
 	            {
-		            var removedParked = _previewParkedList[0];
-		            _previewParkedList.RemoveAt(0);
-		            removedParked.Dispose();
+		            RemoveOldestParked();
 	            }
             }
 
@@ -199,11 +197,14 @@ namespace iXFlight.UiPreviews
             removed.Dispose();
         }
 
+        /// <summary>
+        /// Parked items are added at the end, so the first one is the oldest.
+        /// </summary>
         private void RemoveOldestParked()
         {
-            var removed = _previewParkedList[_previewParkedList.Count - 1];
+            var removed = _previewParkedList[0];
 
-            _previewParkedList.RemoveAt(_previewParkedList.Count - 1);
+            _previewParkedList.RemoveAt(0);
             removed.Dispose();
         }
 
