@@ -219,15 +219,17 @@ internal sealed class OperatorViewport : IXViewport, IDataEventHandler
 
     private void SwitchDisplayModes(DisplayMode mode)
     {
+        // Before a project is loaded there are no cameras or managers to switch.
+        if (_trackingCamera == null || _zoomManager == null)
+        {
+            return;
+        }
+
         switch (mode)
         {
             case DisplayMode.Pilot:
                 // The tracking camera only follows the aircraft while it is enabled, so it is
                 // turned off while the overview camera is active.
-                if (_trackingCamera == null || _zoomManager == null)
-                {
-                    return;
-                }
                 _trackingCamera.IsEnabled = true; 
                 Camera = _trackingCamera;
                 // Each switch adds one more handler and none are removed here, so a camera can be
@@ -235,10 +237,6 @@ internal sealed class OperatorViewport : IXViewport, IDataEventHandler
                 _zoomManager.OnRangeChanged += _trackingCamera.SetRange;
                 break;
             case DisplayMode.Project:
-                if (_trackingCamera == null || _zoomManager == null)
-                {
-                    return;
-                }
                 _trackingCamera.IsEnabled = false;
                 Camera = _projectCamera;
                 _zoomManager.OnRangeChanged += SetProjectCameraRange;
