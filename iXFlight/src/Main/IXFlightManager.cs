@@ -1042,10 +1042,10 @@ namespace iXFlight.Main
                 // includes system info. The user's setting is kept for later manual zips.
                 bool includeSysInfoToZip = PostFlightEventGroup.IncludeSysInfoToZip.Data;
                 PostFlightEventGroup.IncludeSysInfoToZip.Data = false;
-                // ZipFlightData throws if cancel was already pressed. The zip start cancels and
-                // disposes the source of the run before it, so the report ran on a linked source
-                // and the zip gets this one, which the cancel button still reaches.
-                await ZipFlightData(executions, projectName, projectDirectory, ref cancellation, progress);
+                // ZipFlightData throws if cancel was already pressed. The zip runs on this source,
+                // which the cancel button reaches; the report ran on a linked one, because starting
+                // the zip cancels and disposes the source of the run before it.
+                await ZipFlightData(executions, projectName, projectDirectory, cancellation, progress);
                 PostFlightEventGroup.IncludeSysInfoToZip.Data = includeSysInfoToZip;
 
                 if (PostFlightEventGroup.EndOfFlightCopyDataToDrive.Data)
@@ -1172,7 +1172,7 @@ namespace iXFlight.Main
             return MissionReportManager.OnStartReportGeneration(projectName, executions, projectDirectory, project.DocumentsReportsFolder, CancellationTokenSource.CreateLinkedTokenSource(cancellation.Token), false);
         }
 
-        private Task ZipFlightData(List<Execution> executions, string projectName, string projectDirectory, ref CancellationTokenSource cancellation, 
+        private Task ZipFlightData(List<Execution> executions, string projectName, string projectDirectory, CancellationTokenSource cancellation, 
             IProgress progress)
         {
             Logger.LogDebug("iXFlightManager: generating zip...");
