@@ -47,22 +47,7 @@ namespace SolviZa
 
                     // The getter maps back every native type that the setter can store; any other
                     // value reads as Triangles.
-                    GeoSurfaceType managedType = GeoSurfaceType.GeoSurfaceTriangles;
-
-                    NorraRia.GeoSurface.GeoSurfaceType type = GeoSurface_GetSurfaceType(getNativeObject());
-                    switch (type)
-                    {
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLines: managedType = GeoSurfaceType.GeoSurfaceLines; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLineLoop: managedType = GeoSurfaceType.GeoSurfaceLineLoop; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLineStrip: managedType = GeoSurfaceType.GeoSurfaceLineStrip; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfacePolygon: managedType = GeoSurfaceType.GeoSurfacePolygon; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceTriangles: managedType = GeoSurfaceType.GeoSurfaceTriangles; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceTriangleStrip: managedType = GeoSurfaceType.GeoSurfaceTriangleStrip; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceTriangleFan: managedType = GeoSurfaceType.GeoSurfaceTriangleFan; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceQuads: managedType = GeoSurfaceType.GeoSurfaceQuads; break;
-                        case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceQuadStrip: managedType = GeoSurfaceType.GeoSurfaceQuadStrip; break;
-                    }
-
+                    GeoSurfaceType managedType = getManagedType(GeoSurface_GetSurfaceType(getNativeObject()));
 
                     // Keeps this wrapper reachable until the native call has returned, so a
                     // finalizer cannot release the native object while its pointer is still in
@@ -272,12 +257,31 @@ namespace SolviZa
         /// <returns>Managed type</returns>
         internal GeoSurfaceType getManagedType(NorraRia.GeoSurface.GeoSurfaceType nativeType)
         {
-            // Unlike the SurfaceType getter, only triangle and quad types are mapped; line and
-            // polygon types come back as Triangles.
+            // Every type the setter can store is mapped; any other value comes back as Triangles.
             GeoSurfaceType managedType = GeoSurfaceType.GeoSurfaceTriangles;
 
             switch (nativeType)
             {
+                case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLines:
+                    {
+                        managedType = GeoSurfaceType.GeoSurfaceLines;
+                        break;
+                    }
+                case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLineLoop:
+                    {
+                        managedType = GeoSurfaceType.GeoSurfaceLineLoop;
+                        break;
+                    }
+                case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceLineStrip:
+                    {
+                        managedType = GeoSurfaceType.GeoSurfaceLineStrip;
+                        break;
+                    }
+                case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfacePolygon:
+                    {
+                        managedType = GeoSurfaceType.GeoSurfacePolygon;
+                        break;
+                    }
                 case NorraRia.GeoSurface.GeoSurfaceType.GeoSurfaceTriangles:
                     {
                         managedType = GeoSurfaceType.GeoSurfaceTriangles;
