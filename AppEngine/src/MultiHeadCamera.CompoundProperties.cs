@@ -587,7 +587,7 @@ namespace AppEngine
 
             public static AggregatedSelectableCameraProperty<T> Factory(int propertyId, Func<NamedValue<T>, NamedValue<T>, NamedValue<T>> aggregator)
             {
-                return new AggregatedSelectableCameraProperty<T>(propertyId, aggregator, (_, __) => new NotSupportedException($"AggregatedSelectableCameraProperty {propertyId} does not support modification of Value property."));
+                return new AggregatedSelectableCameraProperty<T>(propertyId, aggregator, (_, __) => throw new NotSupportedException($"AggregatedSelectableCameraProperty {propertyId} does not support modification of Value property."));
             }
 
             public static AggregatedSelectableCameraProperty<T> Factory(int propertyId, Func<NamedValue<T>, NamedValue<T>, NamedValue<T>> aggregator, Action<NamedValue<T>, ISelectableCameraProperty<T>> selector)

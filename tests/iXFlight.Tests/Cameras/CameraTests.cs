@@ -72,6 +72,8 @@ public class CameraTests
         Assert.DoesNotContain(_cameras.Opened, c => c.Camera == left || c.Camera == right);
         camera.ISO.SelectValue(200);
         Assert.Equal(new[] { 200.0, 200.0 }, new[] { left, right }.Select(IsoOf));
+        // An aggregate without a selector (ready for capture) refuses a choice instead of dropping it.
+        Assert.Throws<NotSupportedException>(() => camera.ReadyForCapture.Select(0));
 
         var pipeline = new RecordingPipeline();
         var folder = NewFolder();
