@@ -116,12 +116,12 @@ namespace SolviZa
                         else if (nearestInt <= 270)
                         {
                             HAlignment = HorizontalAlignment.ALIGN_RIGHT;
-                            VAlignment = VerticalAlignment.ALIGN_BOTTOM;
+                            VAlignment = VerticalAlignment.ALIGN_TOP;
                         }
                         else
                         {
                             HAlignment = HorizontalAlignment.ALIGN_RIGHT;
-                            VAlignment = VerticalAlignment.ALIGN_TOP;
+                            VAlignment = VerticalAlignment.ALIGN_BOTTOM;
                         }
                         break;
                     case LabelAlignment.AutoAlignmentInside:

@@ -98,12 +98,12 @@ namespace SolviZa
                       else if ( theta <= 270 )
                       {
                           HAlignment = WorldString.HorizontalAlignment.eHorizontalAlignmentRight;
-                          VAlignment = WorldString.VerticalAlignment.eVerticalAlignmentBottom;
+                          VAlignment = WorldString.VerticalAlignment.eVerticalAlignmentTop;
                       }
                       else
                       {
                           HAlignment = WorldString.HorizontalAlignment.eHorizontalAlignmentRight;
-                          VAlignment = WorldString.VerticalAlignment.eVerticalAlignmentTop;
+                          VAlignment = WorldString.VerticalAlignment.eVerticalAlignmentBottom;
                       }
                       break;
                     }
