@@ -467,7 +467,7 @@ namespace SolviZa
             content = new ScreenGroup();
 
             background.EdgeStyle = new BasicLine(BasicLine.BasicLineType.NO_LINE);
-            background.Fill = new BasicFill(BasicFill.BasicFillType.NO_FILL);
+            background.Fill = new BasicFill(BasicFill.BasicFillType.SOLID);
             backColor= new Color((byte)255, (byte)255, (byte)255);
             transColor= new Color();
             body.add(background);
