@@ -231,15 +231,17 @@ namespace SolviZa
                     double arcStart = arcLength;
                     if (arcLength < arcStop)
                     {
-                        // The first point is added again at the start of the span, and the
-                        // intermediate points always run in increasing angle whichever endpoint
-                        // comes first.
+                        // The intermediate points are made in increasing angle, starting on the
+                        // lower endpoint, and are turned round when the line runs westwards, so
+                        // they always lead from the first point to the second.
                         do
                         {
                             tPoints.Add(new LatLongPoint(fpLat, new Angle(arcStart)));
                             arcStart = angleInterval.Radians + arcStart;
                         }
                         while (arcStart < arcStop);
+                        if (lonDiff < 0 && !m_longitudesAsSet)
+                            tPoints.Reverse(1, tPoints.Count - 1);
                        }
                }
                 else
@@ -265,6 +267,8 @@ namespace SolviZa
                             arcStart = angleInterval.Radians + arcStart;
                         }
                         while (arcStart < arcStop);
+                        if (latDiff < 0)
+                            tPoints.Reverse(1, tPoints.Count - 1);
                     }
                 }
             }

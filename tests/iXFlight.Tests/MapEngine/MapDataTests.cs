@@ -28,6 +28,24 @@ public class MapDataTests
         Assert.Equal(20.0, point.Longitude.Degrees, 9);
     }
 
+    // A grid line is densified every degree from its first point to its second, whichever way it runs.
+    [Fact]
+    public void GridLineRunningWestOrSouthLeadsFromItsFirstPointToItsSecond()
+    {
+        var grid = new GridLinePresentation();
+        var iter = grid.enumerator();
+        iter.MoveNext();
+        var line = Assert.IsType<GeoPolyline>(iter.Current);
+
+        grid.setPoints(new LatLongPoint(new DegreeAngle(10.0), new DegreeAngle(20.0)), new LatLongPoint(new DegreeAngle(10.0), new DegreeAngle(15.0)));
+        var longitudes = line.getPoints().Select(p => p.Longitude.Degrees).ToList();
+        Assert.Equal(longitudes.OrderByDescending(d => d), longitudes);
+
+        grid.setPoints(new LatLongPoint(new DegreeAngle(12.0), new DegreeAngle(20.0)), new LatLongPoint(new DegreeAngle(8.0), new DegreeAngle(20.0)));
+        var latitudes = line.getPoints().Select(p => p.Latitude.Degrees).ToList();
+        Assert.Equal(latitudes.OrderByDescending(d => d), latitudes);
+    }
+
     [Fact]
     public void ShapefileLinesAreReadAsRecordsWithAttributes()
     {
