@@ -98,15 +98,15 @@ namespace iXFlight.FlightManagement.ImageManagement
 
             // A handler created while no project is loaded keeps no plan until the next
             // NewFlightPlan event assigns one to every listed handler.
-            if (_flightControlEventGroup.IsProjectLoaded.Data)
-            {
-                imageHandler.Plan = _flightControlEventGroup.FlightPlan;
-            }
-
-            // The plan is set before the handler is added, so a plan event raised in between still
-            // reaches it afterwards.
+            // The plan is set and the handler added under the lock that the plan event takes, so
+            // a plan event either comes first and its plan is read here, or finds the handler.
             lock (_imageHandlersLock)
             {
+                if (_flightControlEventGroup.IsProjectLoaded.Data)
+                {
+                    imageHandler.Plan = _flightControlEventGroup.FlightPlan;
+                }
+
                 _imageHandlers.Add(imageHandler);
             }
 
