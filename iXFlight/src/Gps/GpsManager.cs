@@ -115,9 +115,10 @@ namespace iXFlight.Gps
             _operationLog = operationLog;
 
             SubscribeToDataEvents();
-            // Signalling reconnect here makes the first device setup go through the same event
+            // Signalling the port type here makes the first device setup go through the same event
             // path as any later settings change, instead of opening ports inside the constructor.
-            _gpsSettingsEventGroup.GpsReconnect.Signal();
+            // Unlike reconnect, it also sets up log-file playback.
+            _gpsPortSettingsEventGroup.GpsPort.Signal();
         }
 
         protected override void OnTerminate()
