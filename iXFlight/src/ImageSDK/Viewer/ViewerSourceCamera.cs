@@ -109,6 +109,11 @@ namespace iXFlight.ImageSDK.Viewer
 
 			_bitmapCreator = liveViewImage =>
 			{
+				// Only one frame is taken per request; later frames are ignored until another
+				// request sets the creator. It is cleared before the awaiter completes, so the
+				// creator of a request that the completion lets start is kept.
+				_bitmapCreator = null;
+
 				try
 				{
 					bitmapAwaiter.TrySetResult(bitmapCreator(liveViewImage));
@@ -117,10 +122,6 @@ namespace iXFlight.ImageSDK.Viewer
 				{
 					bitmapAwaiter.TrySetException(e);
 				}
-
-				// Only one frame is taken per request; later frames are ignored until another
-				// request sets the creator.
-				_bitmapCreator = null;
 			};
 
 			return await bitmapAwaiter.Task;
