@@ -1565,6 +1565,10 @@ namespace iXFlight.Mount
         /// </summary>
         protected void SendMessage(string outStr)
         {
+            // The read thread resends and sends requests too, so the shared buffer is filled
+            // under the write mutex as well.
+            _writeMutex.WaitOne();
+
             _outMsgLenght = outStr.Length;
 
             // clear memory is used to clear the data associated with the buffer
@@ -1576,8 +1580,6 @@ namespace iXFlight.Mount
             }
 
             WriteChecksum(ref outStr);
-
-            _writeMutex.WaitOne();
 
             if (_port != null && _port.IsPortOpen())
             {
@@ -1598,14 +1600,14 @@ namespace iXFlight.Mount
         {
             if (_outMsgLenght > 0)
             {
+                _writeMutex.WaitOne();
+
                 string outStr = "";
 
                 for (int i = 0; i < _outMsgLenght; i++)
                 {
                     outStr += ((char)_outBuffer[i]).ToString();
                 }
-
-                _writeMutex.WaitOne();
 
                 if (_port != null && _port.IsPortOpen())
                 {
