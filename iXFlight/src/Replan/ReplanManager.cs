@@ -322,7 +322,11 @@ class ReplanManager
                 }
                 else
                 {
+                    // A dropped capture is deselected as ClearSelection would, so it leaves the
+                    // refly items and counts; ClearSelection no longer reaches it.
                     capture.IsActive = false;
+                    capture.IsSelected = false;
+                    capture.IsAutoSelected = false;
                     _captures.Remove(capture);
                 }
             }
