@@ -52,14 +52,14 @@ namespace iXFlight.UiFlightManagement
                     if (IsOnValue)
                     {
                         _property.Select(_offIndex);
-                        IsOnValue = true;
-                        IsOffValue = false;
+                        IsOnValue = false;
+                        IsOffValue = true;
                     }
                     else
                     {
                         _property.Select(_onIndex);
-                        IsOnValue = false;
-                        IsOffValue = true;
+                        IsOnValue = true;
+                        IsOffValue = false;
                     }
                 }
             }
