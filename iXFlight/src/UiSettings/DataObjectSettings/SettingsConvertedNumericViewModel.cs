@@ -69,9 +69,9 @@ namespace iXFlight.UiSettings.DataObjectSettings
 
             Title = SettingsName;
 
-            // Access-level tracking exists only when the data event is a SettingsDataEvent<TP>;
-            // otherwise _levelEvent stays null.
-            if (_dataObject.DataEventBase is SettingsDataEvent<TP> settingsDataEvent)
+            // Access-level tracking exists only when the data event is a SettingsDataEvent<TU>
+            // (it holds the underlying value); otherwise _levelEvent stays null.
+            if (_dataObject.DataEventBase is SettingsDataEvent<TU> settingsDataEvent)
             {
                 _levelEvent = settingsDataEvent.AccessLevelEvent;
                 _levelEvent.Subscribe(DataEventHandler);
@@ -92,7 +92,7 @@ namespace iXFlight.UiSettings.DataObjectSettings
             NotifyOfPropertyChange(nameof(IsIncreaseEnabled));
 
             // _levelEvent is read without a null check, so this handler assumes the data event was
-            // a SettingsDataEvent<TP>.
+            // a SettingsDataEvent<TU>.
             if (AccessLevelSetting != _levelEvent.Data)
             {
                 AccessLevelSetting = _levelEvent.Data;
@@ -408,7 +408,7 @@ namespace iXFlight.UiSettings.DataObjectSettings
         /// <param name="level">The new setting’s level (not scenario level).</param>
         public override void OnChangeSettingLevel(int level)
         {
-            if (_dataObject.DataEventBase is SettingsDataEvent<TP> settingsDataEvent)
+            if (_dataObject.DataEventBase is SettingsDataEvent<TU> settingsDataEvent)
             {
                 // The int is cast without range checking, so a value outside the enum is stored as
                 // it is.
