@@ -45,9 +45,9 @@ namespace iXFlight.UiSettings.DataObjectSettings
       NotifyOfPropertyChange(nameof(IsDecreaseEnabled));
       NotifyOfPropertyChange(nameof(IsIncreaseEnabled));
       
-      // _levelEvent is set only when the data event is a SettingsDataEvent<T>; otherwise this line
-      // throws on a null reference.
-      if (AccessLevelSetting != _levelEvent.Data)
+      // _levelEvent is set only when the data event is a SettingsDataEvent<T>; a plain data event,
+      // such as the trigger interval's, has no access level to follow.
+      if (_levelEvent != null && AccessLevelSetting != _levelEvent.Data)
       {
         AccessLevelSetting = _levelEvent.Data;
       }
