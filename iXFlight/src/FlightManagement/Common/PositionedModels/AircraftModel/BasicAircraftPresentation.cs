@@ -338,6 +338,7 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
                 // Check if object has been disposed
                 if (_disposed)
                 {
+                    _blackboard.Release();
                     return;
                 }
 
