@@ -512,13 +512,18 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
                     return;
                 }
 
-                // Add current position to history trail - GeoHistoryTrail will handle limiting points
-                _historyTrail.append(currentPosition);
-
-                // Update polyline with current points
-                if (_historyTrailPolyline.Visibility)
+                // The trail and its polyline are changed under the lock that the data event
+                // handler takes for them, since this runs on the timer thread.
+                lock (this)
                 {
-                    _historyTrailPolyline.setPoints(_historyTrail.getPoints());
+                    // Add current position to history trail - GeoHistoryTrail will handle limiting points
+                    _historyTrail.append(currentPosition);
+
+                    // Update polyline with current points
+                    if (_historyTrailPolyline.Visibility)
+                    {
+                        _historyTrailPolyline.setPoints(_historyTrail.getPoints());
+                    }
                 }
             }
             catch (Exception ex)
@@ -647,22 +652,29 @@ namespace iXFlight.FlightManagement.Common.PositionedModels.AircraftModel
             {
                 case EventId.kHistoryTrailVisibility:
                     // Visibility is changed only in multi-line zoom or outside zoom mode. In
-                    // single-line zoom the trail stays hidden whatever this setting says.
-                    if (_terralensViewsGroup.ActiveZoomMode.Data == ZoomedView.MultiLines)
+                    // single-line zoom the trail stays hidden whatever this setting says. The
+                    // trail timer changes the same trail and polyline under this lock.
+                    lock (this)
                     {
-                        if (_terralensViewsGroup.HistoryTrailVisibility.Data)
-                            _historyTrailPolyline.setPoints(_historyTrail.getPoints());
-                        _historyTrailPolyline.Visibility = _terralensViewsGroup.HistoryTrailVisibility.Data;
-                    }
-                    else if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Pilot)
-                    {
-                        if (_terralensViewsGroup.HistoryTrailVisibility.Data)
-                            _historyTrailPolyline.setPoints(_historyTrail.getPoints());
-                        _historyTrailPolyline.Visibility = _terralensViewsGroup.HistoryTrailVisibility.Data;
+                        if (_terralensViewsGroup.ActiveZoomMode.Data == ZoomedView.MultiLines)
+                        {
+                            if (_terralensViewsGroup.HistoryTrailVisibility.Data)
+                                _historyTrailPolyline.setPoints(_historyTrail.getPoints());
+                            _historyTrailPolyline.Visibility = _terralensViewsGroup.HistoryTrailVisibility.Data;
+                        }
+                        else if (_viewportSpecificEventGroup.UserDisplayMode.Data != DisplayMode.Pilot)
+                        {
+                            if (_terralensViewsGroup.HistoryTrailVisibility.Data)
+                                _historyTrailPolyline.setPoints(_historyTrail.getPoints());
+                            _historyTrailPolyline.Visibility = _terralensViewsGroup.HistoryTrailVisibility.Data;
+                        }
                     }
                     break;
                 case EventId.kHistoryTrailMinutes:
-                    _historyTrail.MaximumHistory = _terralensViewsGroup.HistoryTrailMinutes.Data * _kPointsInMinute;
+                    lock (this)
+                    {
+                        _historyTrail.MaximumHistory = _terralensViewsGroup.HistoryTrailMinutes.Data * _kPointsInMinute;
+                    }
                     break;
                 case EventId.kStdTurnRateSeconds:
                     // Only the rate is replaced here. The mustache radius picks it up on the next
