@@ -195,6 +195,10 @@ namespace iXFlight.FlightManagement.Viewports.Report.Managers
                 // never added to the viewport.
                 layer.CreateImagePresentations(flightImages, _viewSpecificGroup, CancelCreationToken);
 
+                // The first layer holds the report's own images, so its failures are the bad
+                // images; a later rebuild (the missed map) keeps them.
+                BadImages ??= layer.BadImages;
+
                 layer.OnPresentationCreated -= UpdateProg;
 
                 _viewport.Add(_imagePresentationLayer);
