@@ -90,8 +90,7 @@ namespace SolviZa
             uint size;
             unsafe
             {
-                // This calls the same native function as getCacheSize.
-                size = iMPHNET_GraphicSymbolSet_getCacheSize( getNativeObject( ) );
+                size = iMPHNET_GraphicSymbolSet_getUsedCacheSize( getNativeObject( ) );
             }
             GC.KeepAlive(this);
             return size;

@@ -159,8 +159,10 @@ public unsafe partial struct Terrain
 
 public static unsafe partial class NativeMethods
 {
-    // GraphicSymbolSet.getCacheSize (SymbolSet.cs:78 SymbolSet.cs:93)
+    // GraphicSymbolSet.getCacheSize (SymbolSet.cs:79)
     public static uint iMPHNET_GraphicSymbolSet_getCacheSize(void* a0) { return Native.Get<uint>(a0, "GraphicSymbolSetCacheSize"); }
+    // GraphicSymbolSet.getUsedCacheSize (SymbolSet.cs:93): the stand-in draws no symbols, so it caches none.
+    public static uint iMPHNET_GraphicSymbolSet_getUsedCacheSize(void* a0) { return Native.Get<uint>(a0, "GraphicSymbolSetUsedCacheSize"); }
     // GraphicSymbolSet.setCacheSize (SymbolSet.cs:65)
     public static void iMPHNET_GraphicSymbolSet_setCacheSize(void* a0, uint a1) { Native.Set(a0, "GraphicSymbolSetCacheSize", a1); }
     // NITFBasicPresentation.Source.set (NITFSource.cs:84)
