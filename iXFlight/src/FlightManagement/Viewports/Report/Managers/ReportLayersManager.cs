@@ -168,8 +168,7 @@ namespace iXFlight.FlightManagement.Viewports.Report.Managers
         }
 
         /// <summary>
-        /// Replaces any existing image layer. Its bad-image list is saved first, because disposing
-        /// the layer would otherwise lose it.
+        /// Replaces any existing image layer. BadImages keeps the first layer's failed images.
         /// </summary>
         public void AddLoggedCapturePresentation(List<FlightImage> flightImages)
         {
@@ -179,7 +178,6 @@ namespace iXFlight.FlightManagement.Viewports.Report.Managers
             {
                 if (_imagePresentationLayer != null)
                 {
-                    BadImages = (_imagePresentationLayer as ReportImageLayer).BadImages;
                     _viewport.Remove(_imagePresentationLayer);
                     _imagePresentationLayer.Dispose();
                     _imagePresentationLayer = null;
