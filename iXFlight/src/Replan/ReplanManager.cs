@@ -385,6 +385,7 @@ class ReplanManager
         }
         catch (Exception)
         {
+            SubplanFilename = null;
             PopupMessage.ShowFileError("Couldn't generate refly plan, the original plan will be used.");
         }
     }
@@ -420,6 +421,7 @@ class ReplanManager
         }
         catch (Exception)
         {
+            SubplanFilename = null;
             PopupMessage.ShowFileError("Couldn't generate refly plan, the original plan will be used.");
         }
     }
@@ -431,11 +433,11 @@ class ReplanManager
 
     /// <summary>
     /// Returns a copy sorted by line and by index. Two selections with the same content then
-    /// serialize the same way in IsEqual.
+    /// serialize the same way in IsEqual. With nothing ever selected the copy is empty.
     /// </summary>
     public Dictionary<int, List<int>> GetSelectedItems()
     {
-        return _reflyItems.OrderBy(i => i.Key).ToDictionary(
+        return (_reflyItems ?? new()).OrderBy(i => i.Key).ToDictionary(
             i => i.Key, 
             i => i.Value.OrderBy(val => val).ToList());
     }
@@ -518,7 +520,7 @@ class ReplanManager
     public void UseSubplan(string fileName)
     {
         var subplanFile = SubPlanFile.Load(fileName);
-        if (subplanFile == null)
+        if (subplanFile == null || _captures == null)
         {
             return;
         }
@@ -761,6 +763,11 @@ class ReplanManager
     /// </summary>
     public void SelectPointsAt(List<GeoPoint> list)
     {
+        if (_captures == null)
+        {
+            return;
+        }
+
         GeoPolygon polygon = new GeoPolygon(list);
         lock (this)
         {

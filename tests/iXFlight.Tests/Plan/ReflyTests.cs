@@ -43,4 +43,13 @@ public class ReflyTests
         plan.UseSubPlanIfNeeded(null, setup.Control.SubPlanIgnoreCaptureHoles.Data);
         Assert.Equal(new[] { "4", "6" }, plan.FlightLines.Select(l => l.ID.ToString()));
     }
+
+    [Fact]
+    public void AReplanWhoseProjectGaveNoCapturesHasAnEmptySelection()
+    {
+        // What a failed project load leaves: no capture listed, none ever selected.
+        var replan = new ReplanManager(new ReplanEventGroup(), null, null);
+
+        Assert.Empty(replan.GetSelectedItems());
+    }
 }
