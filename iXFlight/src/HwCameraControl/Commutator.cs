@@ -530,6 +530,8 @@ namespace iXFlight.HwCameraControl {
 
             private readonly ActionBlock<Action> _responsePipeline;
 
+            private static readonly TimeSpan ResponseTimeout = TimeSpan.FromSeconds(5);
+
             public RemoteController(IWebProtocol protocol) {
                 LogDebug("I/O: Creating REMOTE controller...");
 
@@ -660,8 +662,8 @@ namespace iXFlight.HwCameraControl {
             }
 
             /// <summary>
-            /// Same remote polling as CheckSystemReady. A request that gets no response leaves its
-            /// task pending, so the loop does not end.
+            /// Same remote polling as CheckSystemReady. A request that gets no response fails after
+            /// ResponseTimeout, which ends the loop by throwing from the await.
             /// </summary>
             public async Task<bool> CheckAndResetMepFlag(int msTimeout) {
                 var mepTimeout = DateTime.Now + TimeSpan.FromMilliseconds(msTimeout);
@@ -733,13 +735,18 @@ namespace iXFlight.HwCameraControl {
                                 LogDebug(
                                     $"I/O: Result of remote I/O command: Id {response.Id}, Result {response.Result}, IsOn {response.IsOn}");
                                 var res = handler(response);
-                                tcs.SetResult(res);
+                                tcs.TrySetResult(res);
                             }
                             catch (Exception ex) {
-                                tcs.SetException(ex);
+                                tcs.TrySetException(ex);
                             }
                         });
                 });
+
+                // A request that gets no response, because the remote station disconnected or never
+                // answers, fails after ResponseTimeout instead of leaving its caller waiting.
+                Task.Delay(ResponseTimeout).ContinueWith(_ => tcs.TrySetException(
+                    new TimeoutException($"Error: no response to remote IO request #{id} within {ResponseTimeout.TotalSeconds} s")));
 
 
                 LogDebug($"I/O: Send remote IO command {cmd}. ID {id}");

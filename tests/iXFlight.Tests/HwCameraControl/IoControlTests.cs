@@ -2,6 +2,8 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
+using iXCapture.WebProtocol;
+using iXCapture.WebProtocol.IxFlightProtocol;
 using iXFlight.EventGroups;
 using iXFlight.FlightManagement.Common.PositionedModels.FlightLineModel;
 using iXFlight.HwCameraControl;
@@ -39,6 +41,44 @@ public class IoControlTests
         await io.DisableAccessoriesPower();
         Assert.True(await io.CheckCameraPower());
         Assert.False(await io.CheckAccessoriesPower());
+    }
+
+    /// <summary>A connection to a capture station that takes every message and answers only what the test passes on.</summary>
+    private class SilentStation : IWebProtocol
+    {
+        private readonly Dictionary<Type, Action<object>> _handlers = new();
+        public readonly BlockingCollection<object> Sent = new();
+
+        public void Send<T>(T message) => Sent.Add(message);
+
+        public void RegisterForMessage<TListener, TMessage>(TListener listener, Action<TListener, TMessage> handler) where TListener : class =>
+            _handlers[typeof(TMessage)] = message => handler(listener, (TMessage)message);
+
+        public void Receive<TMessage>(TMessage message) => _handlers[typeof(TMessage)](message);
+    }
+
+    [Fact]
+    public async Task ARemoteRequestThatTheStationNeverAnswersFails()
+    {
+        var station = new SilentStation();
+        Commutator.Instance.GenerateRemoteTrigger = true;
+        Commutator.Instance.BindToProtocol(station, false);
+        try
+        {
+            Assert.True(station.Sent.TryTake(out var sent, 10_000));
+            // The hardware is at the station's side, so the requests go there.
+            station.Receive(new IoControlStatusResponse { Id = ((IoControlStatusRequest)sent).Id, Status = IoControlStatus.PresentLocally });
+            Assert.False(Commutator.Instance.IsLocalController);
+
+            var request = Commutator.Instance.Controller.HasHardware();
+            Assert.Same(request, await Task.WhenAny(request, Task.Delay(15_000)));
+            await Assert.ThrowsAsync<TimeoutException>(() => request);
+        }
+        finally
+        {
+            Commutator.Instance.GenerateRemoteTrigger = false;
+            Commutator.Instance.UnbindFromProtocol(station, false);
+        }
     }
 
     [Fact]
