@@ -107,6 +107,7 @@ namespace iXFlight.Mount
         private bool _isTimeTriggering;
         private bool _listOfErrorsRequested;
         private bool _errorConcerningMotors;
+        private bool _evaluatedErrorConcerningMotors;
 
         #endregion
 
@@ -753,8 +754,9 @@ namespace iXFlight.Mount
             r.TimeStampTicks = DateTime.Now.Ticks;
 
             // An unchanged word only refreshes the timestamp. Enum decoding, general-status
-            // evaluation and the error-list request are skipped.
-            if(status.Equals(_mountDataEventGroup.Status.Data.State))
+            // evaluation and the error-list request are skipped, unless an error list has changed
+            // the motor error since the general status was last evaluated.
+            if(status.Equals(_mountDataEventGroup.Status.Data.State) && _errorConcerningMotors == _evaluatedErrorConcerningMotors)
             {
                 _mountDataEventGroup.Status.Data = r;
                 return;
@@ -890,6 +892,7 @@ namespace iXFlight.Mount
             _mountDataEventGroup.Status.Data = r;
 
             //General status calculation
+            _evaluatedErrorConcerningMotors = _errorConcerningMotors;
             if (_status.MajorStatus == MajorStatusEnum.MountOff)
             {
                 _mountDataEventGroup.GeneralStatus.Data = MountState.NotConnected;

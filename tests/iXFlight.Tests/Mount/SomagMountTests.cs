@@ -25,8 +25,11 @@ public class SomagMountTests
         return $"VM{(byte)((sum & 0xFF) + (sum >> 8)):000}@ /{payload}";
     }
 
-    [Fact]
-    public void TelemetryFramesGiveStatusAnglesAndLimitsAndABadChecksumIsDropped()
+    /// <summary>
+    /// Replays the raw log lines (frames as the mount sends them) through the log-playback port
+    /// into a device, until <paramref name="done"/> holds or five seconds pass.
+    /// </summary>
+    private static MountDataEventGroup Replay(Func<MountDataEventGroup, bool> done, params string[] frames)
     {
         var folder = Directory.CreateTempSubdirectory("somag").FullName;
         var accessLevels = new DataEventStorage(false, folder, folder, "AccessLevels");
@@ -38,11 +41,8 @@ public class SomagMountTests
         var simulator = new MountSimulatorEventGroup { IsProjectLoaded = new DataEvent<bool>("IsProjectLoaded", true) };
 
         var rawLog = new ApplicationLog("MountRawLog", folder, "MountRawLog.txt");
-        rawLog.LogInformation($":0:< :{Frame("MS 24000/GR 1234/GP -500/GY 9000")}");
-        // The same kind of frame with its last checksum digit changed.
-        var bad = Frame("GR 7777");
-        rawLog.LogInformation($":1:< :{bad[..4]}{(bad[4] == '9' ? '8' : '9')}{bad[5..]}");
-        rawLog.LogInformation($":2:< :{Frame("MRP 2000/MRN -2000")}");
+        for (var i = 0; i < frames.Length; i++)
+            rawLog.LogInformation($":{i}:< :{frames[i]}");
         portSettings.MountLogFileName.Data = rawLog.LogFilePath;
         var log = new ApplicationLog("MountLog", folder, "MountLog.txt");
         var port = new PortMountLogSimulator(portSettings, simulator, log);
@@ -52,12 +52,33 @@ public class SomagMountTests
             log, new ApplicationLog("MountRawOut", folder, "MountRawOut.txt"));
         device.SetPort(port);
         device.EnableDevice();
-        for (var i = 0; i < 100 && data.AngleLimits.Data.RollMax == 0; i++)
+        for (var i = 0; i < 100 && !done(data); i++)
             Thread.Sleep(50);
         device.Terminate();
+        return data;
+    }
+
+    [Fact]
+    public void TelemetryFramesGiveStatusAnglesAndLimitsAndABadChecksumIsDropped()
+    {
+        // The same kind of frame with its last checksum digit changed.
+        var bad = Frame("GR 7777");
+        var data = Replay(d => d.AngleLimits.Data.RollMax != 0,
+            Frame("MS 24000/GR 1234/GP -500/GY 9000"), $"{bad[..4]}{(bad[4] == '9' ? '8' : '9')}{bad[5..]}", Frame("MRP 2000/MRN -2000"));
 
         Assert.Equal((20f, -20f), (data.AngleLimits.Data.RollMax, data.AngleLimits.Data.RollMin));
         Assert.Equal((12.34f, -5f, 90f), (data.Angles.Data.Roll, data.Angles.Data.Pitch, data.Angles.Data.Yaw));
         Assert.Equal(("Remote Control", "Stabilization Mode"), (data.Status.Data.SourceOfControl, data.Status.Data.MajorStatus));
+    }
+
+    [Fact]
+    public void AMotorErrorInTheErrorListTurnsTheUnchangedStatusWordIntoAnError()
+    {
+        // A critical error in stabilization mode is a warning until the error list names a motor
+        // that is off; the status word then repeats unchanged.
+        var data = Replay(d => d.GeneralStatus.Data == MountState.Error,
+            Frame("MS 24002"), Frame("ERG 000.000.200.000"), Frame("MS 24002"));
+
+        Assert.Equal(MountState.Error, data.GeneralStatus.Data);
     }
 }
