@@ -694,8 +694,7 @@ namespace iXFlight.Controls
 
                 double diff = Value - Target;
                 // A full span covers MaxDeviation on each side of the target; with span 246 and
-                // MaxDeviation 500 one unit moves 0.246 pixels. MaxDeviation at its default of
-                // zero makes this infinite.
+                // MaxDeviation 500, the default, one unit moves 0.246 pixels.
                 double tickSpanPerValue = _tickScaleSpan / (MaxDeviation * 2);
 
                 // Position that matches the target value
@@ -1048,7 +1047,7 @@ namespace iXFlight.Controls
 
         public static readonly DependencyProperty MaxDeviationProperty =
           DependencyProperty.Register("MaxDeviation", typeof(double), typeof(VerticalScaleIndicator),
-              new PropertyMetadata(0.0, OnValueChanged));
+              new PropertyMetadata(500.0, OnValueChanged));
 
         public double MaxDeviation
         {
