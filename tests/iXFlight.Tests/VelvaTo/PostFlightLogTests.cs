@@ -73,6 +73,24 @@ public class PostFlightLogTests : IDisposable
     }
 
     [Fact]
+    public void AFolderTakenOutOfTheExecutionTakesItsStartWithIt()
+    {
+        var later = Path.Combine(_root, "Mission 2026-12-14 11.00.00");
+        Directory.CreateDirectory(later);
+        File.WriteAllLines(Path.Combine(_folder, "MissionExecutionLog.txt"), ExecutionLog);
+        File.WriteAllLines(Path.Combine(later, "MissionExecutionLog.txt"), new[]
+        {
+            "11:00:00.000 ;Start Mission;Plan;2400:39600;\"11:00:00\"",
+            "11:00:10.000 ;End Mission;Plan;2400:39610;\"11:00:10\"",
+        });
+
+        var execution = new MissionExecution("Plan", new List<string> { _folder, later });
+        execution.UpdateExecutionsList(new List<string> { later });
+
+        Assert.Equal((11, 0, 18.0), (execution.ExecutionStart.GPSHours, execution.ExecutionStart.GPSMinutes, execution.ExecutionStart.GPSSeconds));
+    }
+
+    [Fact]
     public void ReadingsJustWestOfANorthTargetAreStoredBelowZero()
     {
         var system = new CameraSystemConfiguration { Name = "Rig" };

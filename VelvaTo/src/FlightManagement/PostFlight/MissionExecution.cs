@@ -15,10 +15,10 @@ namespace VelvaTo.FlightManagement.PostFlight
     public class MissionExecution
     {
         /// <summary>
-        /// GPS times are appended as StartMission and EndMission lines are parsed. Nothing in this
-        /// class removes them.
+        /// GPS times are appended, with the log file they come from, as StartMission and
+        /// EndMission lines are parsed. They are removed with the log folder that holds the file.
         /// </summary>
-        private List<Time> _starts = new List<Time>(), _ends = new List<Time>();
+        private List<(string LogFile, Time Time)> _starts = new(), _ends = new();
         private List<string> _logFolders;
         private List<LoggedLineInfo> _loggedLinesInfo;
         private CancellationTokenSource _cancelAddExecutions;
@@ -55,8 +55,8 @@ namespace VelvaTo.FlightManagement.PostFlight
                     logFoldersToRemove.Add(folder);
             }
 
-            // Only lines and captures tied to a removed folder are taken out. _starts, _ends and
-            // already attached line info are kept.
+            // Only lines, captures, starts and ends tied to a removed folder are taken out. Already
+            // attached line info is kept.
             AddExecutions(newLogFolders);
             RemoveExecustions(logFoldersToRemove);
         }
@@ -88,8 +88,8 @@ namespace VelvaTo.FlightManagement.PostFlight
         /// These use the first known start and the last known end, in the order the log files were
         /// read, not the earliest or latest time.
         /// </summary>
-        public Time ExecutionStart => _starts.FirstOrDefault((i) => !i.Equals(Time.Unknown));
-        public Time ExecutionEnd => _ends.LastOrDefault((i) => !i.Equals(Time.Unknown));
+        public Time ExecutionStart => _starts.Select(s => s.Time).FirstOrDefault((i) => !i.Equals(Time.Unknown));
+        public Time ExecutionEnd => _ends.Select(e => e.Time).LastOrDefault((i) => !i.Equals(Time.Unknown));
 
         public Dictionary<string, LoggedImage> LoggedImages { get; private set; }
         public Dictionary<string, LoggedImage> MissedCaptures { get; private set; }
@@ -186,6 +186,8 @@ namespace VelvaTo.FlightManagement.PostFlight
             {
                 _logFolders.Remove(folder);
             }
+            _starts.RemoveAll(s => logFolders.Contains(Path.GetDirectoryName(s.LogFile)));
+            _ends.RemoveAll(e => logFolders.Contains(Path.GetDirectoryName(e.LogFile)));
 
             // remove the images from the dictionary
             var camerasToRemove = new List<CameraConfiguration>();
@@ -580,7 +582,7 @@ namespace VelvaTo.FlightManagement.PostFlight
                                     {
                                         case MissionExecutionLogLineParser.LineType.StartMission:
                                             {
-                                                _starts.Add(parser.GPSTime);
+                                                _starts.Add((path, parser.GPSTime));
                                                 break;
                                             }
                                         case MissionExecutionLogLineParser.LineType.EndMission:
@@ -598,7 +600,7 @@ namespace VelvaTo.FlightManagement.PostFlight
                                                     loggedLineInfo = null;
                                                 }
 
-                                                _ends.Add(parser.GPSTime);
+                                                _ends.Add((path, parser.GPSTime));
                                                 break;
                                             }
                                         case MissionExecutionLogLineParser.LineType.StartLine:
