@@ -169,6 +169,7 @@ namespace iXFlight.Replan
         public void Dispose()
         {
             ClickedEvent = null;
+            _skinEvent.Unsubscribe(_dataEventDispatcher, 0);
         }
         public void HandleDataEvent(int clientId, DataEventBase dataEvent)
         {
