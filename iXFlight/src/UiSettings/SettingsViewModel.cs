@@ -412,17 +412,18 @@ namespace iXFlight.UiSettings
         }
 
         /// <summary>
-        /// The getter returns whether the navigator is shown, not the stored flag; the setter
-        /// stores the hide flag.
+        /// The getter returns whether the navigator is hidden, by the stored flag or by the width,
+        /// so a toggle hides a shown navigator and shows one that the flag hid; the setter stores
+        /// the hide flag.
         /// </summary>
         public bool HideNavigator
         {
             get {
                 if(_hideNavigator == true)
                 {
-                    return false;
+                    return true;
                 }
-                return IsNavigatorVisible;
+                return !IsNavigatorVisible;
             }
             set {
                 Set(ref _hideNavigator, value);
