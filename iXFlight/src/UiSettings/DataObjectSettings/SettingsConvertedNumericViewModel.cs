@@ -111,10 +111,8 @@ namespace iXFlight.UiSettings.DataObjectSettings
                 // operators.
                 dynamic value = SliderValue;
                 dynamic max = MaxValue;
-                // The test uses a fixed step of 1 rather than StepValue, so the button is disabled
-                // whenever the value is within 1 of the maximum, even if a smaller step would
-                // still fit.
-                return value + 1 > max ? false : true;
+                // The button is disabled once a whole StepValue no longer fits below the maximum.
+                return value + StepValue > max ? false : true;
             }
         }
 
@@ -143,8 +141,8 @@ namespace iXFlight.UiSettings.DataObjectSettings
             {
                 dynamic value = SliderValue;
                 dynamic min = MinValue;
-                // As with the increase button, a fixed step of 1 is compared, not StepValue.
-                return value - 1 < min ? false : true;
+                // As with the increase button, a whole StepValue must fit above the minimum.
+                return value - StepValue < min ? false : true;
             }
         }
 
