@@ -735,24 +735,22 @@ namespace iXFlight.HwCameraControl {
                                 LogDebug(
                                     $"I/O: Result of remote I/O command: Id {response.Id}, Result {response.Result}, IsOn {response.IsOn}");
                                 var res = handler(response);
-                                tcs.TrySetResult(res);
+                                tcs.SetResult(res);
                             }
                             catch (Exception ex) {
-                                tcs.TrySetException(ex);
+                                tcs.SetException(ex);
                             }
                         });
                 });
-
-                // A request that gets no response, because the remote station disconnected or never
-                // answers, fails after ResponseTimeout instead of leaving its caller waiting.
-                Task.Delay(ResponseTimeout).ContinueWith(_ => tcs.TrySetException(
-                    new TimeoutException($"Error: no response to remote IO request #{id} within {ResponseTimeout.TotalSeconds} s")));
 
 
                 LogDebug($"I/O: Send remote IO command {cmd}. ID {id}");
                 _protocol.Send(requestMsg);
 
-                return tcs.Task;
+                // A request that gets no response, because the remote station disconnected or never
+                // answers, fails with a TimeoutException after ResponseTimeout instead of leaving its
+                // caller waiting.
+                return tcs.Task.WaitAsync(ResponseTimeout);
             }
         }
 
